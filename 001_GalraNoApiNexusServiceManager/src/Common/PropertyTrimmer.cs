@@ -1,0 +1,25 @@
+using System.Linq;
+using System.Reflection;
+
+namespace GalraNo.Api.Nexus.ServiceManager.Common
+{
+    public class PropertyTrimmer : IPropertyTrimmer
+    {
+        public T Trimmer<T>(T value)
+        {
+            if (value != null)
+            {
+                // GetType() reads the runtime type, so string properties declared on derived types
+                // are trimmed too.
+                var stringProperties = value.GetType().GetProperties().Where(p => p.PropertyType == typeof(string));
+                foreach (PropertyInfo stringProperty in stringProperties)
+                {
+                    string trimmedString = (string?)stringProperty.GetValue(value, null);
+                    // Null values stay null; the object is changed in place and returned.
+                    stringProperty.SetValue(value, trimmedString?.Trim(), null);
+                }
+            }
+            return value;
+        }
+    }
+}

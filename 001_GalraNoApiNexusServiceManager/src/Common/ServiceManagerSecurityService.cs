@@ -1,0 +1,29 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace GalraNo.Api.Nexus.ServiceManager.Common
+{
+    public class ServiceManagerSecurityService : IServiceManagerSecurityService
+    {
+        private readonly ILogger _logger;
+
+        /// <summary>
+        /// SetLastError lets a failed logon's Win32 error code be read through
+        /// Marshal.GetLastWin32Error.
+        /// </summary>
+        [DllImport("advapi32.dll", CharSet = CharSet.Auto, SetLastError = true)]
+        private static extern bool LogonUser(string username, string domain, IntPtr password,
+            int logonType, int logonProvider, out IntPtr userToken);
+
+        /// <summary>
+        /// Each token from LogonUser must be released with CloseHandle.
+        /// </summary>
+        [DllImport("kernel32.dll")]
+        private static extern bool CloseHandle(IntPtr hObject);
+
+        public ServiceManagerSecurityService(ILogger logger)
+        {
+            _logger = logger;
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using System.Windows.Controls;
+using Application = System.Windows.Application;
+using IMessageBoxService = GalraNo.Api.Nexus.ServiceManager.Messaging.IMessageBoxService;
+using MessageBoxButton = System.Windows.MessageBoxButton;
+using MessageBoxResult = System.Windows.MessageBoxResult;
+
+namespace GalraNo.Api.Nexus.ServiceManager.Controls
+{
+    /// <summary>
+    /// Sets which side of the dialog a button is placed on.
+    /// </summary>
+    public enum ButtonAlignment
+    {
+        Left = 0,
+        Right = 1
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace GalraNo.Api.Common.DateTimes
+{
+    public interface IDateTimeSource
+    {
+        DateTime GetUtcTime();
+    }
+}

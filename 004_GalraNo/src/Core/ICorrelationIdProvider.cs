@@ -1,0 +1,8 @@
+namespace GalraNo.Core
+{
+    public interface ICorrelationIdProvider
+    {
+        string CurrentId { get; }
+        void Update(string value);
+    }
+}

@@ -1,0 +1,7 @@
+namespace GalraNo.Core.Logging
+{
+	public interface IProducerEvents
+    {
+        event MessageLoggingHandler MessageLogging;
+    }
+}

@@ -1,0 +1,57 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+
+namespace GalraNo.Core.Logging
+{
+    internal class Producer : IProducerEvents
+    {
+        MessageQueue _queue = null;
+        SyncEvents _syncEvents = null;
+        public event MessageLoggingHandler MessageLogging;
+
+        public Producer(MessageQueue q, SyncEvents e)
+        {
+            this._queue = q;
+            this._syncEvents = e;
+        }
+
+        public void QueueMessage(QueueMsg msg)
+        {
+            if (_syncEvents.ExitThreadEvent.WaitOne(0, false))
+            {
+                return;
+            }
+
+            bool logOriginal = false;
+            QueueMsg originalQMsg = msg;
+            this.FireMessageLogging(ref msg, ref logOriginal);
+
+            lock (((System.Collections.ICollection)_queue).SyncRoot)
+            {
+                _queue.Enqueue(msg);
+
+                //Only log the original message, if event firer asked for it and it is different than msg 
+                if (logOriginal && !originalQMsg.Equals(msg) && !originalQMsg.LogTarget.Equals(msg.LogTarget))
+                {
+                    _queue.Enqueue(originalQMsg);
+                }
+                _syncEvents.NewItemEvent.Set();
+            }
+
+            //Check size of queue, and pause process to allow 'Consumer' to catch up
+            if (_queue.Count > 6000)
+            {
+                System.Threading.Thread.Sleep(500);
+            }
+        }
+
+        void FireMessageLogging(ref QueueMsg msg, ref bool logOriginal)
+        {
+            if (MessageLogging != null)
+                MessageLogging(this, ref msg, ref logOriginal);
+        }
+
+
+    }
+}

@@ -1,0 +1,54 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Security;
+using System.Text;
+
+namespace GalraNo.Api.Nexus.Common.Extensions
+{
+  public static class SecureStringExtensions
+  {
+    /// <summary>
+    /// The temporary char array and the BSTR are zeroed in finally. The returned UTF-8 bytes are
+    /// left for the caller to clear.
+    /// </summary>
+    public static byte[] ToUnSecureByteArray(this SecureString secureString)
+    {
+      IntPtr bstr = IntPtr.Zero;
+      char[] chars = new char[secureString.Length];
+
+      try
+      {
+        bstr = Marshal.SecureStringToBSTR(secureString);
+        Marshal.Copy(bstr, chars, 0, chars.Length);
+        return Encoding.UTF8.GetBytes(chars);
+      }
+      finally
+      {
+        Array.Clear(chars, 0, chars.Length);
+        Marshal.ZeroFreeBSTR(bstr);
+      }
+    }
+
+    /// <summary>
+    /// The result is an ordinary managed string, which cannot be wiped after use.
+    /// </summary>
+    public static string ToUnsecureString(this SecureString value)
+    {
+      var str = string.Empty;
+
+      IntPtr p = IntPtr.Zero;
+
+      try
+      {
+        p = Marshal.SecureStringToGlobalAllocUnicode(value);
+        str = Marshal.PtrToStringUni(p);
+      }
+      finally
+      {
+        Marshal.ZeroFreeGlobalAllocUnicode(p);
+      }
+
+      return str;
+    }
+  }
+}
