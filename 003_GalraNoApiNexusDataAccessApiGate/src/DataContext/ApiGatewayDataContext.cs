@@ -1,7 +1,7 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using GalraNo.Api.Common.Configuration;
-using GalraNo.Api.Nexus.Common;
+using GalraNo.Api.Common;
 using GalraNo.Api.Nexus.DataAccess.ApiGateway.Entity;
 
 namespace GalraNo.Api.Nexus.DataAccess.ApiGateway.DataContext
