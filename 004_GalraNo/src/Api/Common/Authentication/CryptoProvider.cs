@@ -4,7 +4,7 @@ using System.Security.Cryptography;
 
 namespace GalraNo.Api.Common.Authentication
 {
-    internal interface ICryptoProvider
+    public interface ICryptoProvider
     {
         byte[] HmacSha256(byte[] key, byte[] message);
         byte[] Sha1(byte[] message);

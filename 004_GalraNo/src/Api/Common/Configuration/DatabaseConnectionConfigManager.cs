@@ -9,13 +9,14 @@ namespace GalraNo.Api.Common.Configuration
     public enum DecryptionKey
     {
         UserKey,
-        PasswordKey
+        PasswordKey,
+        Default = UserKey
     }
 
     public interface IDatabaseConnectionConfigManager
     {
         DbConnectionStringBuilder ConnectionString(string key);
-        string DecryptConnectionStringValue(string value, DecryptionKey decryptionKey);
+        string DecryptConnectionStringValue(string value, DecryptionKey decryptionKey = DecryptionKey.Default);
     }
 
     public class DatabaseConnectionConfigManager : IDatabaseConnectionConfigManager
@@ -72,7 +73,7 @@ namespace GalraNo.Api.Common.Configuration
         /// <summary>
         /// Returns a value that is assumed to be a # encryption string.
         /// </summary>
-        public string DecryptConnectionStringValue(string value, DecryptionKey decryptionKey)
+        public string DecryptConnectionStringValue(string value, DecryptionKey decryptionKey = DecryptionKey.Default)
         {
             if ((value == null) || !value.StartsWith("#"))
                 return value;
@@ -81,7 +82,7 @@ namespace GalraNo.Api.Common.Configuration
             var data = decryptionKey == DecryptionKey.UserKey
                 ? _encryptionProvider.DecryptWithUserKeyToString(encryptedData, encoding)
                 : _encryptionProvider.DecryptWithPasswordKeyToString(encryptedData, encoding);
-            return (data.StartsWith("AES128-")) ? data.Substring(10) : data;
+            return (data.StartsWith("AES128-")) ? data.Substring(7) : data;
         }
     }
 }
