@@ -13,20 +13,19 @@ public static class ConfigurationOptionsExtensions
     public static IQueryable<ConfigurationOptions> WithAppName(this IQueryable<ConfigurationOptions> query,
         string appName)
     {
-        // Comparison ignores case under the current culture, so results can depend on the thread's
-        // culture when evaluated in memory.
-        return query.Where(a => a.AppName.Equals(appName, StringComparison.CurrentCultureIgnoreCase));
+        // Comparison ignores case.
+        return query.Where(a => a.AppName.ToLower() == appName.ToLower());
     }
 
     public static IQueryable<ConfigurationOptions> WithInstanceName(this IQueryable<ConfigurationOptions> query,
         string instanceName)
     {
-        return query.Where(a => a.InstanceName.Equals(instanceName, StringComparison.CurrentCultureIgnoreCase));
+        return query.Where(a => a.InstanceName.ToLower() == instanceName.ToLower());
     }
 
     public static IQueryable<ConfigurationOptions> WithKeyName(this IQueryable<ConfigurationOptions> query,
         string keyName)
     {
-        return query.Where(a => a.KeyName.Equals(keyName, StringComparison.CurrentCultureIgnoreCase));
+        return query.Where(a => a.KeyName.ToLower() == keyName.ToLower());
     }
 }

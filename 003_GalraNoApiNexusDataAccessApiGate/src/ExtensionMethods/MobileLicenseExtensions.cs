@@ -71,7 +71,7 @@ public static class MobileLicenseExtensions
             return query;
         }
 
-        // Ordinal case-insensitive match, e.g. "ABC" matches "abc".
-        return query.Where(l => l.ProductId.Equals(productId, StringComparison.OrdinalIgnoreCase));
+        // Case-insensitive match, e.g. "ABC" matches "abc".
+        return query.Where(l => l.ProductId.ToLower() == productId.ToLower());
     }
 }

@@ -41,9 +41,8 @@ namespace GalraNo.Api.Nexus.DataAccess.ApiGateway.Repository
                         command.CommandText = "SELECT 1";
                         command.CommandType = CommandType.Text;
                         connection.Open();
-                        // The cast assumes the provider returns a 64-bit integer for SELECT 1; any
-                        // other type throws and is reported as false.
-                        long result = (long)command.ExecuteScalar();
+                        // Providers return SELECT 1 as a 32- or 64-bit integer; both convert.
+                        long result = Convert.ToInt64(command.ExecuteScalar());
                         connection.Close();
                         if (result == 1)
                         {

@@ -9,7 +9,7 @@ namespace GalraNo.Api.Common
 {
     public static class ContextHelper
     {
-        static readonly Regex m_ConnectionRegEx = new Regex(@";\s*Connection\sTimeout\s*=\s*\d+");
+        static readonly Regex m_ConnectionRegEx = new Regex(@";\s*Connection\sTimeout\s*=\s*\d+", RegexOptions.IgnoreCase);
         const string ProviderNameKey = "Provider";
 
         /// <summary>

@@ -5,6 +5,7 @@ namespace GalraNo.Api.Common.Authentication
         Undefined,
         GalranoAmbApiV2,
         GalranoCldApiV2,
-        GalranoCldNativeApiV2
+        GalranoCldNativeApiV2,
+        NgDeveloper
     }
 }

@@ -35,6 +35,15 @@ namespace GalraNo.Api.Common.Authentication
                         "yyyy-MM-ddTHH:mm:ssZ", 
                         "X-NG-Product");
 
+                // Signs 001's developer-portal calls (CloudAuthorizationSigGeneratorEngine), whose
+                // request date is UTC to the second without a zone suffix.
+                case AuthorizationHeaderSchema.NgDeveloper:
+                    return new AuthorizationSchema("Authorization", 
+                        "NG-DEVELOPER Credential={0}, Signature={1}", 
+                        "X-NG-Date", 
+                        "yyyy-MM-ddTHH:mm:ss", 
+                        "X-NG-Product");
+
                 default:
                     throw new ArgumentException("schema");
             }
