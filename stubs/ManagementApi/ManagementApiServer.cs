@@ -41,7 +41,7 @@
 // and 006 does not implement yet (006 should call exactly these; all signed, all answer 404 for
 // an unknown site and return the site in the SiteModel shape on success):
 //   GET  api/sites/{siteId}                                        GetSiteById -> SiteModel
-//   PUT  api/sites/{siteId}/clientemail?email={email}              SetClientEmail
+//   PUT  api/sites/{siteId}/clientemail?email={email, empty clears} SetClientEmail
 //   PUT  api/sites/{siteId}/environmenttype?environmentType={type} UpdateEnvironmentType
 //   PUT  api/sites/{siteId}/serviceaccountcredentialvalid?isValid={true|false|empty for null}
 //                                                                  UpdateIsServiceAccountCredentialValidFlag
@@ -262,10 +262,12 @@ namespace GalraNo.Api.Nexus.Stubs.ManagementApi
 
             signed.MapPut("/api/sites/{siteId}/clientemail", (string siteId, HttpRequest request) =>
             {
+                // ClientNotificationViewModel sends no address (null) when the user confirms an
+                // empty one: that clears it.
                 var email = request.Query["email"].ToString();
-                if (!MailAddress.TryCreate(email, out _))
-                    return Error(400, "Query 'email' must be an e-mail address.");
-                return ChangeSite(state, siteId, site => site.ClientEmail = email);
+                if (email.Length > 0 && !MailAddress.TryCreate(email, out _))
+                    return Error(400, "Query 'email' must be an e-mail address or empty.");
+                return ChangeSite(state, siteId, site => site.ClientEmail = email.Length == 0 ? null : email);
             });
 
             signed.MapPut("/api/sites/{siteId}/environmenttype", (string siteId, HttpRequest request) =>

@@ -8,7 +8,7 @@ namespace GalraNo.Api.Nexus.Common.Cryptography
     /// <summary>
     /// Simple encryption/decryption wrapper for AES.
     /// </summary>
-    public class AesEncryptionProvider : IEncryptionProvider
+    public class AesEncryptionProvider : GalraNo.Api.Common.Encryption.IAesEncryptionProvider
     {
         private const string NGPasswordKey = "PASSWORD_KEY_PLACEHOLDER";
 

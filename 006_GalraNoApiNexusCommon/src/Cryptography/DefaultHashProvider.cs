@@ -6,7 +6,7 @@ using GalraNo.Api.Nexus.Common.Extensions;
 
 namespace GalraNo.Api.Nexus.Common.Cryptography
 {
-    public class DefaultHashProvider : IHashProvider
+    public class DefaultHashProvider : GalraNo.Api.Common.Encryption.IHashProvider
     {
         private readonly byte[] _key =
         {
@@ -101,6 +101,14 @@ namespace GalraNo.Api.Nexus.Common.Cryptography
                 return sb.ToString();
             }           
            
+        }
+
+        public byte[] Sha1(byte[] message)
+        {
+            using (var sha = SHA1.Create())
+            {
+                return sha.ComputeHash(message);
+            }
         }
 
         private static string NGString2Hex(System.Collections.Generic.IReadOnlyCollection<byte> data)

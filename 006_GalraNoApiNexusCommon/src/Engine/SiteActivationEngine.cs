@@ -1,5 +1,6 @@
 using System;
 using GalraNo.Api.Common.Logger;
+using GalraNo.Api.Common.Utils;
 using StructureMap;
 using System.Net;
 using System.Net.Http;
@@ -13,6 +14,7 @@ using GalraNo.Api.Nexus.Common.Models;
 using System.Linq;
 using GalraNo.Api.Nexus.Common.DataAccess.Repository;
 using GalraNo.Api.Nexus.Common.Extensions;
+using GalraNo.Api.Nexus.ApiGateway.Models;
 
 namespace GalraNo.Api.Nexus.Common.Engine
 {
@@ -33,7 +35,7 @@ namespace GalraNo.Api.Nexus.Common.Engine
             _internalAuthorization = internalAuthorization;
         }
 
-        public async Task<SiteActivationResponse> ActivateSite(Uri baseUri, Guid siteId, int  gcn, string clientName, string productName)
+        public async Task<SiteActivationResponse> ActivateSite(Uri baseUri, Guid siteId, int  gcn, string clientName, string productName, string environmentType, Guid? installId)
         {
             _logger.Info("Attempting to activate site");
 
@@ -41,11 +43,11 @@ namespace GalraNo.Api.Nexus.Common.Engine
             // a failed attempt leaves any stored key untouched.
             var authKey = GenerateAuthKey();
 
-            var requestPayload = CreateSiteActivationRequest(authKey, clientName, gcn, siteId);
+            var requestPayload = CreateSiteActivationRequest(authKey, clientName, gcn, siteId, environmentType, installId);
 
-            // The leading slash replaces any path on baseUri: a base of host/x/ yields
-            // host/api/sites/activate?id=<siteId>.
-            var url = new Uri(baseUri, string.Format("/api/sites/activate?id={0}", siteId)).ToString();
+            // Relative to baseUri, which ends in a slash: a base of host/x/ yields
+            // host/x/api/sites/activate?id=<siteId>.
+            var url = new Uri(baseUri, string.Format("api/sites/activate?id={0}", siteId)).ToString();
 
             // The headers are computed over this exact url and payload, so both must be final
             // before signing and sent unchanged.
@@ -101,9 +103,8 @@ namespace GalraNo.Api.Nexus.Common.Engine
         {
             var requestPayload = CreateSiteUpdateRequest(databaseName, databaseServerName, environment, ehrVersion, siteId);
 
-            // baseUri must be absolute or new Uri throws; the leading slash again discards any
-            // base path.
-            var url = new Uri(new Uri(baseUri), string.Format("/api/sites/{0}", siteId)).ToString();
+            // baseUri must be absolute or new Uri throws; the path is kept, as above.
+            var url = new Uri(new Uri(baseUri), string.Format("api/sites/{0}", siteId)).ToString();
 
             var headers = _internalAuthorization.GenerateInternalAuthHeaders(url, siteId.ToString(), authKey, requestPayload, productName, HttpMethod.Post);
 
@@ -142,6 +143,90 @@ namespace GalraNo.Api.Nexus.Common.Engine
             }
         }
 
+        /// <summary>
+        /// Null when the site is unknown to the gateway or the call fails; the reason is logged.
+        /// </summary>
+        public async Task<SiteModel> GetSite(string baseUri, string authKey, string productName, Guid siteId)
+        {
+            try
+            {
+                var url = UrlUtility.Combine(baseUri, string.Format("/api/sites/{0}", siteId));
+
+                using (var result = await SendSignedRequest(HttpMethod.Get, url, siteId, authKey, productName))
+                {
+                    if (!result.IsSuccessStatusCode)
+                    {
+                        _logger.Error(string.Format("Response from get site was: {0}", result.StatusCode));
+                        return null;
+                    }
+
+                    return JsonConvert.DeserializeObject<SiteModel>(await result.Content.ReadAsStringAsync());
+                }
+            }
+            catch (Exception ex)
+            {
+                _logger.Error("Error while getting the site", ex);
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// False when the gateway refuses the address or the call fails; the reason is logged. A
+        /// null email is sent empty.
+        /// </summary>
+        public async Task<bool> SetClientEmail(string baseUri, string authKey, string productName, Guid siteId, string email)
+        {
+            try
+            {
+                var url = UrlUtility.Combine(baseUri, string.Format("/api/sites/{0}/clientemail?email={1}", siteId, Uri.EscapeDataString(email ?? string.Empty)));
+
+                using (var result = await SendSignedRequest(HttpMethod.Put, url, siteId, authKey, productName))
+                {
+                    if (!result.IsSuccessStatusCode)
+                    {
+                        _logger.Error(string.Format("Response from set client email was: {0}", result.StatusCode));
+                    }
+
+                    return result.IsSuccessStatusCode;
+                }
+            }
+            catch (Exception ex)
+            {
+                _logger.Error("Error while setting the client email", ex);
+                return false;
+            }
+        }
+
+        public async Task UpdateEnvironmentType(string baseUri, string authKey, string productName, Guid siteId, string environmentType)
+        {
+            var url = UrlUtility.Combine(baseUri, string.Format("/api/sites/{0}/environmenttype?environmentType={1}", siteId, Uri.EscapeDataString(environmentType ?? string.Empty)));
+
+            using (var result = await SendSignedRequest(HttpMethod.Put, url, siteId, authKey, productName))
+            {
+                if (!result.IsSuccessStatusCode)
+                {
+                    _logger.Error(string.Format("Response from update environment type was: {0}", result.StatusCode));
+                }
+            }
+        }
+
+        /// <summary>
+        /// A null flag is sent empty: the account has no credentials to validate (LocalSystem).
+        /// </summary>
+        public async Task UpdateIsServiceAccountCredentialValidFlag(string baseUri, string authKey, string productName, Guid siteId, bool? isServiceAccountCredentialValid)
+        {
+            var flag = isServiceAccountCredentialValid.HasValue ? isServiceAccountCredentialValid.Value.ToString().ToLowerInvariant() : string.Empty;
+            var url = UrlUtility.Combine(baseUri, string.Format("/api/sites/{0}/serviceaccountcredentialvalid?isValid={1}", siteId, flag));
+
+            using (var result = await SendSignedRequest(HttpMethod.Put, url, siteId, authKey, productName))
+            {
+                if (!result.IsSuccessStatusCode)
+                {
+                    _logger.Error(string.Format("Response from update service account credential flag was: {0}", result.StatusCode));
+                }
+            }
+        }
+
         public string GetAuthKeyFromDatabase()
         {
             using( var repo = _container.GetInstance<IInstallRepository>())
@@ -157,14 +242,65 @@ namespace GalraNo.Api.Nexus.Common.Engine
             }
         }
 
-        private string CreateSiteActivationRequest(string authKey, string clientName, int  gcn, Guid siteId)
+        /// <summary>
+        /// Stores a new auth key without activating the site, for installs that bypass
+        /// activation.
+        /// </summary>
+        public string GenerateAndAddAuthKeyToDatabase()
+        {
+            return AddAuthKeyToDatabase(GenerateAuthKey());
+        }
+
+        public void DeleteAuthKeyFromDatabase()
+        {
+            using (var repo = _container.GetInstance<IInstallRepository>())
+            {
+                var authKey = repo.GetConfigurationOptions()
+                    .WithAppName("API")
+                    .WithInstanceName("CloudGateway")
+                    .WithKeyName("AuthKey")
+                    .FirstOrDefault();
+
+                // Nothing to remove before the first activation.
+                if (authKey != null)
+                {
+                    repo.RemoveConfigurationOption(authKey);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Signed as UpdateSite is: the site id as consumer and the auth key as secret, over an
+        /// empty body.
+        /// </summary>
+        private async Task<HttpResponseMessage> SendSignedRequest(HttpMethod method, string url, Guid siteId, string authKey, string productName)
+        {
+            var headers = _internalAuthorization.GenerateInternalAuthHeaders(url, siteId.ToString(), authKey, string.Empty, productName, method);
+
+            using (var client = new HttpClient())
+            {
+                foreach (var kvp in headers)
+                {
+                    client.DefaultRequestHeaders.Add(kvp.Key, kvp.Value);
+                }
+
+                using (var request = new HttpRequestMessage(method, url))
+                {
+                    return await client.SendAsync(request);
+                }
+            }
+        }
+
+        private string CreateSiteActivationRequest(string authKey, string clientName, int  gcn, Guid siteId, string environmentType, Guid? installId)
         {
             var siteActivationRequest = new SiteActivationRequest
             {
                 AuthKey = authKey,
                 ClientName = clientName,
                 Gcn = gcn.ToString(),
-                SiteId = siteId
+                SiteId = siteId,
+                EnvironmentType = environmentType,
+                InstallId = installId
             };
 
             return JsonConvert.SerializeObject(siteActivationRequest);

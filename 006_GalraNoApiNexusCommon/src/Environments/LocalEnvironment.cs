@@ -26,7 +26,7 @@ namespace GalraNo.Api.Nexus.Common.Environments
         /// </summary>
         public string Environment => this.GetType().Name;
         public string Identity => "GalraNo Relay Host";
-        public string AdminServiceUrl => "http://localhost:81/mgmt";
+        public string AdminServiceUrl => "http://localhost:81/mgmt/";
         public string RelayHostUrl { get;}
         public string SmartStyleUrl => "https://cag-test.vendorcloud.example/ehr/dev/fhir-api";
         public string FhirServerAddress => "https://cag-test.vendorcloud.example";

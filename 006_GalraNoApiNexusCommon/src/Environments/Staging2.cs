@@ -9,7 +9,7 @@ namespace GalraNo.Api.Nexus.Common.Environments
     {
         public string StagingTypeEnvironment => "https://router-staging.prod.gwapi.vendorcloud.example";
         public string ReleaseTypeUrl => "https://nexus.api.vendor.example/apistaging2";
-        public string PlsrUrl => "net.tcp//staging2-plsr.apidev.vendor.example/";
+        public string PlsrUrl => "net.tcp://staging2-plsr.apidev.vendor.example/";
         public string PlsrActivationServicesUrl => "net.tcp://staging2-plsr.apidev.vendor.example:11000/PLSRActivationService";
         public string PlsrHostServicesUrl => "net.tcp://staging2-plsr.apidev.vendor.example:11000/PLSRHostServices";
         /// <summary>

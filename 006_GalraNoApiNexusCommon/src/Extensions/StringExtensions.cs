@@ -1,5 +1,5 @@
 using System.Security;
-using GalraNo.Core.Cryptography;
+using GalraNo.Api.Common.Encryption;
 
 namespace GalraNo.Api.Nexus.Common.Extensions
 {
@@ -25,16 +25,17 @@ namespace GalraNo.Api.Nexus.Common.Extensions
     }
 
     /// <summary>
-    /// The user ID and the password are encrypted with the same key.
+    /// The user ID and the password are encrypted with the same key: AES with the GalraNo
+    /// password key, as hex of the base64 cipher text.
     /// </summary>
     public static string ToGalraNoEncryptedUid(this string uid)
     {
-      return NGEncrypt.EncryptAES(uid, NGEncrypt.sNG_PASSWORD_KEY);
+      return new AesEncryptionProvider().Encrypt(uid);
     }
 
     public static string ToGalraNoEncryptedPassword(this string password)
     {
-      return NGEncrypt.EncryptAES(password, NGEncrypt.sNG_PASSWORD_KEY);
+      return new AesEncryptionProvider().Encrypt(password);
     }
   }
 }

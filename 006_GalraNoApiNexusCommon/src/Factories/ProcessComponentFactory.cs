@@ -2,7 +2,6 @@ using System;
 using GalraNo.Api.Common.Logger;
 using GalraNo.Api.Nexus.Common.Installation;
 using GalraNo.Api.Nexus.Common.Installation.InstallSteps;
-using GalraNo.Api.Nexus.Common.Installation.Orders;
 using GalraNo.Api.Nexus.Common.Models;
 
 namespace GalraNo.Api.Nexus.Common.Factories

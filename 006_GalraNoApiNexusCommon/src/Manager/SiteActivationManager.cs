@@ -1,3 +1,4 @@
+using GalraNo.Api.Nexus.ApiGateway.Models;
 using GalraNo.Api.Nexus.Common.Engine;
 using GalraNo.Api.Nexus.Common.Environments;
 using GalraNo.Api.Nexus.Common.Models;
@@ -17,7 +18,12 @@ namespace GalraNo.Api.Nexus.Common.Manager
 			_currentEnvironment = currentEnvironment;
 		}
 
-		public async Task<ActivationResult> SiteActivation(Guid siteId, int gcn, string clientName, string productName, string databaseName, string databaseServerName, string environment, string ehrVersion)
+		/// <summary>
+		/// The product name sent with the calls whose callers name none.
+		/// </summary>
+		private const string SuiteManagerProductName = "SuiteManager";
+
+		public async Task<ActivationResult> SiteActivation(Guid siteId, int gcn, string clientName, string productName, string databaseName, string databaseServerName, string environment, string environmentType, string ehrVersion, Guid? installId)
 		{
 			ehrVersion = ehrVersion.Substring(0, ehrVersion.LastIndexOf(".", StringComparison.Ordinal));
 
@@ -28,7 +34,7 @@ namespace GalraNo.Api.Nexus.Common.Manager
 
 			if (string.IsNullOrWhiteSpace(authKey))
 			{
-				var activationResponse = await _siteActivationEngine.ActivateSite(new Uri(baseUri), siteId, gcn, clientName, productName);
+				var activationResponse = await _siteActivationEngine.ActivateSite(new Uri(baseUri), siteId, gcn, clientName, productName, environmentType, installId);
 
 				if (!activationResponse.IsSuccessful)
 				{
@@ -41,6 +47,46 @@ namespace GalraNo.Api.Nexus.Common.Manager
 			}
 
 			return await UpdateSite(baseUri, siteId, productName, databaseName, databaseServerName, environment, ehrVersion, authKey);
+		}
+
+		public async Task<SiteModel> GetSiteById(Guid siteId, string authKey)
+		{
+			return await _siteActivationEngine.GetSite(_currentEnvironment.GetCurrentEnvironment().AdminServiceUrl, authKey, SuiteManagerProductName, siteId);
+		}
+
+		public async Task<bool> SetClientEmail(Guid siteId, string authKey, string productName, string email)
+		{
+			return await _siteActivationEngine.SetClientEmail(_currentEnvironment.GetCurrentEnvironment().AdminServiceUrl, authKey, productName, siteId, email);
+		}
+
+		public async Task UpdateEnvironmentType(string adminServiceUrl, string authKey, string productName, Guid siteId, string environmentType)
+		{
+			await _siteActivationEngine.UpdateEnvironmentType(adminServiceUrl, authKey, productName, siteId, environmentType);
+		}
+
+		/// <summary>
+		/// Signed with the auth key stored by the activation.
+		/// </summary>
+		public async Task UpdateIsServiceAccountCredentialValidFlag(Guid siteId, string productName, bool? isServiceAccountCredentialValid)
+		{
+			var authKey = _siteActivationEngine.GetAuthKeyFromDatabase();
+
+			await _siteActivationEngine.UpdateIsServiceAccountCredentialValidFlag(_currentEnvironment.GetCurrentEnvironment().AdminServiceUrl, authKey, productName, siteId, isServiceAccountCredentialValid);
+		}
+
+		public string GetAuthorizationKey()
+		{
+			return _siteActivationEngine.GetAuthKeyFromDatabase();
+		}
+
+		public void GenerateAndAddAuthorizationKey()
+		{
+			_siteActivationEngine.GenerateAndAddAuthKeyToDatabase();
+		}
+
+		public void DeleteAuthorizationKey()
+		{
+			_siteActivationEngine.DeleteAuthKeyFromDatabase();
 		}
 
 		private async Task<SiteUpdateResponse> UpdateSite(string baseUri, Guid siteId, string productName, string databaseName, string databaseServerName, string environment, string ehrVersion, string authKey)

@@ -1,10 +1,11 @@
 using GalraNo.Api.Nexus.Common.Installation.Services;
 using GalraNo.Api.Nexus.Common.Utils;
+using System;
 using System.Security;
 
 namespace GalraNo.Api.Nexus.Common.Models
 {
-	public class InstallStepsContext
+	public class InstallStepsContext : IDisposable
 	{
 		public InstallStepsContext(IGalraNoService service)
 		{
@@ -21,5 +22,12 @@ namespace GalraNo.Api.Nexus.Common.Models
 		public string ServicePath { get; set; }
 		public bool IsUninstall { get; set; }
 		public DomainAccountCredentials DomainAccountCredentials { get; set; }
+		public string AuthorizationKey { get; set; }
+		public string InstallationDrive { get; set; }
+
+		public void Dispose()
+		{
+			DatabaseSettings?.Dispose();
+		}
 	}
 }

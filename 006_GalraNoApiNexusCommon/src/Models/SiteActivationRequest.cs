@@ -8,5 +8,7 @@ namespace GalraNo.Api.Nexus.Common.Models
 		public string Gcn { get; set; }
 		public string ClientName { get; set; }
 		public string AuthKey { get; set; }
+		public string EnvironmentType { get; set; }
+		public Guid? InstallId { get; set; }
 	}
 }

@@ -1,5 +1,5 @@
 using System.Configuration;
-using GalraNo.Core.Extensions;
+using GalraNo.Api.Common.Extensions;
 
 namespace GalraNo.Api.Nexus.Common.Providers
 {

@@ -1,5 +1,6 @@
 using System;
-using System.Data.SqlClient;
+using Microsoft.Data.SqlClient;
+using GalraNo.Api.Common;
 using GalraNo.Api.Common.Configuration;
 
 namespace GalraNo.Api.Nexus.Common.Providers

@@ -8,7 +8,7 @@ namespace GalraNo.Api.Nexus.Common.Providers
 {
     /// <summary>
     /// Owns the wrapped ServiceController, and Dispose disposes it. GetServices and GetServiceInfo
-    /// ignore it and query every service on the machine.
+    /// ignore it and query every service on the machine; GetService opens a new controller by name.
     /// </summary>
     public class ServiceControllerProvider : IServiceControllerProvider, IDisposable
     {
@@ -60,6 +60,11 @@ namespace GalraNo.Api.Nexus.Common.Providers
         public ServiceController[] GetServices()
         {
             return ServiceController.GetServices();
+        }
+
+        public ServiceController GetService(string serviceName)
+        {
+            return new ServiceController(serviceName);
         }
 
         public List<ServiceInfo> GetServiceInfo()

@@ -1,4 +1,5 @@
 using System.Data.Entity;
+using GalraNo.Api.Common;
 using GalraNo.Api.Common.Configuration;
 using GalraNo.Api.Nexus.Common.Models;
 
@@ -7,8 +8,12 @@ namespace GalraNo.Api.Nexus.Common.DataAccess.Context
 {
     public class InstallContext : DbContext
     {
+        /// <summary>
+        /// EF6's SQL Server provider works on System.Data.SqlClient, so the connection ContextHelper
+        /// makes (Microsoft.Data.SqlClient) lends only its connection string.
+        /// </summary>
         public InstallContext(IDatabaseConnectionConfigManager configManager)
-            : base(ContextHelper.CreateConnection(configManager.ConnectionString("Main")), true)
+            : base(new System.Data.SqlClient.SqlConnection(ContextHelper.CreateConnection(configManager.ConnectionString("Main")).ConnectionString), true)
         {
             ((System.Data.Entity.Infrastructure.IObjectContextAdapter)this).ObjectContext.CommandTimeout = 120;
         }

@@ -5,6 +5,7 @@ using GalraNo.Api.Nexus.Common.Validation;
 using System;
 using System.Diagnostics;
 using System.ServiceProcess;
+using ServiceType = GalraNo.Api.Nexus.Common.Enums.ServiceType;
 
 namespace GalraNo.Api.Nexus.Common.Installation.Engines
 {

@@ -12,7 +12,7 @@ namespace GalraNo.Api.Nexus.Common.Installation.InstallSteps
     {
         public DeploymentProcessState Execute(InstallStepsContext request, CancellationToken cancellationToken)
         {
-            request.Arguments = request.Service.BuildArguments(request.DatabaseSettings, request.ProductVersionResponse, request.DomainAccountCredentials);
+            request.Arguments = request.Service.BuildArguments(request.DatabaseSettings, request.ProductVersionResponse, request.DomainAccountCredentials, request.ServicePath);
 
             return new DeploymentProcessState();
         }

@@ -21,7 +21,7 @@ namespace GalraNo.Api.Nexus.Common.Installation.InstallSteps
         /// </summary>
         public DeploymentProcessState Execute(InstallStepsContext request, CancellationToken cancellationToken)
         {
-            request.ServicePath = _installManager.GetPathForNewVersion(request.Service.ServiceName, request.ProductVersionResponse, request.DatabaseSettings);
+            request.ServicePath = _installManager.GetPathForNewVersion(request.Service.ServiceName, request.ProductVersionResponse, request.DatabaseSettings, request.InstallationDrive);
         
             return new DeploymentProcessState();
         }

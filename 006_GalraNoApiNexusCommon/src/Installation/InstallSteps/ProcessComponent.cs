@@ -86,7 +86,7 @@ namespace GalraNo.Api.Nexus.Common.Installation.InstallSteps
                             State.Status = OperationStatus.Failure;
                             State.Log.AddRange(result.Log);
                             cancellationToken.Cancel();
-                            return Revert(installStepsContext);
+                            return Revert(installStepsContext).Result;
                         // Stops without reverting and returns a fresh state, so the steps that
                         // already ran stay in place.
                         case OperationStatus.AlreadyInstalled:
@@ -99,7 +99,7 @@ namespace GalraNo.Api.Nexus.Common.Installation.InstallSteps
             }
             catch (OperationCanceledException)
             {
-                return Revert(installStepsContext);
+                return Revert(installStepsContext).Result;
             }
             catch (Exception exception)
             {
@@ -135,7 +135,7 @@ namespace GalraNo.Api.Nexus.Common.Installation.InstallSteps
                         });
                 }
                 
-                return Revert(installStepsContext);
+                return Revert(installStepsContext).Result;
             }
 
             return State;
@@ -145,7 +145,7 @@ namespace GalraNo.Api.Nexus.Common.Installation.InstallSteps
         /// Reverts in one of two modes. For an uninstall, every step's Revert runs forward from 0.
         /// For a rollback, the steps run backward from CurrentProcessIndex down to 0.
         /// </summary>
-        public virtual DeploymentProcessState Revert(InstallStepsContext installStepsContext)
+        public virtual async Task<DeploymentProcessState> Revert(InstallStepsContext installStepsContext)
         {
             List<InstallerError> installerErrors = new List<InstallerError>();
 

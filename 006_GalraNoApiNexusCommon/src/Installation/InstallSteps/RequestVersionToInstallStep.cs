@@ -25,7 +25,7 @@ namespace GalraNo.Api.Nexus.Common.Installation.InstallSteps
 
         public DeploymentProcessState Execute(InstallStepsContext request, CancellationToken cancellationToken)
         {
-            string authKey = _installDataAccess.GetAuthKey();
+            string authKey = request.AuthorizationKey ?? _installDataAccess.GetAuthKey();
 
             var productVersionResponse = _installManager.GetProductVersionResponse(request.ProductVersionRequest, request.Service.ServiceName, request.Service.ServiceType, authKey);
 

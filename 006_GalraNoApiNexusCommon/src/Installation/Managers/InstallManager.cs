@@ -4,6 +4,7 @@ using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using GalraNo.Api.Common.Logger;
+using GalraNo.Api.Common.Utils;
 using GalraNo.Api.Nexus.Common.Authorization;
 using GalraNo.Api.Nexus.Common.DataAccess;
 using GalraNo.Api.Nexus.Common.Enums;
@@ -38,13 +39,13 @@ namespace GalraNo.Api.Nexus.Common.Installation.Managers
             _internalAuthorization = internalAuthorization;
         }
 
-        public string GetPathForNewVersion(string productName, ProductVersionResponse productResponse, DatabaseConnectionComponents databaseSettings)
+        public string GetPathForNewVersion(string productName, ProductVersionResponse productResponse, DatabaseConnectionComponents databaseSettings, string installationDrive = @"C:\")
         {
             Check.Argument.IsNotNullOrWhiteSpace(productName, nameof(productName));
             Check.Argument.IsNotNull(productResponse, nameof(productResponse));
             Check.Argument.IsNotNull(databaseSettings, nameof(databaseSettings));
             
-            return @"C:\GalraNo\ApiServices" + @"\" + databaseSettings.LicensedServerNameEscaped + "." + databaseSettings.Database + @"\" + productName + @"\" + productResponse.ProductVersion;
+            return installationDrive + @"GalraNo\ApiServices" + @"\" + databaseSettings.LicensedServerNameEscaped + "." + databaseSettings.Database + @"\" + productName + @"\" + productResponse.ProductVersion;
         }
 
         /// <summary>

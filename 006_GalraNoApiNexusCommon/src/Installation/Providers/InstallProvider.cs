@@ -1,5 +1,6 @@
 using System.Collections.Concurrent;
 using System.Threading;
+using System.Threading.Tasks;
 using GalraNo.Api.Nexus.Common.Errors;
 using GalraNo.Api.Nexus.Common.Factories;
 using GalraNo.Api.Nexus.Common.Installation.InstallSteps;
@@ -29,7 +30,7 @@ namespace GalraNo.Api.Nexus.Common.Installation.Providers
         {
             _processComponentFactory = processComponentFactory;
         }
-        public InstallationErrorResult BeginInstallation(InstallStepsContext installStepsContext, CancellationTokenSource cancellationTokenSource)
+        public Task<InstallationErrorResult> BeginInstallation(InstallStepsContext installStepsContext, CancellationTokenSource cancellationTokenSource)
         {
             var installErrorResult = new InstallationErrorResult();
             ProcessComponent processComponent = _processComponentFactory.GenerateProcessComponent();
@@ -44,7 +45,7 @@ namespace GalraNo.Api.Nexus.Common.Installation.Providers
                 }
             }
 
-            return installErrorResult;
+            return Task.FromResult(installErrorResult);
         }
     }
 }

@@ -11,7 +11,6 @@ using GalraNo.Api.Nexus.Common.DataAccess;
 using GalraNo.Api.Nexus.Common.Enums;
 using GalraNo.Api.Nexus.Common.Environments;
 using GalraNo.Api.Nexus.Common.Helpers;
-using GalraNo.Api.Nexus.Common.Installation.Services.Interfaces;
 using GalraNo.Api.Nexus.Common.Models;
 using GalraNo.Api.Nexus.Common.Providers.FileSystem;
 using GalraNo.Api.Nexus.Common.Utils;
@@ -123,13 +122,13 @@ namespace GalraNo.Api.Nexus.Common.Installation.Services
         /// <summary>
         /// Builds a string of arguments for the install executable if there are any.
         /// </summary>
-        public override string BuildArguments(DatabaseConnectionComponents databaseSettings, ProductVersionResponse productResponse, IDomainAccountCredentials domainAccountCredentials)
+        public override string BuildArguments(DatabaseConnectionComponents databaseSettings, ProductVersionResponse productResponse, IDomainAccountCredentials domainAccountCredentials, string servicePath)
         {
             // An empty string means no extra arguments. That is the result for null credentials
             // and for any account type other than DomainUser.
             var arguments = string.Empty;
 
-            if (domainAccountCredentials != null && domainAccountCredentials.ServiceAccountType == ServiceAccountType.DomainUser)
+            if (domainAccountCredentials != null && domainAccountCredentials.ServiceAccountType == (int)ServiceAccountType.DomainUser)
             {
                 // A blank domain becomes ".", the local-machine form. Example: domain "" and name
                 // "svc" give ".\svc"; domain "CORP" gives "CORP\svc".

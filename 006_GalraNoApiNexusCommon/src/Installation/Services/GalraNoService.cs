@@ -23,6 +23,7 @@ namespace GalraNo.Api.Nexus.Common.Installation.Services
         public string ServiceName => GatewayProductName;
         public string LogFolderName => "Logs";
         public virtual string ManagementApiUrlKey => "MgmtApiUrl";
+        public virtual bool IsLegacyService => false;
 
         public abstract ServiceType ServiceType { get; }
         public abstract string GatewayProductName { get; }
@@ -52,7 +53,7 @@ namespace GalraNo.Api.Nexus.Common.Installation.Services
         /// <summary>
         /// Returns null by default rather than an empty list, so callers must handle null.
         /// </summary>
-        public virtual List<Version> IncompatibleVersions => null;
+        public virtual List<System.Version> IncompatibleVersions => null;
 
         public virtual void WaitForServicesToInstall(CancellationToken cancellationToken, List<IGalraNoService> galraNoServices,
             string licensedServerNameEscaped, string databaseName, string siteId)
@@ -204,7 +205,7 @@ namespace GalraNo.Api.Nexus.Common.Installation.Services
         }
 
         public virtual string BuildArguments(DatabaseConnectionComponents setting, ProductVersionResponse mgmtApiResponse,
-            IDomainAccountCredentials serviceAccount)
+            IDomainAccountCredentials serviceAccount, string servicePath)
         {
             return "";
         }

@@ -8,7 +8,6 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.ServiceProcess;
 
 namespace GalraNo.Api.Nexus.Common.Installation.Services
 {
@@ -62,7 +61,7 @@ namespace GalraNo.Api.Nexus.Common.Installation.Services
             return true;
         }
 
-        public override List<Version> IncompatibleVersions { get; }
+        public override List<System.Version> IncompatibleVersions { get; }
 
         public override bool IsTopShelf => false;
 

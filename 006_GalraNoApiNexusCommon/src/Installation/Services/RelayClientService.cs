@@ -78,7 +78,7 @@ namespace GalraNo.Api.Nexus.Common.Installation.Services
             }
         }
 
-        public override List<Version> IncompatibleVersions { get; }
+        public override List<System.Version> IncompatibleVersions { get; }
 
         public override string GatewayProductName
         {

@@ -93,13 +93,13 @@ namespace GalraNo.Api.Nexus.Common.Installation.Services
             }
         }
 
-        public override List<Version> IncompatibleVersions
+        public override List<System.Version> IncompatibleVersions
         {
             get
             {
                 // Version 5.8.3 is reported as incompatible, and a new list is built on every
                 // read.
-                return new List<Version>() { new Version(5, 8, 3) };
+                return new List<System.Version>() { new System.Version(5, 8, 3) };
             }
         }
 
@@ -132,9 +132,8 @@ namespace GalraNo.Api.Nexus.Common.Installation.Services
             var databaseName = databaseSettings.Database;
             if (string.IsNullOrWhiteSpace(basePath))
             {
-                // An empty base path means install, and the new version's folder is resolved here.
-                // Uninstall passes a null product response, so it relies on a non-empty base path
-                // to skip this lookup.
+                // With no base path, the new version's folder is resolved here. Uninstall passes a
+                // null product response, so it relies on a non-empty base path to skip this lookup.
                 basePath = _installManager.GetPathForNewVersion(ServiceName, productResponse, databaseSettings);
             }
 
@@ -184,10 +183,10 @@ namespace GalraNo.Api.Nexus.Common.Installation.Services
         /// <summary>
         /// The service account is not used when building Rosetta arguments.
         /// </summary>
-        public override string BuildArguments(DatabaseConnectionComponents setting, ProductVersionResponse productVersionResponse, IDomainAccountCredentials serviceAccount)
+        public override string BuildArguments(DatabaseConnectionComponents setting, ProductVersionResponse productVersionResponse, IDomainAccountCredentials serviceAccount, string servicePath)
         {
-            // for rosetta on install we do not have the final path yet and so we will pass in an empty base path
-            return BuildInternalArguments(setting, productVersionResponse);
+            // for rosetta on install the base path is the folder GetServicePathStep chose for the new version
+            return BuildInternalArguments(setting, productVersionResponse, servicePath);
         }
 
         public override string BuildUninstallArguments(DatabaseConnectionComponents setting, string basePath)

@@ -5,7 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Security.AccessControl;
 using System.Security.Principal;
-using Microsoft.Practices.ObjectBuilder2;
+using GalraNo.Api.Nexus.Common.Extensions;
 
 namespace GalraNo.Api.Nexus.Common.Providers.FileSystem
 {
@@ -68,6 +68,14 @@ namespace GalraNo.Api.Nexus.Common.Providers.FileSystem
         public long DriveInfoTotalSize(string driveName)
         {
             return (new DriveInfo(driveName)).TotalSize;
+        }
+
+        /// <summary>
+        /// The roots of the ready fixed drives, for example "C:\".
+        /// </summary>
+        public List<string> GetDrives()
+        {
+            return DriveInfo.GetDrives().Where(d => d.DriveType == DriveType.Fixed && d.IsReady).Select(d => d.Name).ToList();
         }
 
         public StreamReader GetFileStreamReader(string filePath)

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Security.AccessControl;
 using System.Threading.Tasks;
-using Microsoft.Practices.ObjectBuilder2;
+using GalraNo.Api.Nexus.Common.Extensions;
 using GalraNo.Api.Common.Logger;
 using GalraNo.Api.Nexus.Common.ServiceChecks.Infrastructure;
 using GalraNo.Api.Nexus.Common.Providers.FileSystem;

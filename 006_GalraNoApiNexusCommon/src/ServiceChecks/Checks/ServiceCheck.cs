@@ -38,6 +38,10 @@ namespace GalraNo.Api.Nexus.Common.ServiceChecks.Checks
         public bool StartImmediately { get; set; }
         public State CheckState { get; protected set; }
         public State NotificationState { get; set; }
+        /// <summary>
+        /// The message of the last reported result; null before the first report.
+        /// </summary>
+        public string CheckMessage => _checkMessage;
         public abstract IReadOnlyCollection<ServiceCheckDependency> Dependencies { get; }
         public abstract bool IsConfigurationValid { get; }
 

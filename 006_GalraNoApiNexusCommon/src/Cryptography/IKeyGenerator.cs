@@ -1,0 +1,7 @@
+namespace GalraNo.Api.Nexus.Common.Cryptography
+{
+    public interface IKeyGenerator
+    {
+        byte[] GetBytes(int count);
+    }
+}

@@ -1,0 +1,7 @@
+namespace GalraNo.Api.Nexus.Common.Environments
+{
+    public interface ICurrentEnvironment
+    {
+        IEnvironment GetCurrentEnvironment();
+    }
+}

@@ -1,0 +1,7 @@
+namespace GalraNo.Api.Nexus.Common.Helpers
+{
+  public interface IPortFinderHelper
+  {
+    int GetAvailablePort(int startingPort);
+  }
+}

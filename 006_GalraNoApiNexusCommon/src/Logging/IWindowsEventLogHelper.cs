@@ -1,0 +1,7 @@
+namespace GalraNo.Api.Nexus.Common.Logging
+{
+    public interface IWindowsEventLogHelper
+    {
+        void WriteError(string source, string message);
+    }
+}

@@ -1,0 +1,7 @@
+namespace GalraNo.Api.Nexus.Common.Manager
+{
+	public interface ISmartStyleUrlManager
+	{
+		void UpdateSmartStyleUrl();
+	}
+}

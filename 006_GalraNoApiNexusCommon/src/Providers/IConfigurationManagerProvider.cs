@@ -1,0 +1,7 @@
+namespace GalraNo.Api.Nexus.Common.Providers
+{
+    public interface IConfigurationManagerProvider
+    {
+        T GetAppSettingWithDefault<T>(string key, T defaultValue);
+    }
+}

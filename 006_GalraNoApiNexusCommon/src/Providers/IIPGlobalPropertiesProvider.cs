@@ -1,0 +1,9 @@
+using System.Net;
+
+namespace GalraNo.Api.Nexus.Common.Providers
+{
+    public interface IIPGlobalPropertiesProvider
+    {
+        IPEndPoint[] GetActiveTcpListeners();
+    }
+}

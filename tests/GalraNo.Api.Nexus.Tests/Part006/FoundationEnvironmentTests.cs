@@ -1,0 +1,52 @@
+using GalraNo.Api.Nexus.Common.Environments;
+using GalraNo.Api.Nexus.Common.Providers;
+using Xunit;
+
+namespace GalraNo.Api.Nexus.Tests.Part006
+{
+    /// <summary>L14: the environment chosen by the Environment appSetting.</summary>
+    public class FoundationEnvironmentTests
+    {
+        private static readonly IEnvironment[] All = { new Development(), new Production(), new Staging(), new Staging2(), new LocalEnvironment() };
+
+        [Fact]
+        public void WithoutTheSettingProductionIsChosen()
+        {
+            var current = new CurrentEnvironment(new ConfigurationManagerProvider(), All).GetCurrentEnvironment();
+
+            Assert.IsType<Production>(current);
+            Assert.Equal("https://mgmt.api.vendor.example/", current.AdminServiceUrl);
+        }
+
+        [Theory]
+        [InlineData("LocalEnvironment", typeof(LocalEnvironment))]
+        [InlineData("Staging2", typeof(Staging2))]
+        [InlineData("Development", typeof(Development))]
+        [InlineData("production", null)]
+        [InlineData("Nowhere", null)]
+        public void TheSettingNamesTheEnvironmentByItsClassName(string setting, Type expected)
+        {
+            var current = new CurrentEnvironment(new Setting(setting), All).GetCurrentEnvironment();
+
+            Assert.Equal(expected, current?.GetType());
+        }
+
+        [Fact]
+        public void EveryEnvironmentHasUsableAddresses()
+        {
+            Assert.All(All, environment =>
+            {
+                Assert.EndsWith("/", environment.AdminServiceUrl);
+                foreach (var url in new[] { environment.PlsrUrl, environment.PlsrActivationServicesUrl, environment.PlsrHostServicesUrl })
+                    Assert.Equal("net.tcp", new Uri(url).Scheme);
+            });
+        }
+
+        private sealed class Setting : IConfigurationManagerProvider
+        {
+            private readonly string _value;
+            public Setting(string value) => _value = value;
+            public T GetAppSettingWithDefault<T>(string key, T defaultValue) => key == "Environment" ? (T)(object)_value : defaultValue;
+        }
+    }
+}
