@@ -1,4 +1,3 @@
-using System.Text.RegularExpressions;
 using GalraNo.Api.Common.Encryption;
 using GalraNo.Api.Common.Logger;
 using GalraNo.Api.Nexus.Common.DataAccess.Context;
