@@ -1,8 +1,7 @@
 using Microsoft.Data.SqlClient;
 using GalraNo.Api.Common.Encryption;
-using GalraNo.Api.Nexus.Common;
 using GalraNo.Api.Nexus.Common.DataAccess;
-using GalraNo.Api.Nexus.Common.Helpers;
+using GalraNo.Api.Nexus.Common.Enums;
 using GalraNo.Api.Nexus.ServiceManager.Common;
 using GalraNo.Api.Nexus.ServiceManager.Common.Enums;
 using GalraNo.Api.Nexus.ServiceManager.Data.Dto;
@@ -19,7 +18,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Security;
-using System.Text;
 using System.Transactions;
 
 namespace GalraNo.Api.Nexus.ServiceManager.Engine

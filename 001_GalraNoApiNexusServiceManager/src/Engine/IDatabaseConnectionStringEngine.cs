@@ -1,4 +1,3 @@
-using GalraNo.Api.Nexus.ServiceManager.Settings;
 
 namespace GalraNo.Api.Nexus.ServiceManager.Engine
 {

@@ -41,7 +41,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Engine
 
         string GetLicenseKey(string productId);
 
-        List<LicenseDetail> GetLicenseDetails(string productId, string limitId);
+        List<Model.LicenseDetail> GetLicenseDetails(string productId, string limitId);
 
         void AddEhrFhirUrl(string selectedEhrFhirUrl);
 

@@ -1,4 +1,3 @@
-using System.Net.NetworkInformation;
 using GalraNo.Api.Nexus.ServiceManager.Helpers;
 
 namespace GalraNo.Api.Nexus.ServiceManager.Engine

@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using System.Collections.Generic;
 using GalraNo.Api.Nexus.ServiceManager.Model;
-using System.Security.AccessControl;
 
 
 

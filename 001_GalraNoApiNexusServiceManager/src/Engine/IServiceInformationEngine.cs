@@ -1,5 +1,3 @@
-using Microsoft.WindowsAPICodePack.Dialogs;
-using GalraNo.Api.Nexus.Common.Helpers;
 using GalraNo.Api.Nexus.Common.Installation.Services;
 using GalraNo.Api.Nexus.Common.Models;
 using System.Collections.Generic;

@@ -4,11 +4,11 @@ using System.IO;
 using System.ServiceProcess;
 using System.Threading;
 using System.Threading.Tasks;
-using GalraNo.Api.Nexus.Common.Enums;
 using GalraNo.Api.Nexus.Common.Installation;
 using GalraNo.Api.Nexus.Common.Models;
 using GalraNo.Api.Nexus.Common.Validation;
 using GalraNo.Api.Nexus.ServiceManager.Common;
+using ServiceType = GalraNo.Api.Nexus.Common.Enums.ServiceType;
 
 namespace GalraNo.Api.Nexus.ServiceManager.Engine
 {

@@ -1,5 +1,4 @@
 using System;
-using GalraNo.Api.Nexus.Common;
 using GalraNo.Api.Nexus.Common.Utils;
 using GalraNo.Api.Nexus.Common.Validation;
 using GalraNo.Api.Nexus.ServiceManager.Common;

@@ -1,4 +1,3 @@
-using GalraNo.Api.Nexus.ServiceManager.Model;
 
 namespace GalraNo.Api.Nexus.ServiceManager.Manager
 {

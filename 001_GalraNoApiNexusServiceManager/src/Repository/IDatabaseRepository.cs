@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Security;
-using GalraNo.Api.Nexus.Common.Errors;
 
 #nullable enable
 

@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using Microsoft.EntityFrameworkCore;
 
 namespace GalraNo.Api.Nexus.ServiceManager.Data.Model ;
 
@@ -11,7 +10,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Data.Model ;
 /// inserts that duplicate all three fail at the database.
 /// </summary>
 [Table("user_mstr")]
-[Index("login_id", "enterprise_id", "practice_id", Name = "ak_user_mstr1", IsUnique = true)]
+[Microsoft.EntityFrameworkCore.Index("login_id", "enterprise_id", "practice_id", Name = "ak_user_mstr1", IsUnique = true)]
 public class UserMasterEntry
 {
     /// <summary>

@@ -1,7 +1,7 @@
-using System;
 using System.Data.Common;
 using GalraNo.Api.Nexus.Common.Cryptography;
 using GalraNo.Api.Nexus.Common.DataAccess;
+using GalraNo.Api.Nexus.Common.Extensions;
 using GalraNo.Api.Nexus.Common.Utils;
 using GalraNo.Api.Nexus.ServiceManager.Common;
 using GalraNo.Api.Nexus.ServiceManager.Factories.ConnectionFactories.Odbc;
@@ -43,6 +43,6 @@ public class DbConnectionFactory : IDbConnectionFactory
         // Everything else is opened through the database abstraction using the parsed server,
         // user, password and database, whose holder is disposed after opening.
         using var databaseConnectionComponents = _utils.GetDatabaseConnectionComponents(connectionString);
-        return _database.OpenConnection(databaseConnectionComponents.ServerName, databaseConnectionComponents.UserId, databaseConnectionComponents.Password, databaseConnectionComponents.Database);
+        return _database.OpenConnection(databaseConnectionComponents.ServerName, databaseConnectionComponents.UserId, databaseConnectionComponents.Password.ToSecureString(), databaseConnectionComponents.Database);
     }
 }

@@ -3,7 +3,7 @@ using GalraNo.Api.Nexus.Common.Cryptography;
 using GalraNo.Api.Nexus.ServiceManager.Common;
 using System;
 using System.Data.Common;
-using System.Data.SqlClient;
+using Microsoft.Data.SqlClient;
 using System.Security;
 
 namespace GalraNo.Api.Nexus.ServiceManager.Factories.ConnectionFactories.Sql
