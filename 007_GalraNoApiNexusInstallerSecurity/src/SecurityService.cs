@@ -34,6 +34,15 @@ namespace GalraNo.Api.Nexus.Installer.SecurityHelper.Core.Security
             m_Logger = Logger.GetInstance();
         }
 
+        /// <summary>
+        /// Initializes a new instance of the <see cref="SecurityService"/> class; with localSystem
+        /// set, built-in rights are computed for the LocalSystem account.
+        /// </summary>
+        public SecurityService(bool localSystem) : this()
+        {
+            m_LocalSystem = localSystem;
+        }
+
         #endregion
         #region Base Class Member Overrides
 
@@ -74,7 +83,7 @@ namespace GalraNo.Api.Nexus.Installer.SecurityHelper.Core.Security
                     var fqdn = string.IsNullOrWhiteSpace(domain) || domain == "." || domain == "localhost" || domain == Environment.MachineName
                         ? username
                         : $"{domain}\\{username}";
-                    var user = new SecurityIdentifier(fqdn) as IdentityReference;
+                    var user = new NTAccount(fqdn) as IdentityReference;
                     
                     IntPtr secIdPtr = Marshal.AllocHGlobal(user.Value.Length);
                     if (!LookupAccountName(fqdn, out var secIdentifier, out var s, out var type))
@@ -142,7 +151,7 @@ namespace GalraNo.Api.Nexus.Installer.SecurityHelper.Core.Security
                     }
                     else
                     {
-                        groups = GetSecurityIdentifiers();
+                        groups = m_LocalSystem ? s_LocalSystemIdentifiers : GetSecurityIdentifiers();
                         return GetEffectiveRights(path, groups);
                     }
                 }
@@ -508,7 +517,9 @@ namespace GalraNo.Api.Nexus.Installer.SecurityHelper.Core.Security
         /// <returns>The security identifiers.</returns>
         private IEnumerable<string> GetSecurityIdentifiers()
         {
-            var identifiers = WindowsIdentity.GetCurrent().Groups?.Select(g => g.Value).ToList() ?? new List<string>();
+            var identity = WindowsIdentity.GetCurrent();
+            var identifiers = identity.Groups?.Select(g => g.Value).ToList() ?? new List<string>();
+            if (identity.User != null) identifiers.Add(identity.User.Value);
 
             return identifiers;
         }
@@ -555,7 +566,14 @@ namespace GalraNo.Api.Nexus.Installer.SecurityHelper.Core.Security
 
         #endregion
         private readonly Logger m_Logger;
+        private readonly bool m_LocalSystem;
         private bool m_DisposedValue;
+
+        /// <summary>
+        /// The LocalSystem account and the groups in its token: Administrators, Everyone and
+        /// Authenticated Users.
+        /// </summary>
+        private static readonly string[] s_LocalSystemIdentifiers = { "S-1-5-18", "S-1-5-32-544", "S-1-1-0", "S-1-5-11" };
 
         [System.Diagnostics.CodeAnalysis.SuppressMessage("Blocker Code Smell", "S3971:\"GC.SuppressFinalize\" should not be called", Justification = "<Pending>")]
         [System.Diagnostics.CodeAnalysis.SuppressMessage("Usage", "CA1816:Dispose methods should call SuppressFinalize", Justification = "<Pending>")]

@@ -1,6 +1,7 @@
 using log4net.Core;
 using GalraNo.Api.Common.Logger;
 using GalraNo.Api.Nexus.Common.Helpers;
+using GalraNo.Api.Nexus.ServiceManager.Helpers;
 using GalraNo.Api.Nexus.ServiceManager.IoC;
 using GalraNo.Api.Nexus.ServiceManager.Settings;
 using System.Data.Common;

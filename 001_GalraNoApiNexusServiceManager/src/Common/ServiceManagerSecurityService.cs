@@ -1,5 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
+using System.Security;
+using GalraNo.Api.Nexus.Installer.SecurityHelper.Core.Security;
 
 namespace GalraNo.Api.Nexus.ServiceManager.Common
 {
@@ -24,6 +26,17 @@ namespace GalraNo.Api.Nexus.ServiceManager.Common
         public ServiceManagerSecurityService(ILogger logger)
         {
             _logger = logger;
+        }
+
+        /// <summary>
+        /// Checks the credentials with a service logon through the security helper.
+        /// </summary>
+        public bool ValidateUserCredentials(string username, SecureString password, string domainName)
+        {
+            using (var service = new SecurityService())
+            {
+                return service.ValidateUserCredentialsSecurely(username, password, domainName).GetAwaiter().GetResult();
+            }
         }
     }
 }

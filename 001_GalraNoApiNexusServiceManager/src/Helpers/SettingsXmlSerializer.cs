@@ -81,7 +81,11 @@ public class SettingsXmlSerializer
                             value = SecureStringHelper.GetSecureString(Convert.FromBase64String(strValue));
 
                         if (value != null)
+                        {
                             property.SetValue(settings, value);
+                            // The setting now holds the value, so it is not disposed below.
+                            value = null;
+                        }
                     }
                     finally
                     {

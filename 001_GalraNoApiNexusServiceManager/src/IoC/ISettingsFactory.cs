@@ -15,8 +15,9 @@ namespace GalraNo.Api.Nexus.ServiceManager.IoC
         /// </summary>
         /// <typeparam name="T">Setting type</typeparam>
         /// <param name="setting">New setting to store</param>
-        /// <param name="instanceName">Name of the instance in console settings to store</param>
-        public T StoreSettingInstance<T>(T setting, string instanceName);
+        /// <param name="instanceName">Name of the instance in console settings to store; null keeps the
+        /// instance the setting was got for (the global one for a new object)</param>
+        public T StoreSettingInstance<T>(T setting, string instanceName = null);
 
         /// <summary>
         /// Writes stored settings to disk; without it, changes are lost.

@@ -1,5 +1,3 @@
-using GalraNo.Api.Nexus.ServiceManager.Views.Model;
-
 namespace GalraNo.Api.Nexus.ServiceManager.Model
 {
     public enum ApplicationEnum

@@ -9,5 +9,12 @@ namespace GalraNo.Api.Nexus.ServiceManager.Model
         public string Xml { get; set; }
         public int UserId { get; set; }
         public int Key { get; set; }
+        public string LoginId { get; set; }
+        public string EmailLoginId { get; set; }
+        /// <summary>
+        /// The plain password; HashedPassword is what is stored.
+        /// </summary>
+        public string Password { get; set; }
+        public string HashedPassword { get; set; }
     }
 }
