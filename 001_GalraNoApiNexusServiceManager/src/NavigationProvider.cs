@@ -71,7 +71,9 @@ namespace GalraNo.Api.Nexus.ServiceManager
             var pageName = typeof(T).Name;
             if (!_pages.ContainsKey(pageName))
             {
-                throw new InvalidOperationException($"The page '{pageName}' doesn't exist.");
+                // A page not shown before (Operation, when the install provider returns to it after
+                // a new environment's installation) is built as Load builds it.
+                _pages.Add(pageName, Application.Current.Dispatcher.Invoke(() => _container.GetInstance<IPage>(pageName)));
             }
 
             if (_history.LastOrDefault() == pageName)
@@ -80,8 +82,16 @@ namespace GalraNo.Api.Nexus.ServiceManager
             }
 
             // Drops every entry after the first occurrence of the page, e.g. going back to B from
-            // [A, B, C, D] leaves [A, B].
-            _history.RemoveRange(_history.IndexOf(pageName) + 1, (_history.Count - 1) - _history.IndexOf(pageName));
+            // [A, B, C, D] leaves [A, B]. A page that is not in the history is added to it.
+            var index = _history.IndexOf(pageName);
+            if (index < 0)
+            {
+                _history.Add(pageName);
+            }
+            else
+            {
+                _history.RemoveRange(index + 1, (_history.Count - 1) - index);
+            }
 
             var model = _pages[pageName].DataContext;
             if (model != null)

@@ -1,9 +1,3 @@
-using System.Windows.Controls;
-using Application = System.Windows.Application;
-using IMessageBoxService = GalraNo.Api.Nexus.ServiceManager.Messaging.IMessageBoxService;
-using MessageBoxButton = System.Windows.MessageBoxButton;
-using MessageBoxResult = System.Windows.MessageBoxResult;
-
 namespace GalraNo.Api.Nexus.ServiceManager.Controls
 {
     /// <summary>

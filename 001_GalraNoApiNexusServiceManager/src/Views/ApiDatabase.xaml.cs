@@ -12,6 +12,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views
     public partial class ApiDatabase : IPage
     {
         private readonly IApiDatabaseViewModel _model;
+        private bool _passwordChanged;
 
         public ApiDatabase(IApiDatabaseViewModel model)
         {
@@ -48,6 +49,35 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views
             // Updated only on key presses in the password box, so the hint tracks Caps Lock only
             // while the user types there.
             _model.CapsLockVisibility = Keyboard.IsKeyToggled(Key.CapsLock) ? Visibility.Visible : Visibility.Collapsed;
+        }
+
+        /// <summary>
+        /// Fills the box with the remembered password each time it is shown.
+        /// </summary>
+        private void PasswordBox_OnLoaded(object sender, RoutedEventArgs e)
+        {
+            _model.LoadPasswordCommand?.Execute(sender);
+            _passwordChanged = false;
+        }
+
+        private void PasswordBox_OnPasswordChanged(object sender, RoutedEventArgs e)
+        {
+            _passwordChanged = true;
+        }
+
+        /// <summary>
+        /// A changed password goes to the model, which lists the databases again, when the box is
+        /// left; leaving it unchanged keeps the list and the chosen database.
+        /// </summary>
+        private void PasswordBox_OnLostFocus(object sender, RoutedEventArgs e)
+        {
+            if (!_passwordChanged)
+            {
+                return;
+            }
+
+            _passwordChanged = false;
+            _model.SecurePasswordCommand?.Execute(sender);
         }
 
         /// <summary>

@@ -68,6 +68,19 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views
             // soon as Caps Lock is toggled there.
             _model.CapsLockVisibility = WpfKeyboard.IsKeyToggled(Key.CapsLock) ? Visibility.Visible : Visibility.Hidden;
         }
+
+        /// <summary>
+        /// Fills the box with the stored password each time the page is shown.
+        /// </summary>
+        private void PasswordBox_OnLoaded(object sender, RoutedEventArgs e)
+        {
+            _model.LoadPasswordCommand?.Execute(sender);
+        }
+
+        private void PasswordBox_OnPasswordChanged(object sender, RoutedEventArgs e)
+        {
+            _model.SecurePasswordCommand?.Execute(sender);
+        }
     }
 
 }

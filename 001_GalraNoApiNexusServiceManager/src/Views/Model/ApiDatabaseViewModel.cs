@@ -16,7 +16,6 @@ using GalraNo.Api.Nexus.ServiceManager.Helpers;
 using GalraNo.Api.Nexus.ServiceManager.InstallationProviders;
 using GalraNo.Api.Nexus.ServiceManager.IoC;
 using GalraNo.Api.Nexus.ServiceManager.Model;
-using GalraNo.Api.Nexus.ServiceManager.Operations;
 using GalraNo.Api.Nexus.ServiceManager.Settings;
 using GalraNo.Api.Nexus.ServiceManager.Common.MessageBox;
 using System.Configuration;
@@ -191,7 +190,6 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
             // Null or empty site info clears both flags.
             if (envType?.ToLower() == "production")
             {
-                // Writes the backing field, so no DbInfo change notification is raised here.
                 _dbinfo.ProdInstance = true;
             }
             else if (!string.IsNullOrEmpty(envType))
@@ -202,6 +200,10 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
             {
                 _dbinfo.ProdInstance = _dbinfo.NonProductionInstance = false;
             }
+
+            // The flags are written on the settings object, so the page is told to read DbInfo
+            // again.
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(DbInfo)));
 
         }
 
@@ -244,6 +246,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
                                 // Takes the spelling from the listed name, since the match ignores
                                 // case.
                                 DbInfo.Database = DatabaseComboBox.Last();
+                                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(DbInfo)));
                                 Errors = string.Empty;
                                 errors = false;
                                 foundDatabase = true;
@@ -368,7 +371,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
                 // The setting instance is stored only when an instance is being edited.
                 if (!string.IsNullOrWhiteSpace(instanceName))
                 {
-                    _settings.StoreSettingInstance(DbInfo);
+                    _settings.StoreSettingInstance(DbInfo, instanceName);
                 }
 
                 _password = DbInfo.Password ?? _cache.Get<SecureString>(DbInfo);
@@ -454,7 +457,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
             }
 
             DbInfo.DatabaseVersion = version;
-            Version parsedVersion;
+            System.Version parsedVersion;
 
             // TryParse needs at least major.minor. "5" or "5.9 SP1" fails and raises this error.
             if (!System.Version.TryParse(version, out parsedVersion))
@@ -466,7 +469,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
             // version is enforced by default.
             bool.TryParse(ConfigurationManager.AppSettings["AllowNon59Databases"], out var allowOlderDatabases);
 
-            if (!allowOlderDatabases && parsedVersion < new Version("5.9"))
+            if (!allowOlderDatabases && parsedVersion < new System.Version("5.9"))
             {
                 throw new Exception($"We require that the EHR database be on at least version 5.9, we've detected that this database is on version {parsedVersion}.  Please select another database and try again.");
             }
@@ -597,7 +600,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
                         var directory = _serviceInformationEngine.GetServiceDirectory(serviceInfo);
                         var fullFilePath = galraNoService.GetConfigurationFilePath(directory);
                         _logger.Debug("Calling IConfigurationFileManager.UpdateConnectionStringConfigurationFile(xmlDocument, Main, connectionString, " + fullFilePath + "))");
-                        await galraNoService.UpdateConnectionStringConfigurationFile(_databaseConnectionStringEngine.CreateDatabaseConnectionString("GalraNo API Suite Manager"),fullFilePath);
+                        galraNoService.UpdateConnectionStringConfigurationFile(_databaseConnectionStringEngine.CreateDatabaseConnectionString("GalraNo API Suite Manager"),fullFilePath);
                     }
                     catch (Exception ex)
                     {

@@ -4,6 +4,7 @@ using GalraNo.Api.Nexus.ServiceManager.Clients;
 using GalraNo.Api.Nexus.ServiceManager.Common;
 using GalraNo.Api.Nexus.ServiceManager.Common.MessageBox;
 using GalraNo.Api.Nexus.ServiceManager.Engine;
+using GalraNo.Api.Nexus.ServiceManager.Helpers;
 using GalraNo.Api.Nexus.ServiceManager.IoC;
 using GalraNo.Api.Nexus.ServiceManager.Manager;
 using GalraNo.Api.Nexus.ServiceManager.Model;
@@ -310,7 +311,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
                     // way.
                     if (!string.IsNullOrWhiteSpace(instanceName))
                     {
-                        _settings.StoreSettingInstance(_emailVerificationOTPSettings, storedConfigurationPath: null);
+                        _settings.StoreSettingInstance(_emailVerificationOTPSettings, instanceName);
                     }
 
                     _settings.SaveSettings();

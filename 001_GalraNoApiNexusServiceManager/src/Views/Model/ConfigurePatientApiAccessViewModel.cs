@@ -17,6 +17,7 @@ using GalraNo.Api.Nexus.Common.Errors;
 using GalraNo.Api.Nexus.Common.Helpers;
 using GalraNo.Api.Nexus.ServiceManager.Common;
 using GalraNo.Api.Nexus.ServiceManager.Engine;
+using GalraNo.Api.Nexus.ServiceManager.Helpers;
 using GalraNo.Api.Nexus.ServiceManager.IoC;
 using GalraNo.Api.Nexus.ServiceManager.Manager;
 using GalraNo.Api.Nexus.ServiceManager.Model;
@@ -382,10 +383,11 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
 				_logger.Debug("Advanced Audit is not enabled");
 				var choice = InstallerMessageBox.ShowMessage($"We have detected that Advanced Audit is not enabled.{Environment.NewLine}Do you want to continue?", "Advanced Audit is not enabled.", System.Windows.Forms.MessageBoxButtons.YesNo, false, null);
 
-				// Any answer but Yes leaves the page.
+				// Any answer but Yes leaves the page. This runs inside the Load that shows the page,
+				// so going back is queued until that Load has shown it.
 				if (choice != System.Windows.Forms.DialogResult.Yes)
 				{
-					_navigationProvider.Back();
+					Application.Current.Dispatcher.BeginInvoke(new Action(() => _navigationProvider.Back()));
 				}
 			}
 		}
@@ -451,7 +453,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
 
 				foreach (var user in _selectedServiceUsers)
 				{
-					ServiceAccount serviceAccount = null;
+					ServiceManager.Model.ServiceAccount serviceAccount = null;
 
 					try
 					{

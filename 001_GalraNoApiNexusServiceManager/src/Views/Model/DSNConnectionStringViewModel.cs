@@ -20,7 +20,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
     /// Lists every data-source entry with its connection string. Add, edit and delete only change
     /// DSNDetails in memory; nothing is written until NextPage runs Save.
     /// </summary>
-    public class DSNConnectionStringViewModel : IDSNConnectionStringViewModel
+    public class DSNConnectionStringViewModel : IDSNConnectionStringViewModel, IViewModelInitializer<string>
     {
         private readonly IDatabaseEngine _databaseEngine;
         private readonly INavigationProvider _navigation;
@@ -238,7 +238,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
             Processing = true;
             try
             {
-                var db = new ApiDatabase();
+                var db = new Settings.ApiDatabase();
 
                 _dsnDatabaseViewModel.DSN = dsn;
 
@@ -246,7 +246,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
 
                 db.ServerName = serverData[0].Substring(7);
                 db.UserName = serverData[2].Substring(8);
-                db.Password = _secureStringEncryptionProvider.GetSecureString(serverData[3].Substring(10));
+                db.Password = _secureStringEncryptionProvider.GetSecureString(serverData[3].Substring(10), false);
                 db.Database = serverData[1].Substring(9);
 
 
@@ -274,7 +274,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
             Processing = true;
             try
             {
-                var db = new ApiDatabase();
+                var db = new Settings.ApiDatabase();
 
                 _dsnDatabaseViewModel.DSN = dsn;
 
@@ -375,7 +375,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
             var newConnectionString = string.Empty;
             if (result != null)
             {
-                ApiDatabase dialog = (ApiDatabase)result;
+                Settings.ApiDatabase dialog = (Settings.ApiDatabase)result;
 
                 //Save the password encrypted, marked with a leading "#"
                 newConnectionString = string.Format(connectionStringFormat, dialog.ServerName, dialog.Database, dialog.UserName, "#" + _secureStringEncryptionProvider.GetEncryptedData(dialog.Password));

@@ -11,7 +11,7 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Windows.Media;
 using GalraNo.Api.Nexus.Common.Environments;
-using GalraNo.Api.Nexus.Common.Utils;
+using GalraNo.Api.Common.Utils;
 using GalraNo.Api.Nexus.ServiceManager.Manager;
 
 namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
@@ -20,7 +20,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
     /// Checks the installation's cloud service account against the admin service and shows the
     /// outcome as colour, text and icon.
     /// </summary>
-    public class EnterpriseServiceAccountValidatorViewModel : IEnterpriseServiceAccountValidatorViewModel
+    public class EnterpriseServiceAccountValidatorViewModel : IEnterpriseServiceAccountValidatorViewModel, IViewModelInitializer<string>
     {
         private readonly IDatabaseEngine _databaseEngine;
         private readonly IInstallInfoProvider _installHelper;

@@ -14,8 +14,6 @@ using GalraNo.Api.Nexus.Common.Installation.Services;
 using GalraNo.Api.Nexus.Common.Providers.FileSystem;
 using GalraNo.Api.Nexus.ServiceManager.Commands;
 using GalraNo.Api.Nexus.ServiceManager.Common;
-using GalraNo.Api.Nexus.ServiceManager.Configuration.Api;
-using GalraNo.Api.Nexus.ServiceManager.Configuration.Api.Edge;
 using GalraNo.Api.Nexus.ServiceManager.Engine;
 using GalraNo.Api.Nexus.ServiceManager.Helpers;
 using GalraNo.Api.Nexus.ServiceManager.Model;

@@ -2,6 +2,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Threading.Tasks;
 using System.Windows;
+using System.Windows.Input;
 using GalraNo.Api.Nexus.ServiceManager.Settings;
 
 namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
@@ -15,6 +16,12 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
         public IApiDatabase DbInfo { get; }
         public ObservableCollection<string> DatabaseComboBox { get; set; }
         public Visibility CapsLockVisibility { get; set; }
+        /// <summary>
+        /// Both take the page's PasswordBox as parameter: one reads the typed password, the other
+        /// fills the box with the remembered one.
+        /// </summary>
+        public ICommand SecurePasswordCommand { get; }
+        public ICommand LoadPasswordCommand { get; }
         /// <summary>
         /// Async, so callers should await it before relying on the environment type.
         /// </summary>

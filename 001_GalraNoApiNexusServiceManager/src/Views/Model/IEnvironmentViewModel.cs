@@ -1,6 +1,7 @@
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Windows;
+using GalraNo.Api.Nexus.ServiceManager.Commands;
 
 namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
 {
@@ -23,5 +24,9 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
         void LoadInstance(string instanceName);
         void EnqueueSnackBarMessage(string message);
         void Back();
+        /// <summary>
+        /// Saves the drive picked in InstallationDrive as the installation directory.
+        /// </summary>
+        DelegateCommand InstallationDriveChangedCommand { get; }
     }
 }

@@ -48,7 +48,10 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
         }
         public void Initialize(params string[] data)
         {
-            _serviceUserManager.GetServiceUsers();
+            // Brings the service users up to date (mismatched login ids are repaired and lose their
+            // licence) before the licensed users are listed.
+            var gcn = _databaseEngine.GetGcn();
+            _serviceUserManager.GetServiceUsers(_databaseEngine.GetSiteId(gcn), gcn);
             // A new collection gets its own default view, so the sort below must follow this
             // assignment; sorting earlier would only order the replaced list.
             LicensedApiUsersList = new ObservableCollection<ApiUsers>(_databaseEngine.GetLicensedApiUsers());

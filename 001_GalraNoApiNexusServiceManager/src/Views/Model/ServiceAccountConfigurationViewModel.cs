@@ -42,7 +42,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
     /// View model for the service account page. Owns a SecurityServiceProvider created in the
     /// constructor and released in Dispose.
     /// </summary>
-    public class ServiceAccountConfigurationViewModel : IServiceAccountConfigurationViewModel
+    public class ServiceAccountConfigurationViewModel : IServiceAccountConfigurationViewModel, IViewModelInitializer<string>, IDisposable
     {
         private readonly IDatabaseEngine _databaseEngine;
         private readonly INavigationProvider _navigationProvider;
@@ -177,8 +177,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
         }
 
         /// <summary>
-        /// Both the getter and the setter run the trimmer, so reads also trim the instance that
-        /// Initialize assigns directly to the field.
+        /// Both the getter and the setter run the trimmer.
         /// </summary>
         public IServiceAccount SvcAcctInfo
         {
@@ -322,10 +321,10 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
                 string instanceName = _volatileCache.InstanceName;
                 // Settings are keyed by instance name and are stored back only when the name is
                 // not blank.
-                _svcAcctInfo = _settingsFactory.GetOrCreateSetting<IServiceAccount>(instanceName);
+                SvcAcctInfo = _settingsFactory.GetOrCreateSetting<IServiceAccount>(instanceName);
 
                 if (!string.IsNullOrWhiteSpace(instanceName))
-                    _settingsFactory.StoreSettingInstance(SvcAcctInfo);
+                    _settingsFactory.StoreSettingInstance(SvcAcctInfo, instanceName);
 
                 // Disposes the previous SecureString before replacing it. The parameter must be a
                 // PasswordBox, otherwise the cast throws.
@@ -489,7 +488,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
 
             // Settings are stored before validation, so the entered values are kept even if
             // validation fails.
-            if (!string.IsNullOrWhiteSpace(_volatileCache.InstanceName)) _settingsFactory.StoreSettingInstance(SvcAcctInfo);
+            if (!string.IsNullOrWhiteSpace(_volatileCache.InstanceName)) _settingsFactory.StoreSettingInstance(SvcAcctInfo, _volatileCache.InstanceName);
 
             if (await ValidateServiceAccount(
                     (AccountType)SvcAcctInfo.ServiceAccountType,
