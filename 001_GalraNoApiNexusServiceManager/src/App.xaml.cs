@@ -8,7 +8,6 @@ using System.Threading;
 using System.Windows;
 using WindowsShortcutFactory;
 using GalraNo.Api.Nexus.ServiceManager.Common;
-using GalraNo.Api.Nexus.ServiceManager.Common.Extensions;
 using GalraNo.Api.Nexus.ServiceManager.Common.MessageBox;
 using GalraNo.Api.Nexus.ServiceManager.Helpers;
 using GalraNo.Api.Nexus.ServiceManager.IoC;
@@ -176,7 +175,7 @@ public partial class App
             var startInfo = new ProcessStartInfo
             {
                 Arguments = $"\"{currentDirectory.FullName}\"",
-                FileName = $"\"{Path.Combine(installHelper.FullApplicationPath(), AppDomain.CurrentDomain.FriendlyName)}\"",
+                FileName = $"\"{Path.Combine(installHelper.FullApplicationPath(), Path.GetFileName(Environment.ProcessPath))}\"",
                 WorkingDirectory = installHelper.FullApplicationPath()
             };
 
@@ -281,7 +280,7 @@ public partial class App
         var shortcutLocation = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonDesktopDirectory), "API Suite Service Manager.lnk");
         using (WindowsShortcut shortcut = new()
         {
-            Path = Path.Combine(installHelper.FullApplicationPath(), AppDomain.CurrentDomain?.FriendlyName),
+            Path = Path.Combine(installHelper.FullApplicationPath(), Path.GetFileName(Environment.ProcessPath)),
             Description = "API Suite Service Manager"
         })
         {

@@ -1,10 +1,7 @@
-using GalraNo.Api.Nexus.ApiGateway.Models;
 using GalraNo.Api.Nexus.Common.Enums;
 using GalraNo.Api.Nexus.Common.Environments;
 using GalraNo.Api.Nexus.Common.Errors;
 using GalraNo.Api.Nexus.Common.Exceptions;
-using GalraNo.Api.Nexus.Common.Factory;
-using GalraNo.Api.Nexus.Common.Helpers;
 using GalraNo.Api.Nexus.Common.Installation;
 using GalraNo.Api.Nexus.Common.Installation.InstallSteps;
 using GalraNo.Api.Nexus.Common.Installation.Providers;
@@ -14,10 +11,7 @@ using GalraNo.Api.Nexus.Common.Models;
 using GalraNo.Api.Nexus.ServiceManager.Clients;
 using GalraNo.Api.Nexus.ServiceManager.Common;
 using GalraNo.Api.Nexus.ServiceManager.Engine;
-using GalraNo.Api.Nexus.ServiceManager.FileMonitoring;
-using GalraNo.Api.Nexus.ServiceManager.FileMonitoring.EventHandler;
 using GalraNo.Api.Nexus.ServiceManager.Helpers;
-using GalraNo.Api.Nexus.ServiceManager.InstallSteps;
 using GalraNo.Api.Nexus.ServiceManager.IoC;
 using GalraNo.Api.Nexus.ServiceManager.Manager;
 using GalraNo.Api.Nexus.ServiceManager.Model;
@@ -27,10 +21,8 @@ using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Linq;
-using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
-using System.Windows;
 using SiteModel = GalraNo.Api.Nexus.ApiGateway.Models.SiteModel;
 
 namespace GalraNo.Api.Nexus.ServiceManager.InstallationProviders

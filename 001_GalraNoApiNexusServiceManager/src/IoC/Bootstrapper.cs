@@ -7,13 +7,11 @@ using GalraNo.Api.Nexus.Common.Environments;
 using GalraNo.Api.Nexus.Common.Installation.Services;
 using GalraNo.Api.Nexus.Common.Models;
 using GalraNo.Api.Nexus.Common.ServiceChecks.Infrastructure;
-using GalraNo.Api.Nexus.ServiceManager.Common;
 using GalraNo.Api.Nexus.ServiceManager.Common.Providers;
 using GalraNo.Api.Nexus.ServiceManager.Model;
 using GalraNo.Api.Nexus.ServiceManager.Views;
 using GalraNo.Api.Nexus.ServiceManager.Views.Model;
 using StructureMap;
-using StructureMap.Graph;
 using System.Data.Common;
 
 namespace GalraNo.Api.Nexus.ServiceManager.IoC
@@ -58,7 +56,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.IoC
                 compositionRoot.For<IEnvironment>().Use<Staging2>().Singleton().Named("staging2");
                 compositionRoot.For<IEnvironment>().Use<LocalEnvironment>().Singleton().Named("localenvironment");
                 compositionRoot.For<ICurrentEnvironment>().Use<CurrentEnvironment>().Singleton();
-                compositionRoot.For<IHashProvider>().Singleton().Use<DefaultHashProvider>();
+                compositionRoot.For<IHashProvider>().Singleton().Use<GalraNo.Api.Common.Encryption.DefaultHashProvider>();
                 compositionRoot.For<IKeyGenerator>().Singleton().Use<DefaultKeyGenerator>();
                 // The parameterless constructor attaches no handler. Progress<T> captures the
                 // SynchronizationContext that is current when the singleton is first resolved, and
@@ -69,7 +67,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.IoC
                 compositionRoot.For<IYamlProvider>().Singleton().Use<YamlProvider>();
                 compositionRoot.For<IFileSystemProvider>().Singleton().Use<FileSystemProvider>();
                 compositionRoot.For<GalraNo.Api.Common.Logger.ILogger>().Use<Common.Logger>();
-                compositionRoot.For<IDateTimeSource>().Use<GalraNo.Api.Common.DateTimes.ManagementApiCalibratedDateTimeSource>();
+                compositionRoot.For<IDateTimeSource>().Singleton().Use<GalraNo.Api.Common.DateTimes.ManagementApiCalibratedDateTimeSource>();
                 compositionRoot.For<IServiceCheckManager>().Singleton().Use<StubServiceCheckManager>();
                 compositionRoot.For<IProgress<ProgressReporting>>().Use<Progress<ProgressReporting>>()
                     .SelectConstructor(() => new Progress<ProgressReporting>()).Singleton();
