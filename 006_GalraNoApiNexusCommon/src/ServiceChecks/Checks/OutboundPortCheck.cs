@@ -25,7 +25,7 @@ namespace GalraNo.Api.Nexus.Common.ServiceChecks.Checks
 
         public override IReadOnlyCollection<ServiceCheckDependency> Dependencies => new[]
         {
-            new ServiceCheckDependency(typeof(InternetCheck)) // There is no point checking anything if the internet is down
+            new ServiceCheckDependency(typeof(InternetCheck), null) // There is no point checking anything if the internet is down
         };
         public override bool IsConfigurationValid => true;
         public override int ErrorInterval => 30;

@@ -1,0 +1,7 @@
+namespace GalraNo.Api.Nexus.Common.Providers
+{
+    public interface INetworkListManagerProvider
+    {
+        bool IsConnectedToInternet { get; }
+    }
+}
