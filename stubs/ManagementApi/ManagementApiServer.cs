@@ -2,12 +2,9 @@
 // setting), used for local runs and tests only. It listens on loopback, keeps its state in memory
 // and serves only the routes the code calls. It is not the real service.
 //
-// Every route answers both under the base path (default /mgmt, so http://localhost:81/mgmt/...)
-// and at the root, because 006's SiteActivationEngine builds its URLs with a leading slash that
-// drops the base path. Repeated slashes are collapsed (ManagementApiAccessCheck appends
-// "/datetime/utcnow" to a URL that may end in a slash), and a path glued to the base path without
-// a slash ("/mgmtpatient-access/validate", from ServiceUserManager with LocalEnvironment's URL)
-// is read as "/patient-access/validate".
+// Every route answers under the base path (default /mgmt, so http://localhost:81/mgmt/...).
+// Repeated slashes are collapsed (ManagementApiAccessCheck appends "/datetime/utcnow" to a URL
+// that may end in a slash).
 //
 // "signed" = refused with 401 unless the request carries the Authorization and X-NG-Date headers
 // (presence only; the signature is not checked). Error bodies are
@@ -158,8 +155,13 @@ namespace GalraNo.Api.Nexus.Stubs.ManagementApi
             app.Use((context, next) =>
             {
                 var path = Regex.Replace(context.Request.Path.Value ?? "/", "/{2,}", "/");
-                if (basePath.Length > 0 && path.StartsWith(basePath, StringComparison.OrdinalIgnoreCase))
+                if (basePath.Length > 0)
                 {
+                    if (!(path + "/").StartsWith(basePath + "/", StringComparison.OrdinalIgnoreCase))
+                    {
+                        context.Response.StatusCode = 404;
+                        return Task.CompletedTask;
+                    }
                     path = "/" + path.Substring(basePath.Length).TrimStart('/');
                     context.Request.PathBase = context.Request.PathBase.Add(basePath);
                 }
