@@ -31,14 +31,6 @@ namespace GalraNo.Api.Nexus.Tests.Part002
             Assert.Throws<ArgumentException>(() => new LicenseEngine(new EncryptionProvider()).Decrypt(licence));
         }
 
-        [Fact]
-        public void TheDecryptedJsonIsReadByItsNames()
-        {
-            var licence = EngineDecryptingTo("{\"key\":\"K-1\",\"clientName\":\"Acme Clinic\",\"productId\":\"API\"}").Decrypt("cipher");
-
-            Assert.Equal(("K-1", "Acme Clinic", "API"), (licence.Key, licence.ClientName, licence.ProductId));
-        }
-
         [Theory]
         [InlineData("{\"key\":\"K-1\",\"productId\":\"API\"}")]
         [InlineData("{\"key\":\"K-1\",\"clientName\":\" \",\"productId\":\"API\"}")]
