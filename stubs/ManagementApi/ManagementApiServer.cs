@@ -309,7 +309,7 @@ namespace GalraNo.Api.Nexus.Stubs.ManagementApi
                 if (!site.Enabled)
                     return Error(403, $"Site {siteId} is deactivated.");
 
-                var version = state.GetPoolVersion(productName, siteId, fallbackToGlobal);
+                var version = state.GetPoolVersion(productName, fallbackToGlobal);
                 if (version == null)
                     return Error(404, $"No release pool holds '{productName}' for site {siteId}" +
                                       (fallbackToGlobal ? "." : " (fallbackToGlobal is off)."));
@@ -470,7 +470,6 @@ namespace GalraNo.Api.Nexus.Stubs.ManagementApi
         private readonly object _lock = new();
         private readonly Dictionary<Guid, SiteRecord> _sites = new();
         private readonly Dictionary<string, string> _globalPool = new(StringComparer.OrdinalIgnoreCase);
-        private readonly Dictionary<string, string> _sitePools = new(StringComparer.OrdinalIgnoreCase);
         private readonly Dictionary<string, string> _pendingOtps = new(StringComparer.OrdinalIgnoreCase);
         private readonly Dictionary<string, string> _lastOtps = new(StringComparer.OrdinalIgnoreCase);
 
@@ -488,25 +487,12 @@ namespace GalraNo.Api.Nexus.Stubs.ManagementApi
             get { lock (_lock) { return _globalPool.Count > 0; } }
         }
 
-        /// <summary>Sets the version a pool offers: the site's own pool, or the global pool when siteId is null.</summary>
-        public void SetPoolVersion(string productName, string version, Guid? siteId = null)
+        /// <summary>The global pool's version of the product; sites have no pool of their own here.</summary>
+        public string GetPoolVersion(string productName, bool fallbackToGlobal)
         {
             lock (_lock)
             {
-                if (siteId.HasValue)
-                    _sitePools[SitePoolKey(siteId.Value, productName)] = version;
-                else
-                    _globalPool[productName] = version;
-            }
-        }
-
-        public string GetPoolVersion(string productName, Guid siteId, bool fallbackToGlobal)
-        {
-            lock (_lock)
-            {
-                if (_sitePools.TryGetValue(SitePoolKey(siteId, productName), out var version))
-                    return version;
-                return fallbackToGlobal && _globalPool.TryGetValue(productName, out version) ? version : null;
+                return fallbackToGlobal && _globalPool.TryGetValue(productName, out var version) ? version : null;
             }
         }
 
@@ -516,14 +502,6 @@ namespace GalraNo.Api.Nexus.Stubs.ManagementApi
             lock (_lock)
             {
                 return _sites.TryGetValue(siteId, out var site) ? site.Copy() : null;
-            }
-        }
-
-        public IReadOnlyList<SiteRecord> GetSites()
-        {
-            lock (_lock)
-            {
-                return _sites.Values.Select(s => s.Copy()).ToList();
             }
         }
 
@@ -615,7 +593,6 @@ namespace GalraNo.Api.Nexus.Stubs.ManagementApi
             }
         }
 
-        private static string SitePoolKey(Guid siteId, string productName) => siteId.ToString("N") + "|" + productName;
     }
 
     /// <summary>A stored site; serialized in the SiteModel shape (005) plus the extra fields.</summary>

@@ -70,7 +70,6 @@ namespace GalraNo.Api.Nexus.Tests.Part006
         {
             await Activate();
             var key = _manager.GetAuthorizationKey();
-            _api.State.GetSite(SiteId).DatabaseName = "Old";
 
             Assert.True((await Activate()).IsSuccessful);
 
