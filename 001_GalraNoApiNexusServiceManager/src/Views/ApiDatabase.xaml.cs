@@ -86,6 +86,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views
         /// </summary>
         private async void Database_OnSelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
+            _model.SelectedItemChangedCommand?.Execute(sender);
             await _model.DisplayEnvironmentType();
         }
     }

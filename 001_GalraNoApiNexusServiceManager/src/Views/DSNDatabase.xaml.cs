@@ -1,4 +1,5 @@
 using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Input;
 using GalraNo.Api.Nexus.ServiceManager.Views.Model;
 
@@ -55,6 +56,8 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views
             _passwordChanged = false;
             _model.SecurePasswordCommand?.Execute(sender);
         }
+
+        private void Database_OnSelectionChanged(object sender, SelectionChangedEventArgs e) => _model.SelectedItemChangedCommand?.Execute(sender);
 
         private void SaveButton_Click(object sender, RoutedEventArgs e) => _model.SaveButton_Click();
     }

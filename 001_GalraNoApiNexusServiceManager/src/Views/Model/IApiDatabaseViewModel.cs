@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
+using GalraNo.Api.Nexus.ServiceManager.Commands;
 using GalraNo.Api.Nexus.ServiceManager.Settings;
 
 namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
@@ -22,6 +23,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
         /// </summary>
         public ICommand SecurePasswordCommand { get; }
         public ICommand LoadPasswordCommand { get; }
+        public DelegateCommand SelectedItemChangedCommand { get; }
         /// <summary>
         /// Async, so callers should await it before relying on the environment type.
         /// </summary>

@@ -2,6 +2,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Input;
+using GalraNo.Api.Nexus.ServiceManager.Commands;
 using GalraNo.Api.Nexus.ServiceManager.Settings;
 
 namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
@@ -22,6 +23,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
         /// </summary>
         public ICommand SecurePasswordCommand { get; }
         public ICommand LoadPasswordCommand { get; }
+        public DelegateCommand SelectedItemChangedCommand { get; }
         /// <summary>
         /// Call before showing the dialog so the database list is filled.
         /// </summary>
