@@ -34,9 +34,9 @@
 //        -> EnterpriseApiServiceAccountResult { HttpStatusCode, ErrorMessage, IsValid }
 //   GET  _test/otp?emailAddress=                                    -> { emailAddress, otp }
 //
-// Routes chosen here for the site-activation members that 001 calls on ISiteActivationManager
-// and 006 does not implement yet (006 should call exactly these; all signed, all answer 404 for
-// an unknown site and return the site in the SiteModel shape on success):
+// Routes for the site-activation members that 001 calls on ISiteActivationManager and 006's
+// SiteActivationEngine calls here (all signed, all answer 404 for an unknown site and return
+// the site in the SiteModel shape on success):
 //   GET  api/sites/{siteId}                                        GetSiteById -> SiteModel
 //   PUT  api/sites/{siteId}/clientemail?email={email, empty clears} SetClientEmail
 //   PUT  api/sites/{siteId}/environmenttype?environmentType={type} UpdateEnvironmentType
@@ -128,12 +128,6 @@ namespace GalraNo.Api.Nexus.Stubs.ManagementApi
         public static string GetLastOtp(string emailAddress, int port = DefaultPort)
         {
             return Running.TryGetValue(port, out var api) ? api.State.GetLastOtp(emailAddress) : null;
-        }
-
-        /// <summary>The server started in this process on that port, or null.</summary>
-        public static RunningManagementApi Find(int port = DefaultPort)
-        {
-            return Running.TryGetValue(port, out var api) ? api : null;
         }
 
         internal static void Forget(RunningManagementApi api)
@@ -433,8 +427,6 @@ namespace GalraNo.Api.Nexus.Stubs.ManagementApi
         public string BaseUrl => $"http://localhost:{Port}{BasePath}";
 
         public ManagementApiState State { get; }
-
-        public string GetLastOtp(string emailAddress) => State.GetLastOtp(emailAddress);
 
         public Task WaitForShutdownAsync() => _app.WaitForShutdownAsync();
 

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Security;
-using GalraNo.Api.Nexus.Installer.SecurityHelper.Core.Security;
 
 namespace GalraNo.Api.Nexus.ServiceManager.Common
 {
@@ -29,13 +28,25 @@ namespace GalraNo.Api.Nexus.ServiceManager.Common
         }
 
         /// <summary>
-        /// Checks the credentials with a service logon through the security helper.
+        /// Checks the credentials with a service logon (logon type 5, default provider).
         /// </summary>
         public bool ValidateUserCredentials(string username, SecureString password, string domainName)
         {
-            using (var service = new SecurityService())
+            var passwordPointer = Marshal.SecureStringToGlobalAllocUnicode(password);
+            try
             {
-                return service.ValidateUserCredentialsSecurely(username, password, domainName).GetAwaiter().GetResult();
+                if (!LogonUser(username, domainName, passwordPointer, 5, 0, out var userToken))
+                {
+                    _logger.Error($"The logon of '{domainName}\\{username}' failed with Win32 error {Marshal.GetLastWin32Error()}.");
+                    return false;
+                }
+
+                CloseHandle(userToken);
+                return true;
+            }
+            finally
+            {
+                Marshal.ZeroFreeGlobalAllocUnicode(passwordPointer);
             }
         }
     }

@@ -1,3 +1,7 @@
+using System.Windows.Controls;
+using Application = System.Windows.Application;
+using MessageBoxButton = System.Windows.MessageBoxButton;
+using MessageBoxResult = System.Windows.MessageBoxResult;
 namespace GalraNo.Api.Nexus.ServiceManager.Controls
 {
     /// <summary>

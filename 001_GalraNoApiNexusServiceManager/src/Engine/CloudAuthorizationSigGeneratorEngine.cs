@@ -2,6 +2,7 @@ using GalraNo.Api.Nexus.ServiceManager.Common;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using GalraNo.Api.Nexus.ServiceManager.Data.Model;
 using GalraNo.Api.Nexus.ServiceManager.Engine.Extensions;
 using GalraNo.Api.Nexus.ServiceManager.Repository;
 using StructureMap;

@@ -1,8 +1,10 @@
 using Microsoft.Data.SqlClient;
 using GalraNo.Api.Nexus.Common.Cryptography;
+using GalraNo.Api.Nexus.Common.Helpers;
 using GalraNo.Api.Nexus.ServiceManager.Helpers;
 using GalraNo.Api.Nexus.ServiceManager.IoC;
 using GalraNo.Api.Nexus.ServiceManager.Settings;
+using System;
 using System.Configuration;
 
 namespace GalraNo.Api.Nexus.ServiceManager.Engine;

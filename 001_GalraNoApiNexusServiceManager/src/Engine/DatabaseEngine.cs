@@ -1,6 +1,8 @@
 using Microsoft.Data.SqlClient;
 using GalraNo.Api.Common.Encryption;
+using GalraNo.Api.Nexus.Common;
 using GalraNo.Api.Nexus.Common.DataAccess;
+using GalraNo.Api.Nexus.Common.Helpers;
 using GalraNo.Api.Nexus.Common.Enums;
 using GalraNo.Api.Nexus.ServiceManager.Common;
 using GalraNo.Api.Nexus.ServiceManager.Common.Enums;
@@ -18,6 +20,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Security;
+using System.Text;
 using System.Transactions;
 
 namespace GalraNo.Api.Nexus.ServiceManager.Engine

@@ -1,3 +1,4 @@
+using GalraNo.Api.Nexus.ServiceManager.Settings;
 
 namespace GalraNo.Api.Nexus.ServiceManager.Engine
 {

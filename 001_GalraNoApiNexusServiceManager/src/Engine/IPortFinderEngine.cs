@@ -1,3 +1,4 @@
+using System.Net.NetworkInformation;
 using GalraNo.Api.Nexus.ServiceManager.Helpers;
 
 namespace GalraNo.Api.Nexus.ServiceManager.Engine

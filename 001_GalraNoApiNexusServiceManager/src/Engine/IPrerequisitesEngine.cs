@@ -1,6 +1,7 @@
 using System.Threading.Tasks;
 using System.Collections.Generic;
 using GalraNo.Api.Nexus.ServiceManager.Model;
+using System.Security.AccessControl;
 
 
 

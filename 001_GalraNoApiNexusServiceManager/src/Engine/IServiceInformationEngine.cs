@@ -1,3 +1,4 @@
+using GalraNo.Api.Nexus.Common.Helpers;
 using GalraNo.Api.Nexus.Common.Installation.Services;
 using GalraNo.Api.Nexus.Common.Models;
 using System.Collections.Generic;

@@ -4,6 +4,7 @@ using System.IO;
 using System.ServiceProcess;
 using System.Threading;
 using System.Threading.Tasks;
+using GalraNo.Api.Nexus.Common.Enums;
 using GalraNo.Api.Nexus.Common.Installation;
 using GalraNo.Api.Nexus.Common.Models;
 using GalraNo.Api.Nexus.Common.Validation;

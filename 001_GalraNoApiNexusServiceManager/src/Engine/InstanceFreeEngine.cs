@@ -1,4 +1,5 @@
 using System;
+using GalraNo.Api.Nexus.Common;
 using GalraNo.Api.Nexus.Common.Utils;
 using GalraNo.Api.Nexus.Common.Validation;
 using GalraNo.Api.Nexus.ServiceManager.Common;

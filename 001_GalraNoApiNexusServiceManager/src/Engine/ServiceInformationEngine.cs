@@ -6,6 +6,7 @@ using System.ServiceProcess;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Microsoft.Win32;
+using GalraNo.Api.Nexus.Common.Helpers;
 using GalraNo.Api.Nexus.Common.Installation.Services;
 using GalraNo.Api.Nexus.Common.Models;
 using GalraNo.Api.Nexus.Common.Providers;

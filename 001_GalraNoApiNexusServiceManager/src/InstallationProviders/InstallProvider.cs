@@ -1,7 +1,9 @@
+using GalraNo.Api.Nexus.ApiGateway.Models;
 using GalraNo.Api.Nexus.Common.Enums;
 using GalraNo.Api.Nexus.Common.Environments;
 using GalraNo.Api.Nexus.Common.Errors;
 using GalraNo.Api.Nexus.Common.Exceptions;
+using GalraNo.Api.Nexus.Common.Helpers;
 using GalraNo.Api.Nexus.Common.Installation;
 using GalraNo.Api.Nexus.Common.Installation.InstallSteps;
 using GalraNo.Api.Nexus.Common.Installation.Providers;
@@ -21,8 +23,10 @@ using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Linq;
+using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Windows;
 using SiteModel = GalraNo.Api.Nexus.ApiGateway.Models.SiteModel;
 
 namespace GalraNo.Api.Nexus.ServiceManager.InstallationProviders

@@ -1,8 +1,31 @@
+using GalraNo.Api.Common.Logger;
 using GalraNo.Api.Nexus.ApiGateway.Models;
+using GalraNo.Api.Nexus.Common.Environments;
+using GalraNo.Api.Nexus.Common.Extensions;
+using GalraNo.Api.Nexus.Common.Helpers;
 using GalraNo.Api.Nexus.Common.Installation.Providers;
+using GalraNo.Api.Nexus.ServiceManager.Common;
+using GalraNo.Api.Nexus.ServiceManager.Common.MessageBox;
+using GalraNo.Api.Nexus.ServiceManager.Common.Providers;
+using GalraNo.Api.Nexus.ServiceManager.Engine;
+using GalraNo.Api.Nexus.ServiceManager.Factories.ConnectionFactories;
+using GalraNo.Api.Nexus.ServiceManager.Helpers;
+using GalraNo.Api.Nexus.ServiceManager.Manager;
+using GalraNo.Api.Nexus.ServiceManager.Model;
+using GalraNo.Api.Nexus.ServiceManager.Properties;
+using Newtonsoft.Json;
 using System;
+using System.Data.Common;
+using System.Windows.Forms;
+using System.Security;
+using System.ServiceProcess;
 using System.Threading.Tasks;
+using GalraNo.Api.Nexus.Common.Authorization;
+using GalraNo.Api.Nexus.Common.Installation.Services;
 using GalraNo.Api.Nexus.Common.Models;
+using GalraNo.Api.Nexus.ServiceManager.Data.Dto;
+using GalraNo.Api.Nexus.ServiceManager.IoC;
+using GalraNo.Api.Nexus.ServiceManager.Settings;
 
 namespace GalraNo.Api.Nexus.ServiceManager.InstallationProviders
 {

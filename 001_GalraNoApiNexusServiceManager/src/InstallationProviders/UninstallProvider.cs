@@ -1,3 +1,4 @@
+using GalraNo.Api.Common.Logger;
 using GalraNo.Api.Nexus.Common.Enums;
 using GalraNo.Api.Nexus.Common.Errors;
 using GalraNo.Api.Nexus.Common.Exceptions;
@@ -8,14 +9,18 @@ using GalraNo.Api.Nexus.Common.Installation.Services;
 using GalraNo.Api.Nexus.Common.Manager;
 using GalraNo.Api.Nexus.Common.Models;
 using GalraNo.Api.Nexus.ServiceManager.Clients;
+using GalraNo.Api.Nexus.ServiceManager.Common;
 using GalraNo.Api.Nexus.ServiceManager.Engine;
+using GalraNo.Api.Nexus.ServiceManager.Helpers;
 using GalraNo.Api.Nexus.ServiceManager.IoC;
 using GalraNo.Api.Nexus.ServiceManager.Manager;
+using GalraNo.Api.Nexus.ServiceManager.Views;
 using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Linq;
 using System.Threading.Tasks;
+using System.Windows;
 using ILogger = GalraNo.Api.Common.Logger.ILogger;
 
 namespace GalraNo.Api.Nexus.ServiceManager.InstallationProviders

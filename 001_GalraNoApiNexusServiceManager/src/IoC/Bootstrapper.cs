@@ -7,11 +7,13 @@ using GalraNo.Api.Nexus.Common.Environments;
 using GalraNo.Api.Nexus.Common.Installation.Services;
 using GalraNo.Api.Nexus.Common.Models;
 using GalraNo.Api.Nexus.Common.ServiceChecks.Infrastructure;
+using GalraNo.Api.Nexus.ServiceManager.Common;
 using GalraNo.Api.Nexus.ServiceManager.Common.Providers;
 using GalraNo.Api.Nexus.ServiceManager.Model;
 using GalraNo.Api.Nexus.ServiceManager.Views;
 using GalraNo.Api.Nexus.ServiceManager.Views.Model;
 using StructureMap;
+using StructureMap.Graph;
 using System.Data.Common;
 
 namespace GalraNo.Api.Nexus.ServiceManager.IoC

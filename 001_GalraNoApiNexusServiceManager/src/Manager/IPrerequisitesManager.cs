@@ -1,3 +1,4 @@
+using GalraNo.Api.Nexus.ServiceManager.Model;
 
 namespace GalraNo.Api.Nexus.ServiceManager.Manager
 {

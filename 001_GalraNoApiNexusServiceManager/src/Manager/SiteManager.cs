@@ -1,12 +1,17 @@
+using Newtonsoft.Json;
 using GalraNo.Api.Nexus.ApiGateway.Models;
 using GalraNo.Api.Nexus.Common.Enums;
+using GalraNo.Api.Nexus.Common.Helpers;
 using GalraNo.Api.Nexus.Common.Manager;
 using GalraNo.Api.Nexus.Common.Models;
 using GalraNo.Api.Nexus.Engines.Contracts;
 using GalraNo.Api.Nexus.ServiceManager.Engine;
 using GalraNo.Api.Nexus.ServiceManager.Helpers;
+using GalraNo.Api.Nexus.ServiceManager.Model;
 using System;
+using System.Net.Http;
 using System.Threading.Tasks;
+using GalraNo.Api.Nexus.ServiceManager.Common;
 
 namespace GalraNo.Api.Nexus.ServiceManager.Manager
 {

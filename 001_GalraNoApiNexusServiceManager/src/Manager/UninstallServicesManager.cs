@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using GalraNo.Api.Nexus.Common.Helpers;
 using GalraNo.Api.Nexus.ServiceManager.Helpers;
 using GalraNo.Api.Nexus.Common.Installation.Services;
 using GalraNo.Api.Nexus.ServiceManager.Common;

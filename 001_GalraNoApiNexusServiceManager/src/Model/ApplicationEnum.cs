@@ -1,3 +1,4 @@
+using GalraNo.Api.Nexus.ServiceManager.Views.Model;
 namespace GalraNo.Api.Nexus.ServiceManager.Model
 {
     public enum ApplicationEnum

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Security;
+using GalraNo.Api.Nexus.Common.Errors;
 
 #nullable enable
 

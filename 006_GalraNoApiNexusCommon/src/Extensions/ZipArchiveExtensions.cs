@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using GalraNo.Api.Nexus.Common.Enums;
+using GalraNo.Api.Nexus.Common.Helpers;
 using GalraNo.Api.Nexus.Common.Models;
 using GalraNo.Api.Nexus.Common.Providers.FileSystem;
 

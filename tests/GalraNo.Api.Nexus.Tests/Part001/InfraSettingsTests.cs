@@ -1,4 +1,3 @@
-using System.Reflection;
 using System.Security;
 using Microsoft.Data.SqlClient;
 using GalraNo.Api.Nexus.ServiceManager.Common;
@@ -9,20 +8,6 @@ using Xunit;
 
 namespace GalraNo.Api.Nexus.Tests.Part001
 {
-    /// <summary>An interface whose members answer through a function (null by default).</summary>
-    public class InfraFake : DispatchProxy
-    {
-        private Func<MethodInfo, object> _answer = _ => null;
-        protected override object Invoke(MethodInfo targetMethod, object[] args) => _answer(targetMethod);
-
-        public static T Of<T>(Func<MethodInfo, object> answer = null)
-        {
-            var fake = Create<T, InfraFake>();
-            if (answer != null) ((InfraFake)(object)fake)._answer = answer;
-            return fake;
-        }
-    }
-
     public class InfraSettingsTests : IDisposable
     {
         private readonly string _folder = Directory.CreateTempSubdirectory("h5-settings").FullName;
@@ -124,9 +109,9 @@ namespace GalraNo.Api.Nexus.Tests.Part001
             (database.ServerName, database.Database, database.UserName) = ("SQL01", "EHR", "sa");
             var password = new SecureString();
             password.AppendChar('x');
-            var cache = InfraFake.Of<IVolatileCache>(m => m.Name == "get_InstanceName" ? "sql01.ehr" : m.Name == "Get" ? password : null);
+            var cache = EngineFake<IVolatileCache>.Of(("InstanceName", _ => "sql01.ehr"), ("Get", _ => password));
 
-            using var connection = (SqlConnection)new ConfigManager().CreateConnection<IApiDatabase>(InfraFake.Of<ILogger>(), factory, cache);
+            using var connection = (SqlConnection)new ConfigManager().CreateConnection<IApiDatabase>(EngineFake<ILogger>.Of(), factory, cache);
 
             Assert.Equal(("SQL01", "EHR", "sa", 1), (connection.DataSource, connection.Database, connection.Credential.UserId, connection.Credential.Password.Length));
         }

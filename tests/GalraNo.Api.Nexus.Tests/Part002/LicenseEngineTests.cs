@@ -1,25 +1,14 @@
-using System.Reflection;
 using GalraNo.Api.Common.Encryption;
 using GalraNo.Api.Nexus.Engines.Contracts;
+using GalraNo.Api.Nexus.Tests.Part001;
 using Xunit;
 
 namespace GalraNo.Api.Nexus.Tests.Part002
 {
     public class LicenseEngineTests
     {
-        /// <summary>An encryption provider whose licence decryption gives a fixed text.</summary>
-        public class Decrypted : DispatchProxy
-        {
-            public string Text;
-            protected override object Invoke(MethodInfo targetMethod, object[] args) => Text;
-        }
-
-        private static LicenseEngine EngineDecryptingTo(string text)
-        {
-            var provider = DispatchProxy.Create<IEncryptionProvider, Decrypted>();
-            ((Decrypted)(object)provider).Text = text;
-            return new LicenseEngine(provider);
-        }
+        private static LicenseEngine EngineDecryptingTo(string text) =>
+            new LicenseEngine(EngineFake<IEncryptionProvider>.Of(("DecryptLicenseKey", _ => text)));
 
         [Theory]
         [InlineData("not-a-licence")]

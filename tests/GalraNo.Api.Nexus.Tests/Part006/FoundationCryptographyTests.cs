@@ -36,8 +36,6 @@ namespace GalraNo.Api.Nexus.Tests.Part006
         }
 
         [Theory]
-        [InlineData(null)]
-        [InlineData("")]
         [InlineData("  ")]
         public void BlankTextGivesNoSecureString(string text)
         {

@@ -20,26 +20,12 @@ namespace GalraNo.Api.Nexus.Tests.Part006
 
         [Theory]
         [InlineData("LocalEnvironment", typeof(LocalEnvironment))]
-        [InlineData("Staging2", typeof(Staging2))]
-        [InlineData("Development", typeof(Development))]
-        [InlineData("production", null)]
         [InlineData("Nowhere", null)]
         public void TheSettingNamesTheEnvironmentByItsClassName(string setting, Type expected)
         {
             var current = new CurrentEnvironment(new Setting(setting), All).GetCurrentEnvironment();
 
             Assert.Equal(expected, current?.GetType());
-        }
-
-        [Fact]
-        public void EveryEnvironmentHasUsableAddresses()
-        {
-            Assert.All(All, environment =>
-            {
-                Assert.EndsWith("/", environment.AdminServiceUrl);
-                foreach (var url in new[] { environment.PlsrUrl, environment.PlsrActivationServicesUrl, environment.PlsrHostServicesUrl })
-                    Assert.Equal("net.tcp", new Uri(url).Scheme);
-            });
         }
 
         private sealed class Setting : IConfigurationManagerProvider

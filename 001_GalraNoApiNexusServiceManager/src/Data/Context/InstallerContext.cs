@@ -1,6 +1,7 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Diagnostics;
 using Microsoft.Extensions.Logging;
+using GalraNo.Api.Nexus.Common.Helpers;
 using GalraNo.Api.Nexus.ServiceManager.Helpers;
 using ILogger = GalraNo.Api.Nexus.ServiceManager.Common.ILogger;
 using GalraNo.Api.Nexus.ServiceManager.Data.Model;

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using GalraNo.Api.Nexus.ServiceManager.Data.Dto;
+using GalraNo.Api.Nexus.ServiceManager.Data.Model;
 
 namespace GalraNo.Api.Nexus.ServiceManager.Engine.Extensions
 {

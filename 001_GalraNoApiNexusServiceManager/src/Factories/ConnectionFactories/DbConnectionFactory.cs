@@ -1,3 +1,4 @@
+using System;
 using System.Data.Common;
 using GalraNo.Api.Nexus.Common.Cryptography;
 using GalraNo.Api.Nexus.Common.DataAccess;

@@ -11,6 +11,7 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Windows.Media;
 using GalraNo.Api.Nexus.Common.Environments;
+using GalraNo.Api.Nexus.Common.Utils;
 using GalraNo.Api.Common.Utils;
 using GalraNo.Api.Nexus.ServiceManager.Manager;
 

@@ -1,5 +1,6 @@
 using System.Data.Common;
 using System.Data.Odbc;
+using System.Security;
 using GalraNo.Api.Nexus.Common.Cryptography;
 using GalraNo.Api.Nexus.ServiceManager.Common;
 using GalraNo.Api.Common.Configuration;
