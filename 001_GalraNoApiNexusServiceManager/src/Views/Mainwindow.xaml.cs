@@ -65,14 +65,14 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views
             {
                 _logger?.Info("Uninstalling security helper service");
                 // ContinueWith runs Close whether removal succeeded or faulted, so the window
-                // always closes; the continuation task does not rethrow the removal's exception.
-                await SecurityServiceProvider.RemoveService().ContinueWith(task => Dispatcher.Invoke(Close));
+                // always closes; the continuation then rethrows the removal's exception.
+                await SecurityServiceProvider.RemoveService().ContinueWith(task => { Dispatcher.Invoke(Close); task.GetAwaiter().GetResult(); });
                 _logger?.Info("Successfully uninstalled security helper service");
             }
             catch (Exception e1)
             {
-                // The window stays hidden and cancelled only if an exception escapes before the
-                // continuation runs.
+                // A failed removal is logged here after Close; the window stays hidden and
+                // cancelled only if an exception escapes before the continuation runs.
                 _logger?.Error("Unable to remove security helper service", e1);
             }
 

@@ -34,8 +34,8 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views
                 }
             });
 
-            // Processing overrides both buttons, so whichever event fires last wins: when
-            // Processing ends, Next re-enables even if Enabled is still false.
+            // Processing overrides both buttons; when Processing ends, Next re-enables only if
+            // Enabled is true.
             prerequisitesViewModel.PropertyChanged += new PropertyChangedEventHandler(delegate (Object vm, PropertyChangedEventArgs e)
             {
                 if (e.PropertyName == nameof(PrerequisitesViewModel.Processing))
@@ -43,7 +43,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views
                     // Casts to the interface, while the Enabled handler casts to the concrete
                     // class and would throw for any other implementation.
                     var viewModel = (IPrerequisitesViewModel)vm;
-                    nextButton.Enabled = !viewModel.Processing;
+                    nextButton.Enabled = !viewModel.Processing && viewModel.Enabled;
                     runCheckButton.Enabled = !viewModel.Processing;
                 }
             });

@@ -340,8 +340,10 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
                 SecurePasswordCommand = new DelegateCommand(async parameter =>
                 {
                     // PasswordBox.SecurePassword returns a new copy each time, so the previous one
-                    // is disposed before it is replaced.
-                    _password?.Dispose();
+                    // is disposed before it is replaced, unless a running listing or check uses it
+                    // or the settings or the cache still hold it.
+                    if (!Processing && _password != DbInfo.Password && _password != _cache.Get<SecureString>(DbInfo))
+                        _password?.Dispose();
                     _password = ((PasswordBox) parameter).SecurePassword;
                     await DisplayDatabases();
                 });

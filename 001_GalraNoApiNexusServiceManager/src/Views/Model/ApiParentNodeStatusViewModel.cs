@@ -430,7 +430,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
                     // The contact e-mail is sent only after an installation this call started has
                     // finished. When nothing was missing, it is never sent from here.
                     await installationTask;
-                    SetClientEmail(settings);
+                    await SetClientEmail(settings);
                 }
                  
             }
@@ -506,7 +506,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
         /// Needs a non-null auth key and a site id that parses as a Guid. A null auth key skips the
         /// call without logging.
         /// </summary>
-        private async void SetClientEmail(IApiDatabase database)
+        private async System.Threading.Tasks.Task SetClientEmail(IApiDatabase database)
         {
             var emailSettings = _settingsFactory.GetOrCreateSetting<IEmailVerification>(_cache.InstanceName);
             var siteId = _databaseEngine.GetSiteId();

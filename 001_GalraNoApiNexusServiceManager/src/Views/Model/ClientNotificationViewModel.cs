@@ -121,6 +121,8 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
                 ValidateAndSaveVisibility = Visibility.Hidden;
 
                 string email = await GetClientEmail().ConfigureAwait(false);
+                // A site record that could not be read is reported through Errors, which stays.
+                errors = !string.IsNullOrEmpty(Errors);
 
                 Email = email;
                 // This is the baseline Save and the check mark compare against. It is the address

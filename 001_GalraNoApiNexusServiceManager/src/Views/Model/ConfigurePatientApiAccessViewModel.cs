@@ -363,11 +363,11 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
 
 				var settings = _settings.GetOrCreateSetting<IFhirEnvironment>(_volatileCache.InstanceName);
 
-				// True when no environment is stored or when the stored name is a substring of no
-				// listed Value. The first listed environment is then used, which needs at least
+				// True when no environment is stored or when the stored name equals no listed
+				// Value. The first listed environment is then used, which needs at least
 				// one section in the group.
 				var hasSelectedFhirEnvironment = string.IsNullOrWhiteSpace(settings.SelectedFhirEnvironment) ||
-				                                 !PatientPortalEnvironments.Any(x => x.Value.Contains(settings.SelectedFhirEnvironment));
+				                                 !PatientPortalEnvironments.Any(x => x.Value == settings.SelectedFhirEnvironment);
 
 				// Otherwise a new instance is built from the stored name rather than taken from
 				// PatientPortalEnvironments.

@@ -176,6 +176,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
             {
                 Errors = e.Message;
                 _logger.Error(e);
+                Processing = false;
             }
         }
 

@@ -258,7 +258,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
 
             try
             {
-                hasSucceeded = await Next().ConfigureAwait(false);
+                hasSucceeded = await Next();
             }
             catch (Exception ex)
             {
@@ -515,13 +515,13 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
                     // The password exists as a plain string from here on, because
                     // EditServiceConfig takes a string.
                     password = _encryptionProvider.ConvertToUnsecureString(SvcAcctInfo.ServiceAccountPassword);
-                    domain = (SvcAcctInfo.ServiceAccountDomain == "localhost")
+                    domain = "localhost".Equals(SvcAcctInfo.ServiceAccountDomain, StringComparison.OrdinalIgnoreCase)
                         ? "."
                         : SvcAcctInfo.ServiceAccountDomain;
                     username = SvcAcctInfo.ServiceAccountName;
                 }
 
-                var service = new ServiceController(serviceName);
+                using var service = new ServiceController(serviceName);
                 // Each wait below may take up to five minutes. A timeout throws, which lands in
                 // the catch block.
                 var timeout = TimeSpan.FromMinutes(5);
