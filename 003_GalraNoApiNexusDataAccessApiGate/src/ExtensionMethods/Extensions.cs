@@ -18,14 +18,14 @@ public static class Extensions
             try
             {
                 // Convert.ChangeType lets a column of another numeric type be read as T, e.g. a
-                // long 5 read as int 5.
-                return (T)Convert.ChangeType(value, typeof(T));
+                // long 5 read as int 5, or as int? 5 through the nullable's underlying type.
+                return (T)Convert.ChangeType(value, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T));
             }
             catch (InvalidCastException)
             {
-                // Only InvalidCastException is swallowed; format or overflow errors from
-                // ChangeType still propagate.
-                return default;
+                // A value ChangeType cannot convert is cast as it is, so a value that is not a T
+                // throws instead of reading as default.
+                return (T)value;
             }
         }
         else
@@ -35,7 +35,7 @@ public static class Extensions
     }
     
     /// <summary>
-    /// Async counterpart that works on any DbDataReader, with the same null and cast fallbacks.
+    /// Async counterpart that works on any DbDataReader, with the same null and cast handling.
     /// </summary>
     public static async Task<T> SafeGetValueAsync<T>(this DbDataReader reader,
         int colIndex)
@@ -47,11 +47,11 @@ public static class Extensions
 
             try
             {
-                return (T)Convert.ChangeType(value, typeof(T));
+                return (T)Convert.ChangeType(value, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T));
             }
             catch (InvalidCastException)
             {
-                return default;
+                return (T)value;
             }
         }
 

@@ -1,4 +1,5 @@
 using System.Configuration;
+using System.Reflection;
 using System.Text;
 using GalraNo.Api.Common;
 using GalraNo.Api.Common.Configuration;
@@ -56,6 +57,37 @@ namespace GalraNo.Api.Nexus.Tests.Part004
                 Assert.IsType<ConfigurationErrorsException>(error);
             else
                 Assert.Null(error);
+        }
+
+        [Fact]
+        public void FindsATypeInAnAssemblyItLoadsFirst()
+        {
+            Assert.Equal("System.Formats.Tar.TarFile", ReflectionUtils.GetTypeFromName("System.Formats.Tar.TarFile", "System.Formats.Tar")?.FullName);
+        }
+    }
+
+    // The entry assembly is process-wide, so this runs alone.
+    [CollectionDefinition("entry assembly", DisableParallelization = true)]
+    public class EntryAssemblyCollection { }
+
+    [Collection("entry assembly")]
+    public class ConnectionWithoutEntryAssemblyTests
+    {
+        [Fact]
+        public void AHostWithoutAnEntryAssemblyBuildsTheGivenConnectionString()
+        {
+            var entry = Assembly.GetEntryAssembly();
+            Assembly.SetEntryAssembly(null);
+            try
+            {
+                using var connection = ContextHelper.CreateConnection(new SqlConnectionStringBuilder("Data Source=gateway-db;Initial Catalog=ApiGateway;Integrated Security=true"));
+                Assert.Equal("gateway-db", ((SqlConnection)connection).DataSource);
+                Assert.Empty(ContextHelper.CreateConnection(null).ConnectionString);
+            }
+            finally
+            {
+                Assembly.SetEntryAssembly(entry);
+            }
         }
     }
 }

@@ -59,6 +59,20 @@ namespace GalraNo.Api.Nexus.Tests.Part004
             Assert.False(signer.IsValidSignature(request, signature));
         }
 
+        [Fact]
+        public void ARequestWithAUserNameButNoEmailIsSignedForTheUserName()
+        {
+            var signer = new SignatureProvider();
+            var request = Request();
+            request.RequestDate = "2024-01-02T03:04:05Z";
+            request.Email = request.UserName;
+            var signature = signer.GenerateSignature(request);
+
+            request.Email = null;
+            Assert.True(signer.IsValidSignature(request, signature));
+            Assert.Equal("GALRANO-CLD-API-V2 Credential=Installer, Signature=" + signature, new AuthorizationProvider(signer).GenerateAuthHeaders(request)["Authorization"]);
+        }
+
         [Theory]
         [InlineData("UserName")]
         [InlineData("ProductId")]

@@ -19,7 +19,7 @@ namespace GalraNo.Api.Common
         /// <returns></returns>
         public static DbConnection CreateConnection(DbConnectionStringBuilder dbConnectionStringBuilder)
         {
-            if (Assembly.GetEntryAssembly() == null) // ASP.NET context doesn't have entry assembly
+            if (dbConnectionStringBuilder == null && Assembly.GetEntryAssembly() == null) // ASP.NET context doesn't have entry assembly
             {
                 return new SqlConnection();
             }
@@ -163,11 +163,12 @@ namespace GalraNo.Api.Common
             if (string.IsNullOrEmpty (assemblyName) )
                 return null;
 
-            if (LoadAssembly(assemblyName) == null) 
+            var loadedAssembly = LoadAssembly(assemblyName);
+            if (loadedAssembly == null) 
                 return null;
 
             // retry once we've force loaded assemblies
-           type = Type.GetType(typeName, false);
+           type = loadedAssembly.GetType(typeName, false);
             
             return type;
         }

@@ -12,6 +12,7 @@ namespace GalraNo.Core.Logging
         Info = 5,
         Trace = 6,
         Protocol = 7,
-        SQL = 8
+        SQL = 8,
+        Raw = 9
     }
 }

@@ -32,7 +32,7 @@ namespace GalraNo.Core.Logging
                 _queue.Enqueue(msg);
 
                 //Only log the original message, if event firer asked for it and it is different than msg 
-                if (logOriginal && !originalQMsg.Equals(msg) && !originalQMsg.LogTarget.Equals(msg.LogTarget))
+                if (logOriginal && !originalQMsg.Equals(msg) && !Equals(originalQMsg.LogTarget, msg.LogTarget))
                 {
                     _queue.Enqueue(originalQMsg);
                 }

@@ -32,7 +32,7 @@ namespace GalraNo.Api.Common.Authentication
             var signature = _signatureProvider.GenerateSignature(request);
             return new Dictionary<string, string>
                 {
-                    {schema.AuthHeaderKey, string.Format(schema.Schema,request.Email, signature)},
+                    {schema.AuthHeaderKey, string.Format(schema.Schema,request.Email ?? request.UserName, signature)},
                     {schema.RequestDateHeaderKey,request.RequestDate },
                     {schema.ProductHeaderKey,request.ProductId }
                 };

@@ -72,7 +72,7 @@ namespace GalraNo.Api.Common.Authentication
 
             var bodyMd5 = _cryptoProvider.Md5(Encoding.GetBytes(authRequest.Body ?? string.Empty));
             _logger.Debug("GetSignatureWithInternals: bodyMd5 = " + bodyMd5);
-            var stringToSign = GetSigningString(authRequest.Email.ToLower(), authRequest.RequestDate, authRequest.ProductId, 
+            var stringToSign = GetSigningString((authRequest.Email ?? authRequest.UserName).ToLower(), authRequest.RequestDate, authRequest.ProductId, 
                 authRequest.Method, canonicalUri, canonicalQuery, bodyMd5);
 
             _logger.Debug("GetSignatureWithInternals: stringToSign = " + stringToSign);
@@ -103,7 +103,7 @@ namespace GalraNo.Api.Common.Authentication
             try
             {
                 var schema = AuthorizationSchema.Create(authRequest.Schema);
-                var authHeaderValue = string.Format(schema.Schema,authRequest.Email, signature);
+                var authHeaderValue = string.Format(schema.Schema,authRequest.Email ?? authRequest.UserName, signature);
                 if (string.IsNullOrWhiteSpace(authHeaderValue))
                     return null;
                 return new StringBuilder()
@@ -192,7 +192,7 @@ namespace GalraNo.Api.Common.Authentication
         {
             if (string.IsNullOrWhiteSpace(uri) || !Uri.IsWellFormedUriString(uri, UriKind.RelativeOrAbsolute))
                 return "/";
-            var url = new Uri(uri);
+            var url = new Uri(new Uri("http://localhost/"), uri);
             var cUri = url.AbsolutePath;
             return (cUri.StartsWith("/")) ? cUri : "/" + cUri;
         }
@@ -204,7 +204,7 @@ namespace GalraNo.Api.Common.Authentication
             if (!Uri.IsWellFormedUriString(url, UriKind.RelativeOrAbsolute))
                 throw new FormatException("URL is not properly formatted");
 
-            var query = new Uri(url).Query;
+            var query = new Uri(new Uri("http://localhost/"), url).Query;
 
             if (string.IsNullOrWhiteSpace(query))
                 query = string.Empty;

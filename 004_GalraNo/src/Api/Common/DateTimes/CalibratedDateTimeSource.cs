@@ -23,6 +23,11 @@ namespace GalraNo.Api.Common.DateTimes
         /// </summary>
         private Timer _timer;
 
+        /// <summary>
+        /// Set by Dispose, so a calibration still running then starts no new timer.
+        /// </summary>
+        private bool _disposed;
+
         private Random _random = new Random();
 
         /// <summary>
@@ -86,15 +91,20 @@ namespace GalraNo.Api.Common.DateTimes
         /// </summary>
         private void StartCalibrationTimer(double interval)
         {
-            if (_timer == null)
+            lock (_lock)
             {
-                // The timer fires only once, and each Calibrate call schedules the next run, so
-                // runs never overlap.
-                _timer = new Timer { AutoReset = false };
-                _timer.Elapsed += (sender, args) => { Calibrate(); };
+                if (_disposed)
+                    return;
+                if (_timer == null)
+                {
+                    // The timer fires only once, and each Calibrate call schedules the next run, so
+                    // runs never overlap.
+                    _timer = new Timer { AutoReset = false };
+                    _timer.Elapsed += (sender, args) => { Calibrate(); };
+                }
+                _timer.Interval = interval;
+                _timer.Start();
             }
-            _timer.Interval = interval;
-            _timer.Start();
         }
 
         /// <summary>
@@ -143,11 +153,15 @@ namespace GalraNo.Api.Common.DateTimes
         /// </summary>
         public void Dispose()
         {
-            if (_timer != null)
+            lock (_lock)
             {
-                _timer.Stop();
-                _timer.Dispose();
-                _timer = null;
+                _disposed = true;
+                if (_timer != null)
+                {
+                    _timer.Stop();
+                    _timer.Dispose();
+                    _timer = null;
+                }
             }
             GC.SuppressFinalize(this);
         }
