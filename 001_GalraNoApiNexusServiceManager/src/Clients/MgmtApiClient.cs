@@ -257,7 +257,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Clients
         {
             var apiUrl = _currentEnvironment.GetCurrentEnvironment().AdminServiceUrl;
             var mgmtApiUrl = UrlUtility.Combine(apiUrl,
-                $"/api/MultiFactorAuthentication/send-otp-by-email?emailAddress={ emailAddress }");
+                $"/api/MultiFactorAuthentication/send-otp-by-email?emailAddress={ Uri.EscapeDataString(emailAddress) }");
 
             const string applicationId = "YOUR_APPLICATION_ID";
             const string productId = "YOUR_PRODUCT_ID";
@@ -307,7 +307,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Clients
         {
             var apiUrl = _currentEnvironment.GetCurrentEnvironment().AdminServiceUrl;
             var mgmtApiUrl = UrlUtility.Combine(apiUrl,
-                $"/api/MultiFactorAuthentication/verify-otp-by-email?emailAddress={ emailAddress }&otp={ otp }");
+                $"/api/MultiFactorAuthentication/verify-otp-by-email?emailAddress={ Uri.EscapeDataString(emailAddress) }&otp={ Uri.EscapeDataString(otp) }");
 
             const string applicationId = "YOUR_APPLICATION_ID";
             const string productId = "YOUR_PRODUCT_ID";

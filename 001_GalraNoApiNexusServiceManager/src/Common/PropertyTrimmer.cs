@@ -10,8 +10,8 @@ namespace GalraNo.Api.Nexus.ServiceManager.Common
             if (value != null)
             {
                 // GetType() reads the runtime type, so string properties declared on derived types
-                // are trimmed too.
-                var stringProperties = value.GetType().GetProperties().Where(p => p.PropertyType == typeof(string));
+                // are trimmed too; read-only ones are left as they are.
+                var stringProperties = value.GetType().GetProperties().Where(p => p.PropertyType == typeof(string) && p.CanWrite);
                 foreach (PropertyInfo stringProperty in stringProperties)
                 {
                     string trimmedString = (string?)stringProperty.GetValue(value, null);

@@ -347,10 +347,9 @@ namespace GalraNo.Api.Nexus.ServiceManager.Engine
                 {
                     _logger.Debug("Creating new security group for Enterprise: " + enterpriseId + " and Practice: " +
                                   practiceId);
-                    // The new group takes one below the lowest group id of any practice. This
-                    // keeps it negative and unused as long as the lowest id is already zero or
-                    // less.
-                    var minGroupId = triggerRepo.GetSecurityGroups().Min(sg => sg.group_id) - 1;
+                    // The new group takes one below the lowest group id of any practice, or -1
+                    // when every id is positive, so it is always negative and unused.
+                    var minGroupId = Math.Min(triggerRepo.GetSecurityGroups().Min(sg => sg.group_id), 0) - 1;
                     securityGroup = triggerRepo.CreateSecurityGroup(enterpriseId, practiceId, minGroupId);
                     // Permissions are keyed by the same id passed to CreateSecurityGroup, so both
                     // calls must use minGroupId.
@@ -926,10 +925,9 @@ namespace GalraNo.Api.Nexus.ServiceManager.Engine
                     {
                         while (rdr.Read())
                         {
-                            var location = rdr.GetString(0);
-                            // Blank folders are skipped. The blank fallback from preference 1802
-                            // can return an empty string, and a NULL location would make GetString
-                            // throw.
+                            var location = rdr.IsDBNull(0) ? null : rdr.GetString(0);
+                            // Blank and NULL folders are skipped. The blank fallback from
+                            // preference 1802 can return an empty string.
                             if (!string.IsNullOrWhiteSpace(location))
                             {
                                 locations.Add(location);
@@ -950,9 +948,9 @@ namespace GalraNo.Api.Nexus.ServiceManager.Engine
                 using (var cmd = new SqlCommand("SELECT gcn from sys_info", sqlConnection))
                 {
                     var gcn = cmd.ExecuteScalar();
-                    // A missing row makes ExecuteScalar return null, which is not DBNull, and the
-                    // cast then throws instead of giving the Int32.MinValue fallback.
-                    if (gcn != DBNull.Value)
+                    // A missing row makes ExecuteScalar return null and a NULL gcn gives DBNull;
+                    // both give the Int32.MinValue fallback.
+                    if (gcn != null && gcn != DBNull.Value)
                     {
                         return (Int32)gcn;
                     }
@@ -1003,7 +1001,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Engine
         public string GetSiteId()
         {
             // GetGcn returns Int32.MinValue on any failure, so the site id is then generated from
-            // that value instead of stopping with an error.
+            // that value instead of stopping with an error, and is not stored.
             var gcn = GetGcn();
             return GetSiteId(gcn);
         }
@@ -1011,7 +1009,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Engine
         /// <summary>
         /// Compares the id generated from the licensed server name, database and gcn with the
         /// stored "SiteId" option. It writes the option only when they differ, ignoring case, and
-        /// always returns the generated value.
+        /// the gcn was read (not Int32.MinValue), and always returns the generated value.
         /// </summary>
         public string GetSiteId(int gcn)
         {
@@ -1029,7 +1027,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Engine
                 _logger.Debug($"Using {apiDatabase.LicensedServerName}.{apiDatabase.Database}.{gcn} to generate siteId");
                 var siteId = _siteIdProvider.GenerateSiteId(apiDatabase.LicensedServerName, apiDatabase.Database, gcn).ToString();
 
-                if (!siteId.Equals(siteIdFromDb, StringComparison.OrdinalIgnoreCase))
+                if (gcn != Int32.MinValue && !siteId.Equals(siteIdFromDb, StringComparison.OrdinalIgnoreCase))
                 {
                     _logger.Debug($"Calling m_DatabaseEngine.AddOrUpdateDatabaseConfigurationOption({"API"}," +
                                 $"{"NexusPLSR"}, \"SiteId\", {siteId})");

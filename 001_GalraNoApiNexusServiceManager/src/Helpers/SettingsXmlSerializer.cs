@@ -69,9 +69,12 @@ public class SettingsXmlSerializer
 
                     try
                     {
-                        // Enums and other convertible value types go through Convert.ChangeType; a
-                        // value that fails to parse throws out of the method.
-                        if (propertyType.IsPrimitive || propertyType.IsValueType && convertibleType.IsAssignableFrom(propertyType))
+                        // Enums are parsed from their written name; other convertible value types go
+                        // through Convert.ChangeType. A value that fails to parse throws out of the
+                        // method.
+                        if (propertyType.IsEnum)
+                            value = Enum.Parse(propertyType, strValue);
+                        else if (propertyType.IsPrimitive || propertyType.IsValueType && convertibleType.IsAssignableFrom(propertyType))
                             value = Convert.ChangeType(strValue, propertyType);
                         else if (propertyType == typeof(string))
                             value = strValue;

@@ -279,7 +279,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.InstallationProviders
         /// <summary>
         /// Activates only users whose ActiveStatus is false, one task each. UpdateFhirUrl runs on
         /// the calling thread while those tasks are in flight, and an exception it throws escapes
-        /// before the tasks are awaited.
+        /// once the tasks are awaited.
         /// </summary>
         private async Task RegisterServiceAccounts(int gcn, string siteId, InstallationErrorResult installerErrors)
         {
@@ -321,9 +321,15 @@ namespace GalraNo.Api.Nexus.ServiceManager.InstallationProviders
                     _logger.Debug($@"Service account activation task #{index} complete.");
                 }));
             }
-            UpdateFhirUrl();
-            _logger.Debug($@"Waiting for {tasks.Count} service account activation tasks to complete...");
-            await Task.WhenAll(tasks).ConfigureAwait(false);
+            try
+            {
+                UpdateFhirUrl();
+            }
+            finally
+            {
+                _logger.Debug($@"Waiting for {tasks.Count} service account activation tasks to complete...");
+                await Task.WhenAll(tasks).ConfigureAwait(false);
+            }
             _logger.Debug($@"Service account activation tasks complete.");
         }
         /// <summary>

@@ -114,6 +114,22 @@ namespace GalraNo.Api.Nexus.Tests.Part001
             Assert.InRange(login.HashedPassword.Length, 20, 40);
         }
 
+        [Fact]
+        public void EachPracticeGetsOneNegativeServiceAccountsGroup()
+        {
+            var groups = new List<ServiceManager.Data.Model.SecurityGroup> { new() { enterprise_id = "00001", practice_id = "0001", group_id = 3, group_name = "Admins" } };
+            var engine = EngineEhr.Over(("GetSecurityGroups", _ => groups.AsQueryable()), ("CreateSecurityGroup", a =>
+            {
+                groups.Add(new() { enterprise_id = (string)a[0], practice_id = (string)a[1], group_id = (int)a[2], group_name = "Service Accounts" });
+                return groups.Last();
+            }));
+
+            engine.ActivateServiceUser(new UserDto { UserId = -2014 }, "00001", "0001", false);
+            engine.ActivateServiceUser(new UserDto { UserId = -2014 }, "00001", "0001", false);
+
+            Assert.Equal(new[] { 3, -1 }, groups.Select(g => g.group_id));
+        }
+
         [Theory]
         [InlineData(-2013, -5, 1)]
         [InlineData(-3000, -2014, -3000, 7)]

@@ -18,12 +18,13 @@ namespace GalraNo.Api.Nexus.Tests.Part001
                 EngineFake<ICurrentEnvironment>.Of(("GetCurrentEnvironment", _ => environment)));
         }
 
-        [Fact]
-        public async Task SendsAndVerifiesTheOneTimeCodeAndReadsTheUtcTime()
+        [Theory]
+        [InlineData("admin@clinic.example")]
+        [InlineData("first.last+api&team@clinic.example")]
+        public async Task SendsAndVerifiesTheOneTimeCodeAndReadsTheUtcTime(string email)
         {
             using var api = ManagementApiServer.Start(0);
             var client = ClientFor(api.BaseUrl);
-            const string email = "admin@clinic.example";
 
             Assert.True(await client.SendOTP(email));
             var otp = ManagementApiServer.GetLastOtp(email, api.Port);

@@ -1,4 +1,7 @@
 using System.Security;
+using System.Xml;
+using System.Xml.Schema;
+using System.Xml.Serialization;
 using Microsoft.Data.SqlClient;
 using GalraNo.Api.Nexus.ServiceManager.Common;
 using GalraNo.Api.Nexus.ServiceManager.Helpers;
@@ -114,6 +117,45 @@ namespace GalraNo.Api.Nexus.Tests.Part001
             using var connection = (SqlConnection)new ConfigManager().CreateConnection<IApiDatabase>(EngineFake<ILogger>.Of(), factory, cache);
 
             Assert.Equal(("SQL01", "EHR", "sa", 1), (connection.DataSource, connection.Database, connection.Credential.UserId, connection.Credential.Password.Length));
+        }
+
+        public class ScheduleSetting : IXmlSerializable
+        {
+            public DayOfWeek Day { get; set; }
+            public XmlSchema GetSchema() => null;
+            public void ReadXml(XmlReader reader) => SettingsXmlSerializer.DeserializeSettings(reader, this);
+            public void WriteXml(XmlWriter writer) => SettingsXmlSerializer.SerializeSettings(writer, this);
+        }
+
+        [Fact]
+        public void AnEnumSettingReadsBackByItsName()
+        {
+            var text = new StringWriter();
+            using (var writer = XmlWriter.Create(text))
+            {
+                writer.WriteStartElement(nameof(ScheduleSetting));
+                new ScheduleSetting { Day = DayOfWeek.Friday }.WriteXml(writer);
+                writer.WriteEndElement();
+            }
+            var read = new ScheduleSetting();
+
+            read.ReadXml(XmlReader.Create(new StringReader(text.ToString())));
+
+            Assert.Contains("<Day>Friday</Day>", text.ToString());
+            Assert.Equal(DayOfWeek.Friday, read.Day);
+        }
+
+        private class NamedDatabase : ApiDatabase
+        {
+            public string FullName => ServerName + "." + Database;
+        }
+
+        [Fact]
+        public void TrimmingAChosenDatabaseSkipsItsReadOnlyValues()
+        {
+            var database = new PropertyTrimmer().Trimmer(new NamedDatabase { ServerName = " SQL01 ", Database = "EHR " });
+
+            Assert.Equal(("SQL01", "EHR", "SQL01.EHR"), (database.ServerName, database.Database, database.FullName));
         }
 
         [Fact]

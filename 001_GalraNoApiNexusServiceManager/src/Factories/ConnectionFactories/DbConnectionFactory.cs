@@ -34,10 +34,19 @@ public class DbConnectionFactory : IDbConnectionFactory
         // case-sensitive substring matching.
         if (connectionString.Contains("UID") && connectionString.Contains("PWD") && connectionString.Contains("DSN"))
         {
-            // CreateConnection returns null when the encrypted password cannot be decrypted, and
-            // Open then throws a NullReferenceException.
-            DbConnection res = new OdbcConnectionBuilder(connectionString, _logger, _secureStringEncryptionProvider, _databaseConnectionConfigManager).CreateConnection();
-            res.Open();
+            // CreateConnection returns null when the encrypted password cannot be decrypted; a
+            // connection that fails to open is disposed.
+            DbConnection res = new OdbcConnectionBuilder(connectionString, _logger, _secureStringEncryptionProvider, _databaseConnectionConfigManager).CreateConnection()
+                ?? throw new InvalidOperationException("The encrypted password in the ODBC connection string could not be decrypted.");
+            try
+            {
+                res.Open();
+            }
+            catch
+            {
+                res.Dispose();
+                throw;
+            }
             return res;
         }
 
