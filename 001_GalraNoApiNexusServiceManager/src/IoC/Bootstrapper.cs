@@ -79,12 +79,14 @@ namespace GalraNo.Api.Nexus.ServiceManager.IoC
             SettingsTypeGenerator.GenerateSettingTypes();
 
             var ctx = container.GetInstance<IApiParentNodeStatusViewModel>();
-            // Both calls return the same singleton, so the handler is attached once. The cast
-            // below fails if IProgress is ever registered to another type.
+            // Both calls return the same singleton, so the handler is attached to it once. The
+            // casts below fail if IProgress is ever registered to another type.
             var logStatus = container.GetInstance<IProgress<ProgressReporting>>();
             var errorStatus = container.GetInstance<IProgress<ProgressReporting>>();
 
             ((Progress<ProgressReporting>)logStatus).ProgressChanged += ctx.OnProgressChanged;
+            if (!ReferenceEquals(errorStatus, logStatus))
+                ((Progress<ProgressReporting>)errorStatus).ProgressChanged += ctx.OnProgressChanged;
 
             // .NET has no configuration-file provider table, so this name is registered in code
             // for DbProviderFactories lookups and maps to the Microsoft.Data.SqlClient factory. An
