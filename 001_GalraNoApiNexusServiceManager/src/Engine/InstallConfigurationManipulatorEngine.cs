@@ -75,7 +75,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Engine
                 instanceName = $"{apiDatabaseSettings.LicensedServerNameEscaped}.{apiDatabaseSettings.Database}";
             }
 
-            if (productVersionResponse.ProductName == "Galrano.Rosetta")
+            if (productVersionResponse.ProductName == "GalraNo.Rosetta.Api")
             {
                 apiRosettaInstance = Environment.MachineName;
             }
@@ -189,6 +189,11 @@ namespace GalraNo.Api.Nexus.ServiceManager.Engine
                 jsonObject["InstallConfiguration"]["Nexus"]["PlsrUri"] = lbPlsrUri;
             }
 
+            if (productVersionResponse.ProductName == "GalraNo.Rosetta.Api")
+            {
+                rosettaMachineName = Environment.MachineName;
+            }
+
             // ConfiguredApps is optional. A missing key yields null, and the block is skipped.
             var configuredApps = jsonObject["InstallConfiguration"]["Nexus"]["ConfiguredApps"];
 
@@ -207,10 +212,10 @@ namespace GalraNo.Api.Nexus.ServiceManager.Engine
             }
 
             var edgeNodes = jsonObject["InstallConfiguration"]["Nexus"]["ApiInstances"][0]["InstalledNodes"];
-            var edgeNodesString = edgeNodes.ToString();
-            // As in the removal method, the name is searched for in the array's JSON text. A name
-            // already present as part of another entry is therefore not added.
-            if (!edgeNodesString.Contains(machineName))
+            System.Collections.Generic.List<string> edgeNodeNames = edgeNodes.ToObject<System.Collections.Generic.List<string>>();
+            // Whole names are compared, ignoring case as machine names do. An empty name (any
+            // product but Edge) adds nothing.
+            if (machineName != string.Empty && !edgeNodeNames.Contains(machineName, StringComparer.OrdinalIgnoreCase))
             {
                 edgeNodes.Add(machineName);
             }
@@ -218,8 +223,8 @@ namespace GalraNo.Api.Nexus.ServiceManager.Engine
             jsonObject["InstallConfiguration"]["Nexus"]["ApiInstances"][0]["InstalledNodes"] = edgeNodes;
 
             var rosettaNodes = jsonObject["InstallConfiguration"]["Nexus"]["ApiInstances"][1]["InstalledNodes"];
-            var rosettaNodesString = rosettaNodes.ToString();
-            if (!rosettaNodesString.Contains(rosettaMachineName))
+            System.Collections.Generic.List<string> rosettaNodeNames = rosettaNodes.ToObject<System.Collections.Generic.List<string>>();
+            if (rosettaMachineName != string.Empty && !rosettaNodeNames.Contains(rosettaMachineName, StringComparer.OrdinalIgnoreCase))
             {
                 rosettaNodes.Add(rosettaMachineName);
             }

@@ -68,14 +68,18 @@ namespace GalraNo.Api.Nexus.ServiceManager.Engine
                     process.StartInfo.RedirectStandardOutput = true;
                     process.Start();
 
-                    // The wait is capped at 300000 ms; if the process is still running, exited is
-                    // false and the output check below decides success.
+                    // Both streams are read while the process runs, so a tool that fills its
+                    // redirected pipe does not block. The wait is capped at 300000 ms; a process
+                    // still running then is killed, exited is false and the output check below
+                    // decides success.
+                    var readOutput = process.StandardOutput.ReadToEndAsync();
+                    var readError = process.StandardError.ReadToEndAsync();
                     exited = process.WaitForExit(300000); // Maximum of 5 minutes
+                    if (!exited)
+                        process.Kill();
 
-                    // Output is only read after the wait, so a tool that fills its redirected pipe
-                    // could block until the timeout.
-                    output = process.StandardOutput.ReadToEnd();
-                    error = process.StandardError.ReadToEnd();
+                    output = readOutput.Result;
+                    error = readError.Result;
                 }
 
                 if (!string.IsNullOrWhiteSpace(error))
@@ -97,11 +101,14 @@ namespace GalraNo.Api.Nexus.ServiceManager.Engine
 
                     using (var sc = new ServiceController(serviceName))
                     {
-                        // An already running service is stopped so it is restarted below; if Stop
-                        // leaves it in a pending state, it is not started and no progress is
-                        // reported.
+                        // An already running service is stopped and awaited, so it is restarted
+                        // below; a stop that takes longer than three minutes throws a timeout
+                        // exception, which the catch below wraps.
                         if (sc.Status == ServiceControllerStatus.Running)
+                        {
                             sc.Stop();
+                            sc.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromMinutes(3));
+                        }
 
                         if (sc.Status == ServiceControllerStatus.Stopped)
                         {
@@ -180,10 +187,14 @@ namespace GalraNo.Api.Nexus.ServiceManager.Engine
                 process.StartInfo.RedirectStandardOutput = true;
                 process.Start();
 
+                var readOutput = process.StandardOutput.ReadToEndAsync();
+                var readError = process.StandardError.ReadToEndAsync();
                 exited = process.WaitForExit(300000); // Maximum of 5 minutes
+                if (!exited)
+                    process.Kill();
 
-                output = process.StandardOutput.ReadToEnd();
-                error = process.StandardError.ReadToEnd();
+                output = readOutput.Result;
+                error = readError.Result;
             }
 
             if (!string.IsNullOrWhiteSpace(error))

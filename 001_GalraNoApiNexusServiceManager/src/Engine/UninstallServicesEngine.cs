@@ -32,12 +32,19 @@ namespace GalraNo.Api.Nexus.ServiceManager.Engine
                 process.StartInfo.RedirectStandardError = true;
                 process.StartInfo.RedirectStandardOutput = true;
                 process.Start();
+                // Both streams are read while the process runs, so a process that fills the
+                // redirected pipes does not block.
+                var readOutput = process.StandardOutput.ReadToEndAsync();
+                var readError = process.StandardError.ReadToEndAsync();
                 // Do not wait forever for a process to exit, wait for 3 minutes.
                 isFinished = process.WaitForExit(180000);
-                // Output is read only after exit or timeout; a process that fills the redirected
-                // pipes can block until the 3-minute wait runs out.
-                output = process.StandardOutput.ReadToEnd();
-                error = process.StandardError.ReadToEnd();
+                if (!isFinished)
+                {
+                    process.Kill();
+                }
+
+                output = readOutput.Result;
+                error = readError.Result;
             }
 
             if (!string.IsNullOrWhiteSpace(error))
@@ -77,10 +84,16 @@ namespace GalraNo.Api.Nexus.ServiceManager.Engine
                 process.StartInfo.RedirectStandardError = true;
                 process.StartInfo.RedirectStandardOutput = true;
                 process.Start();
+                var readOutput = process.StandardOutput.ReadToEndAsync();
+                var readError = process.StandardError.ReadToEndAsync();
                 // Do not wait forever for a process to exit, wait for 3 minutes.
-                process.WaitForExit(180000);
-                string output = process.StandardOutput.ReadToEnd();
-                string error = process.StandardError.ReadToEnd();
+                if (!process.WaitForExit(180000))
+                {
+                    process.Kill();
+                }
+
+                string output = readOutput.Result;
+                string error = readError.Result;
                 if (!string.IsNullOrWhiteSpace(error))
                 {
                     _logger.Error("Error on Uninstall: " + error);
@@ -136,7 +149,10 @@ namespace GalraNo.Api.Nexus.ServiceManager.Engine
             var processesByName = Process.GetProcessesByName(processName);
             foreach (var process in processesByName)
             {
-                process.Kill();
+                using (process)
+                {
+                    process.Kill();
+                }
             }
         }
 

@@ -61,9 +61,8 @@ namespace GalraNo.Api.Nexus.ServiceManager.Manager
             }
             catch (Exception e)
             {
-                // Throwing ends the method, so the sc.exe delete and process kill below run only
-                // after this engine call returns.
-                throw new Exception($"Could Not Uninstall Regularly. Proceeding To Delete Service Name From Service Manager (Services.Msc). Exception: {e}");
+                // The failure is only logged, so the sc.exe delete and process kill below still run.
+                _logger.Error($"Could Not Uninstall Regularly. Proceeding To Delete Service Name From Service Manager (Services.Msc). Exception: {e}");
             }
 
             // If the name is still listed, it is force-deleted. The quotes keep a name with spaces

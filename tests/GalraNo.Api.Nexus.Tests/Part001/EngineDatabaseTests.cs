@@ -20,6 +20,7 @@ using GalraNo.Api.Nexus.ServiceManager.Repository;
 using GalraNo.Api.Nexus.ServiceManager.Settings;
 using Microsoft.Data.SqlClient;
 using Microsoft.EntityFrameworkCore;
+using Newtonsoft.Json.Linq;
 using StructureMap;
 using Xunit;
 
@@ -76,6 +77,32 @@ namespace GalraNo.Api.Nexus.Tests.Part001
 
             await Assert.ThrowsAsync<ArgumentException>(() => siteManager.ActivateSite("EHR", "SQL01", "Prod", "Production", "5.9.1.100"));
             Assert.Equal(0, activations);
+        }
+
+        [Fact]
+        public void TheInstallRecordListsThisNodeOnceUnderEdgeAndRosetta()
+        {
+            var setting = new ApiDatabase { ServerName = "SQL01", LicensedServerNameEscaped = "SQL01", Database = "EHR" };
+            var engine = new InstallConfigurationManipulatorEngine(EngineFake<ISettingsFactory>.Of(("GetOrCreateSetting", _ => setting)), null);
+            var request = new ProductVersionRequest { SiteId = "site-1" };
+            var edge = new ProductVersionResponse { ProductName = "GalraNo.Api.Edge", ProductVersion = "1.0.0" };
+            var rosetta = new ProductVersionResponse { ProductName = "GalraNo.Rosetta.Api", ProductVersion = "1.0.0" };
+            var otherNode = Environment.MachineName + "-2";
+
+            var record = engine.CreateInstallConfigurationJson(request, rosetta);
+            Assert.Equal(new[] { Environment.MachineName }, record["InstallConfiguration"]["Nexus"]["ApiInstances"][1]["InstalledNodes"].Values<string>());
+
+            record["InstallConfiguration"]["Nexus"]["ApiInstances"][0]["InstalledNodes"] = new JArray(otherNode);
+            record["InstallConfiguration"]["Nexus"]["ApiInstances"][1]["InstalledNodes"] = new JArray(otherNode);
+            var text = record.ToString();
+            foreach (var product in new[] { edge, rosetta, edge, rosetta })
+            {
+                text = engine.UpdateInstallConfigurationJson(text, request, product, setting);
+            }
+
+            var instances = JObject.Parse(text)["InstallConfiguration"]["Nexus"]["ApiInstances"];
+            Assert.Equal(new[] { otherNode, Environment.MachineName }, instances[0]["InstalledNodes"].Values<string>());
+            Assert.Equal(new[] { otherNode, Environment.MachineName }, instances[1]["InstalledNodes"].Values<string>());
         }
 
         [Fact]
