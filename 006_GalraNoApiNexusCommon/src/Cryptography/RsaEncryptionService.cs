@@ -77,9 +77,9 @@ namespace GalraNo.Api.Nexus.Common.Cryptography
             var clearBytes = GetEncryptionContext().RsaCryptoServiceProvider.Decrypt(Convert.FromBase64String(password), false);
             var secureString = new SecureString();
 
-            foreach (var b in clearBytes)
+            foreach (var c in Encoding.GetChars(clearBytes))
             {
-                secureString.AppendChar((char)b);
+                secureString.AppendChar(c);
             }
 
             return secureString;

@@ -18,34 +18,34 @@ namespace GalraNo.Api.Nexus.Common.Logging
         private readonly bool _isFatalEnabled;
         public ConsoleLogProvider(ILogConfigManager configManager)
         {
-            // Each recognised level switches on the flags listed under it, and Error is on for all
-            // five. An unrecognised value leaves every level off, so nothing prints. A null
+            // Each recognised level switches on itself and every more severe level, so Fatal is on
+            // for all five. An unrecognised value leaves every level off, so nothing prints. A null
             // LogLevel throws here.
             switch (configManager.LogLevel.ToUpper())
             {
                 case "ERROR":
                     _isErrorEnabled = true;
+                    _isFatalEnabled = true;
                     break;
                 case "INFO":
                     _isErrorEnabled = true;
                     _isInfoEnabled = true;
+                    _isWarnEnabled = true;
+                    _isFatalEnabled = true;
                     break;
                 case "DEBUG":
                     _isErrorEnabled = true;
                     _isDebugEnabled = true;
                     _isInfoEnabled = true;
+                    _isWarnEnabled = true;
+                    _isFatalEnabled = true;
                     break;
                 case "WARN":
                     _isErrorEnabled = true;
-                    _isDebugEnabled = true;
-                    _isInfoEnabled = true;
                     _isWarnEnabled = true;
+                    _isFatalEnabled = true;
                     break;
                 case "FATAL":
-                    _isErrorEnabled = true;
-                    _isDebugEnabled = true;
-                    _isInfoEnabled = true;
-                    _isWarnEnabled = true;
                     _isFatalEnabled = true;
                     break;
             }

@@ -72,5 +72,31 @@ namespace GalraNo.Api.Nexus.Tests.Part004
             Assert.Contains("Warn: slow", text);
             Assert.Contains("failed" + Environment.NewLine + "System.InvalidOperationException: no service", text);
         }
+
+        [Theory]
+        [InlineData("DEBUG", "Debug Info Warn Error Fatal")]
+        [InlineData("WARN", "Warn Error Fatal")]
+        [InlineData("FATAL", "Fatal")]
+        public void TheCommonConsoleProviderWritesTheConfiguredLevelAndTheMoreSevereOnes(string level, string written)
+        {
+            var config = new LogConfigManager { LogLevel = level };
+            var original = Console.Out;
+            var output = new StringWriter();
+            Console.SetOut(output);
+            try
+            {
+                var provider = new GalraNo.Api.Nexus.Common.Logging.ConsoleLogProvider(config);
+                foreach (var log in new Action<LogMessage>[] { provider.Debug, provider.Info, provider.Warn, provider.Error, provider.Fatal })
+                    log(new LogMessage { Message = "level-" + log.Method.Name });
+            }
+            finally
+            {
+                Console.SetOut(original);
+                config.LogLevel = null;
+            }
+
+            var printed = new[] { "Debug", "Info", "Warn", "Error", "Fatal" }.Where(name => output.ToString().Contains("[level-" + name + "]"));
+            Assert.Equal(written, string.Join(" ", printed));
+        }
     }
 }

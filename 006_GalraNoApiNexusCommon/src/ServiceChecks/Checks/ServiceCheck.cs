@@ -196,7 +196,7 @@ namespace GalraNo.Api.Nexus.Common.ServiceChecks.Checks
                 if (c.Enabled && c.CheckState != State.Success)
                 {
                     // Dependencies are matched by the Id of the resolved check.
-                    if (c.Dependencies != null && c.Dependencies.Any(d => _serviceCheckManager[d].Id == Id))
+                    if (c.Dependencies != null && c.Dependencies.Any(d => _serviceCheckManager[d]?.Id == Id))
                     {
                         _serviceCheckHelper.TriggerJob(c.Id);
                     }

@@ -23,8 +23,8 @@ namespace GalraNo.Api.Nexus.Common.ServiceChecks.Infrastructure
 
         private readonly Dictionary<Guid, IServiceCheck> _serviceChecks = new Dictionary<Guid, IServiceCheck>();
         /// <summary>
-        /// Ids of checks created as dependencies. A later setting for the same id may not change
-        /// their Enabled flag, so a check cannot be disabled under a parent that needs it.
+        /// Ids of checks created or needed as dependencies. A later setting for the same id may not
+        /// change their Enabled flag, so a check cannot be disabled under a parent that needs it.
         /// </summary>
         private readonly List<Guid> _dependentCheckIds = new List<Guid>();
 
@@ -136,6 +136,25 @@ namespace GalraNo.Api.Nexus.Common.ServiceChecks.Infrastructure
                                 _serviceChecks[serviceCheckId].StartImmediately = currentStartImmediately;
                             }
 
+                            // A check stored disabled got no dependencies, so they are created when
+                            // a later setting enables it; without them it stays disabled.
+                            if (!currentEnabled && _serviceChecks[serviceCheckId].Enabled)
+                            {
+                                var dependentChecks = new Dictionary<Guid, IServiceCheck>();
+
+                                if (!CreateDependentChecks(_serviceChecks[serviceCheckId].Dependencies, config, dependentChecks))
+                                {
+                                    _logger.Error($"Unable to create dependent service check(s) for '{_serviceChecks[serviceCheckId].GetType().FullName}'. Keeping it disabled...");
+                                    _serviceChecks[serviceCheckId].Enabled = false;
+                                    continue;
+                                }
+
+                                foreach (var id in dependentChecks.Keys)
+                                {
+                                    _serviceChecks.Add(id, dependentChecks[id]);
+                                }
+                            }
+
                             continue;
                         }
 
@@ -147,8 +166,8 @@ namespace GalraNo.Api.Nexus.Common.ServiceChecks.Infrastructure
                             continue;
                         }
 
-                        // A disabled check is stored but gets no dependencies and is never
-                        // scheduled.
+                        // A disabled check is stored but gets no dependencies and is not
+                        // scheduled until a later setting enables it.
                         if (serviceCheck.Enabled)
                         {
                             // Dependencies are gathered apart, so a failure part-way adds none of
@@ -213,6 +232,9 @@ namespace GalraNo.Api.Nexus.Common.ServiceChecks.Infrastructure
         /// </summary>
         private bool CreateDependentChecks(IReadOnlyCollection<ServiceCheckDependency> dependencies, ServiceCheckSetting config, Dictionary<Guid, IServiceCheck> dependentChecks, int recursiveDepth = 1)
         {
+            // no dependencies so we can return immediately
+            if (dependencies == null || dependencies.Count(d => d != null) == 0) return true;
+
             // Keep max recursion at 2
             if (recursiveDepth > 2)
             {
@@ -220,11 +242,10 @@ namespace GalraNo.Api.Nexus.Common.ServiceChecks.Infrastructure
                 return false;
             }
 
-            // no dependencies so we can return immediately
-            if (dependencies == null || dependencies.Count(d => d != null) == 0) return true;
-
             foreach (var dependency in dependencies)
             {
+                if (dependency == null) continue;
+
                 try
                 {
                     var dependencyId = CheckProvider.GetServiceCheckId(dependency.Type, dependency.Parameters);
@@ -235,10 +256,18 @@ namespace GalraNo.Api.Nexus.Common.ServiceChecks.Infrastructure
                     {
                         //The parent hasn't been evaluated yet, and the new one is enabled, then eval it
                         if (config.Enabled && !_serviceChecks[dependencyId].Enabled)
+                        {
+                            // Stored disabled, it got no dependencies of its own.
+                            if (!CreateDependentChecks(_serviceChecks[dependencyId].Dependencies, config, dependentChecks, recursiveDepth + 1))
+                                return false;
                             _serviceChecks[dependencyId].Enabled = true;
+                        }
 
                         if (config.StartImmediately && !_serviceChecks[dependencyId].StartImmediately)
                             _serviceChecks[dependencyId].StartImmediately = true;
+
+                        if (!_dependentCheckIds.Contains(dependencyId))
+                            _dependentCheckIds.Add(dependencyId);
 
                         continue;
                     }

@@ -57,7 +57,7 @@ namespace GalraNo.Api.Nexus.Common.ServiceChecks.Infrastructure
                 foreach (var parameter in Parameters.OrderBy(i => i.Key.ToLower()))
                 {
                     hashCode = (hashCode * 397) ^ parameter.Key.ToLower().GetHashCode();
-                    hashCode = (hashCode * 397) ^ parameter.Value.GetHashCode();
+                    hashCode = (hashCode * 397) ^ (parameter.Value?.GetHashCode() ?? 0);
                 }
             }
             return hashCode;
@@ -89,7 +89,7 @@ namespace GalraNo.Api.Nexus.Common.ServiceChecks.Infrastructure
             var caseInsensitiveOtherParameters = parameters2.ToDictionary(x => x.Key, x => x.Value, StringComparer.OrdinalIgnoreCase);
 
             return caseInsensitiveParameters.Keys.All(key => caseInsensitiveOtherParameters.ContainsKey(key))
-                && caseInsensitiveParameters.All(x => caseInsensitiveOtherParameters[x.Key].Equals(caseInsensitiveParameters[x.Key]));
+                && caseInsensitiveParameters.All(x => Equals(caseInsensitiveOtherParameters[x.Key], caseInsensitiveParameters[x.Key]));
         }
     }
 }

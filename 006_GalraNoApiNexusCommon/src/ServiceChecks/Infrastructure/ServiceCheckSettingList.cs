@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using GalraNo.Api.Common.Logger;
@@ -103,9 +104,10 @@ namespace GalraNo.Api.Nexus.Common.ServiceChecks.Infrastructure
             ServiceCheckSettingList settings = (ServiceCheckSettingList)value;
 
             var mapNameToSettings = new Dictionary<string, object>();
-            // Names must be unique: Dictionary.Add throws on a repeat, such as two settings read
-            // from one array.
-            settings.ForEach((setting) => mapNameToSettings.Add(setting.Name, setting));
+            // Settings sharing a name, such as two read from one array, are written back as one
+            // array.
+            foreach (var group in settings.GroupBy(setting => setting.Name))
+                mapNameToSettings.Add(group.Key, group.Count() == 1 ? (object)group.First() : group.ToList());
 
             // Values equal to their DefaultValue are omitted. This also changes the serializer
             // passed in for any later use.

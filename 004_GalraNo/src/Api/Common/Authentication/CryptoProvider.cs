@@ -36,8 +36,9 @@ namespace GalraNo.Api.Common.Authentication
             try
             {
                 using (var stream = new MemoryStream(content))
+                using (var md5 = MD5.Create())
                 {
-                    return BitConverter.ToString(MD5.Create()
+                    return BitConverter.ToString(md5
                         .ComputeHash(stream))
                         .Replace("-", "");
                 }

@@ -35,6 +35,10 @@ namespace GalraNo.Api.Nexus.Common.Factories.ConnectionFactories.Sql
         _logger.Debug("Password is found to be encrypted");
         var encryptedPassword = pass.Substring(1, pass.Length - 1);
         password = _encryptionProvider.GetSecureString(encryptedPassword);
+        if (password == null)
+        {
+          return null;
+        }
       }
       else
       {
@@ -56,6 +60,10 @@ namespace GalraNo.Api.Nexus.Common.Factories.ConnectionFactories.Sql
     {
       var connectionStringBuilder = new SqlConnectionStringBuilder(_connectionString);
       var sqlCredential = CreateSqlCredential();
+      if (sqlCredential == null)
+      {
+        return null;
+      }
 
       // The new string holds only server and catalog, because SqlCredential cannot be combined
       // with a user ID or password inside the connection string.
