@@ -34,9 +34,8 @@ namespace GalraNo.Api.Nexus.Common.Helpers
                 // bare file name.
                 executableName = "GalraNo.Api.Nexus.Common.Redistributables." + executableName;
 
-                // This relative path is resolved against the process's current directory.
-                var currentAssembly = Assembly.LoadFrom("GalraNo.Api.Nexus.Common.dll");
-                var stream =
+                var currentAssembly = typeof(ExternalProcessHelper).Assembly;
+                using var stream =
                     currentAssembly
                         .GetManifestResourceStream(executableName);
 
@@ -84,12 +83,20 @@ namespace GalraNo.Api.Nexus.Common.Helpers
                 process.StartInfo.RedirectStandardOutput = true;
                 process.Start();
 
-                // Waits at most 300000 ms (5 minutes).
-                process.WaitForExit(300000);
+                var outputTask = process.StandardOutput.ReadToEndAsync();
+                var errorTask = process.StandardError.ReadToEndAsync();
+
+                // Waits at most 300000 ms (5 minutes); a process still running then is killed and
+                // fails with its non-zero exit code.
+                if (!process.WaitForExit(300000))
+                {
+                    process.Kill();
+                    process.WaitForExit();
+                }
 
                 exitCode = process.ExitCode;
-                output = process.StandardOutput.ReadToEnd();
-                error = process.StandardError.ReadToEnd();
+                output = outputTask.Result;
+                error = errorTask.Result;
             }
 
             _logger.Info($"Result code from installation of external executable was: {exitCode}");

@@ -240,9 +240,9 @@ namespace GalraNo.Api.Nexus.Common.Helpers {
             // ApiInstances, ProductName, InstalledNodes
             var apiNodes = installConfigurationJson["InstallConfiguration"]["Nexus"]["ApiInstances"][0]["InstalledNodes"];
             var apiInstances = apiNodes.ToString();
-            // This is a text search on the array's JSON, so a node whose name contains hostName is
-            // treated as already listed.
-            if (!apiInstances.Contains(hostName))
+            // Whole node names are compared, ignoring case as machine names do. An empty hostName
+            // (products other than Edge) is never added.
+            if (hostName != string.Empty && !((JArray)apiNodes).Values<string>().Contains(hostName, StringComparer.OrdinalIgnoreCase))
                 apiNodes.Add(hostName);
 
             // Add has already changed the array in place; this assignment stores the same token

@@ -122,8 +122,8 @@ namespace GalraNo.Api.Nexus.Common.Helpers
     public ServiceInfo GetServiceInformation(string gatewayName, string licensedServerNameEscaped, string database, string siteId)
     {
       Check.Argument.IsNotNullOrWhiteSpace(gatewayName, nameof(gatewayName));
-      Check.Argument.IsNotNullOrWhiteSpace(gatewayName, nameof(licensedServerNameEscaped));
-      Check.Argument.IsNotNullOrWhiteSpace(gatewayName, nameof(database));
+      Check.Argument.IsNotNullOrWhiteSpace(licensedServerNameEscaped, nameof(licensedServerNameEscaped));
+      Check.Argument.IsNotNullOrWhiteSpace(database, nameof(database));
       Check.Argument.IsNotNullOrWhiteSpace(gatewayName, nameof(siteId));
 
       // The licensed server name is put into the pattern as given, so it must already be
@@ -133,7 +133,7 @@ namespace GalraNo.Api.Nexus.Common.Helpers
       var serviceInfo = services.FirstOrDefault(a => Regex.IsMatch(a.Name, @"\b" + licensedServerNameEscaped + @"." + database + @"\b \b" + gatewayName + @"\b [\d.]+", RegexOptions.IgnoreCase));
 
       //if we dont find it look for the siteId as some installations were installed with the siteId instead of licensed server name originally
-      if (serviceInfo == null && siteId != null)
+      if (serviceInfo == null && !string.IsNullOrWhiteSpace(siteId))
       {
         serviceInfo = services.FirstOrDefault(a => Regex.IsMatch(a.Name, @"\b" + siteId + @"\b \b" + gatewayName + @"\b [\d.]+", RegexOptions.IgnoreCase));
       }
@@ -162,9 +162,10 @@ namespace GalraNo.Api.Nexus.Common.Helpers
         @"ImagePath", string.Empty);
       if (!String.IsNullOrWhiteSpace(fileName))
       {
-        // Keeps the text before the first space and removes quotes, so arguments are dropped:
-        // "C:\Svc\a.exe -run" gives "C:\Svc\a.exe". A missing key yields null.
-        fileName = fileName.Split(' ')[0].Trim('\"');
+        // A quoted path is taken whole; otherwise the text before the first space is kept. Either
+        // way arguments are dropped: "C:\Svc\a.exe -run" gives "C:\Svc\a.exe". A missing key
+        // yields null.
+        fileName = fileName.StartsWith("\"") ? fileName.Split('"')[1] : fileName.Split(' ')[0].Trim('\"');
       }
       return fileName;
     }

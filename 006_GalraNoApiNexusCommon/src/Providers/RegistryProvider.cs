@@ -11,13 +11,13 @@ namespace GalraNo.Api.Nexus.Common.Providers
         /// </summary>
         public List<string> GetSubKeyNames(string key)
         {
-            var subKey = OpenSubKey(key);
+            using var subKey = OpenSubKey(key);
             return subKey?.GetSubKeyNames().ToList();
         }
 
         public string GetSubKeyValue(string key, string value)
         {
-            var subKey = OpenSubKey(key);
+            using var subKey = OpenSubKey(key);
             // A missing value also gives null. Values that are not strings come back through
             // ToString.
             return subKey?.GetValue(value)?.ToString();

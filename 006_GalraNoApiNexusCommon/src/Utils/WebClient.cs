@@ -29,6 +29,7 @@ namespace GalraNo.Api.Nexus.Common.Utils
         public async Task DownloadFileAsync(string address, string filename)
         {
             using var response = await m_HttpClient.GetAsync(address).ConfigureAwait(false);
+            response.EnsureSuccessStatusCode();
             await using var content = await response.Content.ReadAsStreamAsync().ConfigureAwait(false);
             // File.Create replaces any existing file at this path. It is opened only after
             // GetAsync has buffered the whole body, and it is closed before the response stream

@@ -1,4 +1,5 @@
 using GalraNo.Api.Nexus.Common.Models;
+using GalraNo.Api.Nexus.Common.Utils;
 using Xunit;
 using ServiceType = GalraNo.Api.Nexus.Common.Enums.ServiceType;
 
@@ -35,6 +36,21 @@ namespace GalraNo.Api.Nexus.Tests.Part006
                 _pipeline.InstallManager.ExtractPackagesAndCreateDirectory(response, Path.Combine(_pipeline.Drive, "svc"), ServiceType.Api, CancellationToken.None, 42));
 
             Assert.StartsWith("Could not download from " + response.PackageDownloadUrl, error.Message);
+
+            var target = Path.Combine(_pipeline.Drive, "Unknown.1.0.0.zip");
+            using var client = new WebClient();
+            await Assert.ThrowsAsync<HttpRequestException>(() => client.DownloadFile(response.PackageDownloadUrl, target));
+            Assert.False(File.Exists(target));
+        }
+
+        [Fact]
+        public async Task AnEmptySiteIdIsAskedForWithTheSiteIdFromTheDatabase()
+        {
+            await _pipeline.ActivateSite();
+
+            var response = _pipeline.InstallManager.GetProductVersionToInstall("5.9.1.100", "", "GalraNo.Api.Edge", "key");
+
+            Assert.Equal("1.0.0", response.ProductVersion);
         }
     }
 }

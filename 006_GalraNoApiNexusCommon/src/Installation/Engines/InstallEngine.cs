@@ -70,11 +70,16 @@ namespace GalraNo.Api.Nexus.Common.Installation.Engines
                     topShelfProcess.StartInfo.RedirectStandardOutput = true;
                     topShelfProcess.Start();
 
-                    // Waits at most 300000 ms (5 minutes). A timeout alone is not fatal if the
-                    // output contains "successfully".
+                    var outputTask = topShelfProcess.StandardOutput.ReadToEndAsync();
+                    var errorTask = topShelfProcess.StandardError.ReadToEndAsync();
+
+                    // Waits at most 300000 ms (5 minutes), then kills the process. A timeout alone
+                    // is not fatal if the output contains "successfully".
                     isSuccessful = topShelfProcess.WaitForExit(300000);
-                    output = topShelfProcess.StandardOutput.ReadToEnd();
-                    serviceOutputError = topShelfProcess.StandardError.ReadToEnd();
+                    if (!isSuccessful)
+                        topShelfProcess.Kill();
+                    output = outputTask.Result;
+                    serviceOutputError = errorTask.Result;
                 }
 
                 if (!string.IsNullOrWhiteSpace(serviceOutputError))
@@ -89,12 +94,16 @@ namespace GalraNo.Api.Nexus.Common.Installation.Engines
                     (!isSuccessful && !output.ToLower().Contains("successfully")))
                     throw new Exception("Output:" + output + ". Error:" + serviceOutputError);
 
-                // A service found running is stopped first. The start and the three-minute wait
-                // happen only if the status reads Stopped at this point.
+                // A service found running is stopped first, waiting up to three minutes for it to
+                // stop. The start and the three-minute wait happen only if the status reads Stopped
+                // at this point.
                 using (var controller = new ServiceController(serviceName))
                 {
                     if (controller.Status == ServiceControllerStatus.Running)
+                    {
                         controller.Stop();
+                        controller.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromMinutes(3));
+                    }
 
                     if (controller.Status == ServiceControllerStatus.Stopped)
                     {

@@ -20,8 +20,8 @@ namespace GalraNo.Api.Nexus.Common.Installation.Engines
         }
 
         /// <summary>
-        /// Runs any uninstall command for up to 180000 ms (3 minutes). It throws on stderr text, on
-        /// "exception" in stdout, or on a timeout when stdout lacks "successfully".
+        /// Runs any uninstall command for up to 180000 ms (3 minutes), then kills it. It throws on
+        /// stderr text, on "exception" in stdout, or on a timeout when stdout lacks "successfully".
         /// </summary>
         public void DeleteService(string fileName, string arguments)
         {
@@ -43,9 +43,14 @@ namespace GalraNo.Api.Nexus.Common.Installation.Engines
                 topShelfProcess.StartInfo.RedirectStandardOutput = true;
                 topShelfProcess.Start();
 
+                var outputTask = topShelfProcess.StandardOutput.ReadToEndAsync();
+                var errorTask = topShelfProcess.StandardError.ReadToEndAsync();
+
                 isSuccessful = topShelfProcess.WaitForExit(180000);
-                output = topShelfProcess.StandardOutput.ReadToEnd();
-                serviceOutputError = topShelfProcess.StandardError.ReadToEnd();
+                if (!isSuccessful)
+                    topShelfProcess.Kill();
+                output = outputTask.Result;
+                serviceOutputError = errorTask.Result;
             }
 
             if (!string.IsNullOrWhiteSpace(serviceOutputError))
@@ -88,12 +93,16 @@ namespace GalraNo.Api.Nexus.Common.Installation.Engines
                 process.StartInfo.RedirectStandardOutput = true;
 
                 process.Start();
-                // The wait result is ignored, so a timeout does not fail this method. Only the
-                // output check below can.
-                process.WaitForExit(180000);
+                var outputTask = process.StandardOutput.ReadToEndAsync();
+                var errorTask = process.StandardError.ReadToEndAsync();
 
-                string output = process.StandardOutput.ReadToEnd();
-                string error = process.StandardError.ReadToEnd();
+                // A process still running after the wait is killed, but a timeout does not fail
+                // this method. Only the output check below can.
+                if (!process.WaitForExit(180000))
+                    process.Kill();
+
+                string output = outputTask.Result;
+                string error = errorTask.Result;
                 if (!string.IsNullOrWhiteSpace(error))
                     _logger.Error("Error on Uninstall: " + error);
 

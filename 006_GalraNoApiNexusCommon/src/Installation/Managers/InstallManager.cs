@@ -77,16 +77,17 @@ namespace GalraNo.Api.Nexus.Common.Installation.Managers
                 galraNoVersion = galraNoVersion.Count(x => x.Equals('.')) > 2 ? galraNoVersion.Substring(0, galraNoVersion.LastIndexOf(".")) : galraNoVersion;
 
                 string managementServicesEndpoint = _currentEnvironment.GetCurrentEnvironment().AdminServiceUrl;
+                if (string.IsNullOrWhiteSpace(siteId))
+                {
+                    siteId = _installDataAccess.GetSiteId();
+                }
+
                 //Build Get Version Url
                 var url = UrlUtility.Combine(managementServicesEndpoint, "pools/product/upgrade?" +
                                                            "siteId=" + siteId +
                                                            "&ehrVersion=" + galraNoVersion +
                                                            "&productName=" + productName +
                                                            "&fallbackToGlobal=true");
-                if (string.IsNullOrWhiteSpace(siteId))
-                {
-                    siteId = _installDataAccess.GetSiteId();
-                }
 
                 if (string.IsNullOrWhiteSpace(authKey))
                 {

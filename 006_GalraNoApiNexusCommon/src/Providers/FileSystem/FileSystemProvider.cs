@@ -144,7 +144,7 @@ namespace GalraNo.Api.Nexus.Common.Providers.FileSystem
             {
                 // Rules for the user's own SID and for every group SID in the process token all
                 // apply.
-                var identity = WindowsIdentity.GetCurrent();
+                using var identity = WindowsIdentity.GetCurrent();
                 var identifiers = new HashSet<string> { identity.User?.Value };
                 identity.Groups?.ForEach(g => identifiers.Add(g.Value));
 
