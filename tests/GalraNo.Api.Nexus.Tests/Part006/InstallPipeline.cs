@@ -123,6 +123,7 @@ namespace GalraNo.Api.Nexus.Tests.Part006
         public List<(ServiceInfo Info, string Executable)> Services { get; } = new();
         public List<string> Calls { get; } = new();
         public Exception InstallFailure { get; set; }
+        public Exception UninstallFailure { get; set; }
 
         public void InstallService(string servicePath, string serviceName, string displayName, bool isTopShelf, ServiceType serviceType, int progress, string additionalArguments = "")
         {
@@ -134,10 +135,15 @@ namespace GalraNo.Api.Nexus.Tests.Part006
         public void UninstallService(string serviceName, string servicePath, bool isTopShelf, string additionalArguments = "")
         {
             Calls.Add($"uninstall {serviceName}");
+            if (UninstallFailure != null) throw UninstallFailure;
             Services.RemoveAll(s => s.Info.Name == serviceName);
         }
 
-        public void DeleteService(string fileName, string arguments) => Calls.Add($"delete {arguments}");
+        public void DeleteService(string fileName, string arguments)
+        {
+            Calls.Add($"delete {arguments}");
+            Services.RemoveAll(s => arguments == $"delete \"{s.Info.Name}\"");
+        }
         public void CleanUpDirectory(string path) => _engine.CleanUpDirectory(path);
         public void KillProcess(string processName) => _engine.KillProcess(processName);
 

@@ -115,6 +115,22 @@ namespace GalraNo.Api.Nexus.Tests.Part006
         }
 
         [Fact]
+        public async Task AFailedRegularUninstallGoesOnToDeleteTheService()
+        {
+            await _pipeline.ActivateSite();
+            using (var context = _pipeline.Context())
+                await _pipeline.Provider.BeginInstallation(context, new CancellationTokenSource());
+            _pipeline.Scm.UninstallFailure = new InvalidOperationException("damaged service");
+
+            var uninstall = new ProcessComponent(_pipeline.Progress, new NullLogger()) { Components = _pipeline.Order.OrderedUninstallList };
+            using (var context = new Common.Models.InstallStepsContext(_pipeline.Edge) { IsUninstall = true })
+                Assert.Equal(OperationStatus.Success, (await uninstall.Revert(context)).Status);
+
+            Assert.Contains(_pipeline.Scm.Calls, c => c.StartsWith("delete delete"));
+            Assert.Empty(_pipeline.Scm.Services);
+        }
+
+        [Fact]
         public void TheInstallContextOpensTheMainDatabaseThroughEf6sSqlClient()
         {
             // No SQL Server here: EF6 builds its model through its SQL Server provider but does not run its database initializer.

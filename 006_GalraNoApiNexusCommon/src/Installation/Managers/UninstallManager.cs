@@ -60,7 +60,7 @@ namespace GalraNo.Api.Nexus.Common.Installation.Managers
             }
             catch (Exception ex)
             {
-                throw new Exception("Could Not Uninstall Regularly. Proceeding To Delete Service Name From Service Manager (Services.Msc). Exception: " + ex.Message);
+                _logger.Error("Could Not Uninstall Regularly. Proceeding To Delete Service Name From Service Manager (Services.Msc). Exception: " + ex.Message);
             }
 
             //Remove service name from service manager
