@@ -239,7 +239,6 @@ namespace GalraNo.Api.Nexus.Common.Helpers {
 
             // ApiInstances, ProductName, InstalledNodes
             var apiNodes = installConfigurationJson["InstallConfiguration"]["Nexus"]["ApiInstances"][0]["InstalledNodes"];
-            var apiInstances = apiNodes.ToString();
             // Whole node names are compared, ignoring case as machine names do. An empty hostName
             // (products other than Edge) is never added.
             if (hostName != string.Empty && !((JArray)apiNodes).Values<string>().Contains(hostName, StringComparer.OrdinalIgnoreCase))
