@@ -110,24 +110,24 @@ namespace GalraNo.Api.Common
         /// <returns></returns>
         public static Assembly LoadAssembly(string assemblyName)
         {
-            Assembly ass;
+            Assembly assembly;
             try
             {
-                ass = Assembly.Load( assemblyName);     // try to load from assembly path first
+                assembly = Assembly.Load( assemblyName);     // try to load from assembly path first
             }
             catch (Exception)
             {
-                ass = null;
+                assembly = null;
             }
-            if (ass != null)
-                return ass;
+            if (assembly != null)
+                return assembly;
 
             if (!System.IO.File.Exists(assemblyName))       
                 return null;        
 
-            ass = System.Reflection.Assembly.LoadFrom(assemblyName);   // try to load from current path
+            assembly = System.Reflection.Assembly.LoadFrom(assemblyName);   // try to load from current path
 
-            return ass;
+            return assembly;
         }
     
 
@@ -210,17 +210,17 @@ namespace GalraNo.Api.Common
         /// <returns></returns>
         public static object GetStaticProperty(Type type, string property)
         {
-            object xResult;
+            object result;
             try
             {
-                xResult = type.InvokeMember(property, BindingFlags.GetProperty | BindingFlags.GetField | BindingFlags.Static | BindingFlags.Public, null, type, null);
+                result = type.InvokeMember(property, BindingFlags.GetProperty | BindingFlags.GetField | BindingFlags.Static | BindingFlags.Public, null, type, null);
             }
             catch
             {
                 return null;
             }
 
-            return xResult;
+            return result;
         }
 
     }
