@@ -51,9 +51,9 @@ namespace GalraNo.Api.Common.Configuration
 
             if (builder.ContainsKey("Integrated Security"))
             {
-                var is2 = (builder["Integrated Security"] as string ?? string.Empty);
-                bIsIntegratedSecurity = (is2.Equals("true", StringComparison.OrdinalIgnoreCase)
-                    || is2.Equals("sspi", StringComparison.OrdinalIgnoreCase));
+                var integratedSecurity = (builder["Integrated Security"] as string ?? string.Empty);
+                bIsIntegratedSecurity = (integratedSecurity.Equals("true", StringComparison.OrdinalIgnoreCase)
+                    || integratedSecurity.Equals("sspi", StringComparison.OrdinalIgnoreCase));
             }
 
             username = DecryptConnectionStringValue(username, DecryptionKey.UserKey);

@@ -42,12 +42,12 @@ namespace GalraNo.Api.Common.Encryption
 
 		public static string FromHex(this string hexString)
 		{
-			byte[] bytesString = new byte[hexString.Length / 2];
-			for (int i = 0; i < bytesString.Length; i++)
+			byte[] bytes = new byte[hexString.Length / 2];
+			for (int i = 0; i < bytes.Length; i++)
 			{
-				bytesString[i] = Convert.ToByte(hexString.Substring(i * 2, 2), 16);
+				bytes[i] = Convert.ToByte(hexString.Substring(i * 2, 2), 16);
 			}
-			return Encoding.UTF8.GetString(bytesString);
+			return Encoding.UTF8.GetString(bytes);
 		}
 	}
 }

@@ -93,9 +93,9 @@ namespace GalraNo.Api.Common.Encryption
 
 		public byte[] HmacSha256(byte[] key, byte[] message)
 		{
-			using (var hashmaker = new HMACSHA256(key))
+			using (var hmac = new HMACSHA256(key))
 			{
-				return hashmaker.ComputeHash(message);
+				return hmac.ComputeHash(message);
 			}
 		}
 	}

@@ -10,16 +10,16 @@ namespace GalraNo.Api.Common.Extensions
 		public static byte[] ToUnSecureByteArray(this SecureString secureString)
 		{
 			IntPtr valuePtr = IntPtr.Zero;
-			var array  = new char[secureString.Length];
+			var chars  = new char[secureString.Length];
 			try 
 			{
 				valuePtr = Marshal.SecureStringToBSTR(secureString);				
-				Marshal.Copy(valuePtr, array, 0, array.Length);
-				return Encoding.UTF8.GetBytes(array);
+				Marshal.Copy(valuePtr, chars, 0, chars.Length);
+				return Encoding.UTF8.GetBytes(chars);
 			}
 			finally
 			{			    
-				Array.Clear(array, 0, array.Length);
+				Array.Clear(chars, 0, chars.Length);
 				Marshal.ZeroFreeBSTR(valuePtr);
 			}			
 		}

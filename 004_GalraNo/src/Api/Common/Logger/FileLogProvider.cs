@@ -71,13 +71,13 @@ namespace GalraNo.Api.Common.Logger
 	{		
 		public FileLogProvider(ILogConfigManager configManager)
 		{
-			var h = (log4net.Repository.Hierarchy.Hierarchy) log4net.LogManager.GetRepository();
-			h.Root.RemoveAllAppenders();
-			h.LevelMap.Add(Level.Trace);
-			var level = h.LevelMap[configManager.LogLevel];            
+			var hierarchy = (log4net.Repository.Hierarchy.Hierarchy) log4net.LogManager.GetRepository();
+			hierarchy.Root.RemoveAllAppenders();
+			hierarchy.LevelMap.Add(Level.Trace);
+			var level = hierarchy.LevelMap[configManager.LogLevel];            
 			level ??= Level.Trace;
 
-			h.Threshold = level;
+			hierarchy.Threshold = level;
 
 			var layout = new LogMessagePatternLayout("[%logMessage{date}] [%logMessage{Type}] [%logMessage{RequestId}] [%logMessage{Message}] [%logMessage{exception}]%newline");
 			layout.ActivateOptions();
@@ -102,9 +102,9 @@ namespace GalraNo.Api.Common.Logger
 			appender.Threshold = level;
 			appender.ActivateOptions();
 
-			h.Root.AddAppender(appender);
-			h.Root.Level = level;
-			h.Configured = true;
+			hierarchy.Root.AddAppender(appender);
+			hierarchy.Root.Level = level;
+			hierarchy.Configured = true;
 
 		}
 
