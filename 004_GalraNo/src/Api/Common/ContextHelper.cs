@@ -125,9 +125,7 @@ namespace GalraNo.Api.Common
             if (!System.IO.File.Exists(assemblyName))       
                 return null;        
 
-            assembly = System.Reflection.Assembly.LoadFrom(assemblyName);   // try to load from current path
-
-            return assembly;
+            return System.Reflection.Assembly.LoadFrom(assemblyName);   // try to load from current path
         }
     
 
@@ -168,9 +166,7 @@ namespace GalraNo.Api.Common
                 return null;
 
             // retry once we've force loaded assemblies
-           type = loadedAssembly.GetType(typeName, false);
-            
-            return type;
+            return loadedAssembly.GetType(typeName, false);
         }
 
         /// <summary>

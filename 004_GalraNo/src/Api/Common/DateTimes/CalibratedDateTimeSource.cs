@@ -61,8 +61,7 @@ namespace GalraNo.Api.Common.DateTimes
 
                 // The upper bound of Random.Next is exclusive, so this gives 1320 to 1559 minutes,
                 // from 22 hours up to 25 hours 59 minutes.
-                TimeSpan ts = TimeSpan.FromMinutes(_random.Next(22 * 60, 26 * 60));
-                return ts.TotalMilliseconds;
+                return TimeSpan.FromMinutes(_random.Next(22 * 60, 26 * 60)).TotalMilliseconds;
             }
         }
 
