@@ -23,8 +23,8 @@ namespace GalraNo.Api.Common.Utils
 			if (path.Length == 0) 
 				return relative;
 
-			path = path.Replace('\\', '/');
-			relative = relative.Replace('\\', '/');
+			path = path.Replace('\\', PathDelimiter);
+			relative = relative.Replace('\\', PathDelimiter);
 
 			return path.TrimEnd(PathDelimiter) + PathDelimiter + relative.TrimStart(PathDelimiter);
 		}
