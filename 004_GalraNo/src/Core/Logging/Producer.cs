@@ -10,10 +10,10 @@ namespace GalraNo.Core.Logging
         SyncEvents _syncEvents = null;
         public event MessageLoggingHandler MessageLogging;
 
-        public Producer(MessageQueue q, SyncEvents e)
+        public Producer(MessageQueue queue, SyncEvents syncEvents)
         {
-            this._queue = q;
-            this._syncEvents = e;
+            this._queue = queue;
+            this._syncEvents = syncEvents;
         }
 
         public void QueueMessage(QueueMsg msg)

@@ -26,17 +26,17 @@ namespace GalraNo.Core.Logging
 				throw new ArgumentNullException("filename");
 			}
 			IsEncrypted = encrypted;
-			FileInfo LogFile= new FileInfo(filename);
+			FileInfo logFile= new FileInfo(filename);
 
-			EventLogEx.WriteEntrySafe("GalraNo.Core","XMLLogWriter created with file: " + LogFile.FullName,EventLogEntryType.Information);
+			EventLogEx.WriteEntrySafe("GalraNo.Core","XMLLogWriter created with file: " + logFile.FullName,EventLogEntryType.Information);
 		
-			if (!LogFile.Directory.Exists) 
+			if (!logFile.Directory.Exists) 
 			{
-				LogFile.Directory.Create();
+				logFile.Directory.Create();
 			}
 
-			LogFileDirectory = LogFile.Directory.ToString();
-			ArchiveLogFileDirectory = Path.Combine(LogFile.Directory.ToString(), @"LogArchive\");
+			LogFileDirectory = logFile.Directory.ToString();
+			ArchiveLogFileDirectory = Path.Combine(logFile.Directory.ToString(), @"LogArchive\");
 
 			Filename = Path.GetDirectoryName(filename) + Path.DirectorySeparatorChar.ToString() + Path.GetFileNameWithoutExtension(filename) + ".xml";
 			_eventFilename = 
