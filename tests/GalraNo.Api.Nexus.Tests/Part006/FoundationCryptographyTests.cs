@@ -10,7 +10,7 @@ using Xunit;
 
 namespace GalraNo.Api.Nexus.Tests.Part006
 {
-    /// <summary>L13: SecureString encryption and the string and zip extensions.</summary>
+    /// <summary>SecureString encryption and the string and zip extensions.</summary>
     public class FoundationCryptographyTests
     {
         private readonly SecureStringEncryptionProvider _provider = new SecureStringEncryptionProvider(new EncryptionProvider());

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace GalraNo.Api.Nexus.Tests.Part006
 {
-    /// <summary>L14: the environment chosen by the Environment appSetting.</summary>
+    /// <summary>The environment chosen by the Environment appSetting.</summary>
     public class FoundationEnvironmentTests
     {
         private static readonly IEnvironment[] All = { new Development(), new Production(), new Staging(), new Staging2(), new LocalEnvironment() };

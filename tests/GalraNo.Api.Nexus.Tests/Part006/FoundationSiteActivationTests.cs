@@ -14,7 +14,7 @@ using Xunit;
 namespace GalraNo.Api.Nexus.Tests.Part006
 {
     /// <summary>
-    /// L11: 006's site activation and SmartStyle URL, against the management API stand-in. SQL
+    /// 006's site activation and SmartStyle URL, against the management API stand-in. SQL
     /// Server can't run here: the install database is an in-memory IInstallRepository.
     /// </summary>
     public sealed class FoundationSiteActivationTests : IDisposable

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace GalraNo.Api.Nexus.Tests.Part006
 {
-    /// <summary>L12: the services' configuration files (XML and JSON) and the install record's JSON.</summary>
+    /// <summary>The services' configuration files (XML and JSON) and the install record's JSON.</summary>
     public sealed class InstallConfigurationTests : IDisposable
     {
         private readonly string _folder = Directory.CreateTempSubdirectory().FullName;

@@ -5,7 +5,7 @@ using ServiceType = GalraNo.Api.Nexus.Common.Enums.ServiceType;
 
 namespace GalraNo.Api.Nexus.Tests.Part006
 {
-    /// <summary>L10: the version request and the package download, against the management API stand-in (the happy path runs in InstallPipelineTests).</summary>
+    /// <summary>The version request and the package download, against the management API stand-in (the happy path runs in InstallPipelineTests).</summary>
     public sealed class InstallDownloadTests : IDisposable
     {
         private readonly InstallPipeline _pipeline = new();

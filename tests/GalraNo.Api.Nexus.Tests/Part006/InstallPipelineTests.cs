@@ -8,7 +8,7 @@ using Xunit;
 
 namespace GalraNo.Api.Nexus.Tests.Part006
 {
-    /// <summary>L9 (with L10's happy path): the install pipeline runs its ordered steps, reverts on failure, uninstalls in its order.</summary>
+    /// <summary>The install pipeline (with the package download's happy path) runs its ordered steps, reverts on failure, uninstalls in its order.</summary>
     public sealed class InstallPipelineTests : IDisposable
     {
         private readonly InstallPipeline _pipeline = new();

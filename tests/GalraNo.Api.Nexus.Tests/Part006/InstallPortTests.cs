@@ -5,7 +5,7 @@ using Xunit;
 
 namespace GalraNo.Api.Nexus.Tests.Part006
 {
-    /// <summary>L15: the free port finder, whose port goes into the services' ApiListenPort.</summary>
+    /// <summary>The free port finder, whose port goes into the services' ApiListenPort.</summary>
     public class InstallPortTests
     {
         [Fact]
