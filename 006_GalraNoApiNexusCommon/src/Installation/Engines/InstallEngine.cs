@@ -38,7 +38,7 @@ namespace GalraNo.Api.Nexus.Common.Installation.Engines
                 string serviceOutputError;
                 bool isSuccessful;
 
-                using (var topShelfProcess = new Process())
+                using (var process = new Process())
                 {
                     string arguments;
 
@@ -61,23 +61,23 @@ namespace GalraNo.Api.Nexus.Common.Installation.Engines
                     if (!string.IsNullOrWhiteSpace(additionalArguments))
                         arguments = arguments + " " + additionalArguments;
 
-                    topShelfProcess.StartInfo.Arguments = arguments;
-                    topShelfProcess.StartInfo.CreateNoWindow = true;
-                    topShelfProcess.StartInfo.FileName = isTopShelf ? servicePath : "sc.exe";
+                    process.StartInfo.Arguments = arguments;
+                    process.StartInfo.CreateNoWindow = true;
+                    process.StartInfo.FileName = isTopShelf ? servicePath : "sc.exe";
 
-                    topShelfProcess.StartInfo.UseShellExecute = false;
-                    topShelfProcess.StartInfo.RedirectStandardError = true;
-                    topShelfProcess.StartInfo.RedirectStandardOutput = true;
-                    topShelfProcess.Start();
+                    process.StartInfo.UseShellExecute = false;
+                    process.StartInfo.RedirectStandardError = true;
+                    process.StartInfo.RedirectStandardOutput = true;
+                    process.Start();
 
-                    var outputTask = topShelfProcess.StandardOutput.ReadToEndAsync();
-                    var errorTask = topShelfProcess.StandardError.ReadToEndAsync();
+                    var outputTask = process.StandardOutput.ReadToEndAsync();
+                    var errorTask = process.StandardError.ReadToEndAsync();
 
                     // Waits at most 300000 ms (5 minutes), then kills the process. A timeout alone
                     // is not fatal if the output contains "successfully".
-                    isSuccessful = topShelfProcess.WaitForExit(300000);
+                    isSuccessful = process.WaitForExit(300000);
                     if (!isSuccessful)
-                        topShelfProcess.Kill();
+                        process.Kill();
                     output = outputTask.Result;
                     serviceOutputError = errorTask.Result;
                 }

@@ -29,26 +29,26 @@ namespace GalraNo.Api.Nexus.Common.Installation.Engines
             string serviceOutputError;
             bool isSuccessful;
 
-            using (var topShelfProcess = new Process())
+            using (var process = new Process())
             {
                 _logger.Debug("Delete Service FileName: " + fileName);
                 _logger.Debug("Delete Service Arguments: " + arguments);
 
-                topShelfProcess.StartInfo.Arguments = arguments;
-                topShelfProcess.StartInfo.CreateNoWindow = true;
-                topShelfProcess.StartInfo.FileName = fileName;
+                process.StartInfo.Arguments = arguments;
+                process.StartInfo.CreateNoWindow = true;
+                process.StartInfo.FileName = fileName;
 
-                topShelfProcess.StartInfo.UseShellExecute = false;
-                topShelfProcess.StartInfo.RedirectStandardError = true;
-                topShelfProcess.StartInfo.RedirectStandardOutput = true;
-                topShelfProcess.Start();
+                process.StartInfo.UseShellExecute = false;
+                process.StartInfo.RedirectStandardError = true;
+                process.StartInfo.RedirectStandardOutput = true;
+                process.Start();
 
-                var outputTask = topShelfProcess.StandardOutput.ReadToEndAsync();
-                var errorTask = topShelfProcess.StandardError.ReadToEndAsync();
+                var outputTask = process.StandardOutput.ReadToEndAsync();
+                var errorTask = process.StandardError.ReadToEndAsync();
 
-                isSuccessful = topShelfProcess.WaitForExit(180000);
+                isSuccessful = process.WaitForExit(180000);
                 if (!isSuccessful)
-                    topShelfProcess.Kill();
+                    process.Kill();
                 output = outputTask.Result;
                 serviceOutputError = errorTask.Result;
             }

@@ -47,7 +47,7 @@ namespace GalraNo.Api.Nexus.Common.Installation.InstallSteps
             Components = new List<IProcessComponent>();
         }
 
-        public virtual DeploymentProcessState Execute(InstallStepsContext installStepsContext, CancellationTokenSource cancellationToken)
+        public virtual DeploymentProcessState Execute(InstallStepsContext installStepsContext, CancellationTokenSource cancellationTokenSource)
         {
             try
             {
@@ -57,8 +57,8 @@ namespace GalraNo.Api.Nexus.Common.Installation.InstallSteps
                 {
                     // Checked before each step, so a cancellation stops the run between steps and
                     // goes on to the revert.
-                    if (cancellationToken.IsCancellationRequested)
-                        cancellationToken.Token.ThrowIfCancellationRequested();
+                    if (cancellationTokenSource.IsCancellationRequested)
+                        cancellationTokenSource.Token.ThrowIfCancellationRequested();
 
                     IProcessComponent processStep = Components[CurrentProcessIndex];
 
@@ -76,7 +76,7 @@ namespace GalraNo.Api.Nexus.Common.Installation.InstallSteps
                     
                     // Steps may signal failure by returning Failure or by throwing; the two paths
                     // are handled below.
-                    var result = processStep.Execute(installStepsContext, cancellationToken.Token);
+                    var result = processStep.Execute(installStepsContext, cancellationTokenSource.Token);
 
                     switch (result.Status)
                     {
@@ -85,7 +85,7 @@ namespace GalraNo.Api.Nexus.Common.Installation.InstallSteps
                         case OperationStatus.Failure:
                             State.Status = OperationStatus.Failure;
                             State.Log.AddRange(result.Log);
-                            cancellationToken.Cancel();
+                            cancellationTokenSource.Cancel();
                             return Revert(installStepsContext).Result;
                         // Stops without reverting and returns a fresh state, so the steps that
                         // already ran stay in place.
@@ -105,18 +105,18 @@ namespace GalraNo.Api.Nexus.Common.Installation.InstallSteps
             {
                 List<Exception> exceptions = new List<Exception>();
 
-                cancellationToken.Cancel();
+                cancellationTokenSource.Cancel();
 
                 if (exception is AggregateException aggregateException)
                 {
                     // Drops only exceptions whose exact type is TaskCanceledException, because
                     // they mark the cancellation rather than an error. Subclasses are still
                     // logged.
-                    foreach (var exception2 in aggregateException.Flatten().InnerExceptions)
+                    foreach (var innerException in aggregateException.Flatten().InnerExceptions)
                     {
-                        if (typeof(TaskCanceledException) != exception2.GetType())
+                        if (typeof(TaskCanceledException) != innerException.GetType())
                         {
-                            exceptions.Add(exception2);
+                            exceptions.Add(innerException);
                         }
                     }
                 }

@@ -129,14 +129,14 @@ namespace GalraNo.Api.Nexus.Common.Installation.Managers
                     }
                 }
             }
-            catch (AggregateException ageEx)
+            catch (AggregateException aggregateException)
             {
-                foreach (var innerException in ageEx.InnerExceptions)
+                foreach (var innerException in aggregateException.InnerExceptions)
                 {
                     _logger.Error(innerException);
                 }
 
-                return new ProductVersionResponse { Exception = ageEx };
+                return new ProductVersionResponse { Exception = aggregateException };
             }
             catch (Exception e)
             {

@@ -133,9 +133,9 @@ namespace GalraNo.Api.Nexus.Common.Installation.Services
         public override void WaitForServicesToInstall(CancellationToken cancellationToken, List<IGalraNoService> galraNoServices, string licensedServerNameEscaped, string databaseName, string siteId)
         {
             //remove all inner services AND UpdateServices to avoid while loop that never ends;
-            foreach (IGalraNoService x in galraNoServices.Where(x => x.GatewayProductName == GatewayProductName || x.GetType() == typeof(UpdateServicesMonitor)).ToList())
+            foreach (IGalraNoService skippedService in galraNoServices.Where(x => x.GatewayProductName == GatewayProductName || x.GetType() == typeof(UpdateServicesMonitor)).ToList())
             {
-                galraNoServices.Remove(x);
+                galraNoServices.Remove(skippedService);
             }
 
             //Remove Update Services Monitor, no need to wait for its install.
@@ -148,14 +148,14 @@ namespace GalraNo.Api.Nexus.Common.Installation.Services
             //Loop through remaining services and wait until it is installed.
             foreach (IGalraNoService service in galraNoServices)
             {
-                ServiceInfo updateServicesInstalled;
+                ServiceInfo serviceInfo;
 
                 do
                 {
-                    updateServicesInstalled = _serviceInformationHelper.GetServiceInformation(service.GatewayProductName, licensedServerNameEscaped, databaseName, siteId);
+                    serviceInfo = _serviceInformationHelper.GetServiceInformation(service.GatewayProductName, licensedServerNameEscaped, databaseName, siteId);
 
                     cancellationToken.ThrowIfCancellationRequested();
-                } while (updateServicesInstalled == null);
+                } while (serviceInfo == null);
             }
         }
     }
