@@ -23,7 +23,7 @@ namespace GalraNo.Api.Nexus.Common.Installation.InstallSteps
             {
                 // Has no null check, unlike ProcessComponent, so a progress reporter must be
                 // injected.
-                _progress.Report(new ProgressReporting(100, string.Format("Service Is Already Installed. Please Wait For Installer To Reload."),request.Service.ServiceType));
+                _progress.Report(new ProgressReporting(100, "Service Is Already Installed. Please Wait For Installer To Reload.",request.Service.ServiceType));
 
                 // AlreadyInstalled makes ProcessComponent return without reverting anything.
                 return new DeploymentProcessState
@@ -39,7 +39,7 @@ namespace GalraNo.Api.Nexus.Common.Installation.InstallSteps
         {
             if (request.ServiceInformation == null)
             {
-                _progress.Report(new ProgressReporting(100, string.Format("Service Is Already Uninstalled. Please Wait For Installer To Reload."), request.Service.ServiceType));
+                _progress.Report(new ProgressReporting(100, "Service Is Already Uninstalled. Please Wait For Installer To Reload.", request.Service.ServiceType));
 
                 // AlreadyUninstalled makes ProcessComponent.Revert return at once and skip the
                 // remaining steps.

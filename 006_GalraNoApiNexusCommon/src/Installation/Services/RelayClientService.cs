@@ -143,9 +143,7 @@ namespace GalraNo.Api.Nexus.Common.Installation.Services
 
             // A missing ConnectionStrings object or Main entry makes this throw rather than return
             // null.
-            string connectionStringUid = settings[ConnectionStringTree][DatabaseConnectionStringValue].ToString();
-
-            return connectionStringUid;
+            return settings[ConnectionStringTree][DatabaseConnectionStringValue].ToString();
 
         }
 

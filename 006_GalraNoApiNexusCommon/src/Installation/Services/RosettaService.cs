@@ -125,9 +125,8 @@ namespace GalraNo.Api.Nexus.Common.Installation.Services
 
             // The user ID and password are both encrypted before they reach the command line, so
             // the plain password never appears in the arguments.
-            var originalPassword = databaseSettings.Password;
             var encryptedAppUid = databaseSettings.UserId.ToGalraNoEncryptedUid();
-            var encryptedAppPwd = originalPassword.ToGalraNoEncryptedPassword();
+            var encryptedAppPwd = databaseSettings.Password.ToGalraNoEncryptedPassword();
             var serverName = databaseSettings.ServerName;
             var databaseName = databaseSettings.Database;
             if (string.IsNullOrWhiteSpace(basePath))
@@ -145,13 +144,13 @@ namespace GalraNo.Api.Nexus.Common.Installation.Services
                 throw new Exception("Rosetta Agent Options File Doesn't Exist. Please check the location " + optionsfile);
             }
 
-            var buildInternalArguments = $"-port:{"52278"} -uid:{encryptedAppUid} -pwd:{encryptedAppPwd} -dbhost:{serverName} -dbname:{databaseName} -archivelogfilesdaystokeep:{1} -agentoptionsfile:{optionsfile}";
+            var arguments = $"-port:52278 -uid:{encryptedAppUid} -pwd:{encryptedAppPwd} -dbhost:{serverName} -dbname:{databaseName} -archivelogfilesdaystokeep:1 -agentoptionsfile:{optionsfile}";
 
             // The empty check is needed because Replace throws on an empty search string;
             // otherwise the encrypted password is masked before logging.
-            var loggedArguments = string.IsNullOrEmpty(encryptedAppPwd) ? buildInternalArguments : buildInternalArguments.Replace(encryptedAppPwd, "********");
+            var loggedArguments = string.IsNullOrEmpty(encryptedAppPwd) ? arguments : arguments.Replace(encryptedAppPwd, "********");
             _logger.Info($"This is a Rosetta API service host install, using custom arguments: {loggedArguments}");
-            return buildInternalArguments;
+            return arguments;
         }
 
         public override void WriteToConfigurationFileAfterInstall(DatabaseConnectionComponents databaseSettings, string configurationFilePath, string siteId)
