@@ -135,13 +135,13 @@ namespace GalraNo.Api.Nexus.Common.Helpers
         }
 
         /// <summary>
-        /// Used for both shared folders despite its parameter name, and returns on the first
+        /// Used for both shared folders, and returns on the first
         /// qualifying folder. A folder name that is not a plain version makes new Version throw.
         /// The caller then reports false.
         /// </summary>
-        private bool ScanForMinimumRequiredNetCoreVersionDirectory(string aspNetCoreParentDirectory)
+        private bool ScanForMinimumRequiredNetCoreVersionDirectory(string parentDirectory)
         {
-            var directories = _fileSystemProvider.GetDirectories(aspNetCoreParentDirectory);
+            var directories = _fileSystemProvider.GetDirectories(parentDirectory);
 
             foreach (var directory in directories)
             {
@@ -200,9 +200,7 @@ namespace GalraNo.Api.Nexus.Common.Helpers
             // Runs through cmd /C with the exe path quoted, because the path contains a space.
             var arguments = "/C \"" + exePath + "\" --list-runtimes";
 
-            var result = _externalProcessHelper.RunExternalProcess("cmd.exe", arguments, ProcessWindowStyle.Hidden);
-
-            return result;
+            return _externalProcessHelper.RunExternalProcess("cmd.exe", arguments, ProcessWindowStyle.Hidden);
         }
 
         private bool DetermineHostingBundleInstallationThroughCli(string output)

@@ -50,9 +50,7 @@ namespace GalraNo.Api.Nexus.Common.Helpers
                 var filePath = Path.Combine(Path.GetTempPath(), executableName);
                 File.WriteAllBytes(filePath, executable);
 
-                var result = RunExternalProcess(filePath, arguments, ProcessWindowStyle.Hidden);
-
-                return result;
+                return RunExternalProcess(filePath, arguments, ProcessWindowStyle.Hidden);
             }
             catch (Exception exception)
             {

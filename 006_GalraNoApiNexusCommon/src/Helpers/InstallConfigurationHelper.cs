@@ -35,8 +35,8 @@ namespace GalraNo.Api.Nexus.Common.Helpers {
             DatabaseConnectionComponents databaseSettings) {
 
             // Strings that will contain the information for each product's key information.
-            var nggo = String.Empty;
-            var mobileJson = String.Empty;
+            var nggoPlsrUri = String.Empty;
+            var mobilePlsrUri = String.Empty;
             var tRex = String.Empty;
             var nggoInstallDate = String.Empty;
             var mobileInstallDate = String.Empty;
@@ -121,16 +121,16 @@ namespace GalraNo.Api.Nexus.Common.Helpers {
             // Client update.
             var nggoJson = new JObject(
                 new JProperty("InstallDate", nggoInstallDate),
-                new JProperty("PlsrUri", nggo)
+                new JProperty("PlsrUri", nggoPlsrUri)
             );
 
             var mobileJsonObject = new JObject(
                 new JProperty("InstallDate", mobileInstallDate),
-                new JProperty("PlsrUri", mobileJson)
+                new JProperty("PlsrUri", mobilePlsrUri)
             );
 
             // Generate the desired object
-            var installConfig = new JObject(
+            return new JObject(
                     new JProperty("InstallConfiguration",
                         new JObject(
                             new JProperty("Nexus", nexusJson),
@@ -138,8 +138,6 @@ namespace GalraNo.Api.Nexus.Common.Helpers {
                             new JProperty("Mobile", mobileJsonObject)
                             ))
                 );
-
-            return installConfig;
         }
 
         /// <summary>
@@ -227,10 +225,10 @@ namespace GalraNo.Api.Nexus.Common.Helpers {
             {
                 // The membership test below searches the serialized text of the whole token rather
                 // than comparing individual entries.
-                var cachedVar = configuredAppsToken.ToString();
+                var configuredAppsText = configuredAppsToken.ToString();
                 foreach (var app in configuredApps.Where(a => a != string.Empty))
                 {
-                    if (!cachedVar.Contains(app))
+                    if (!configuredAppsText.Contains(app))
                         configuredAppsToken.Add(app);
                 }
 
@@ -249,12 +247,12 @@ namespace GalraNo.Api.Nexus.Common.Helpers {
             installConfigurationJson["InstallConfiguration"]["Nexus"]["ApiInstances"][0]["InstalledNodes"] = apiNodes;
 
             // If this isn't populated, then add the new information.
-            var edgeNodes = installConfigurationJson["InstallConfiguration"]["Nexus"]["ApiInstances"][1]["InstalledNodes"];
-            var edgeInstances = edgeNodes.ToString();
-            if (!edgeInstances.Contains(rosettaHostName))
-                edgeNodes.Add(rosettaHostName);
+            var rosettaNodes = installConfigurationJson["InstallConfiguration"]["Nexus"]["ApiInstances"][1]["InstalledNodes"];
+            var rosettaNodesText = rosettaNodes.ToString();
+            if (!rosettaNodesText.Contains(rosettaHostName))
+                rosettaNodes.Add(rosettaHostName);
 
-            installConfigurationJson["InstallConfiguration"]["Nexus"]["ApiInstances"][1]["InstalledNodes"] = edgeNodes;
+            installConfigurationJson["InstallConfiguration"]["Nexus"]["ApiInstances"][1]["InstalledNodes"] = rosettaNodes;
 
             // JToken.ToString writes indented JSON.
             return installConfigurationJson.ToString();
@@ -274,8 +272,8 @@ namespace GalraNo.Api.Nexus.Common.Helpers {
             var installedNodes = installConfigurationJson["InstallConfiguration"]["Nexus"]["ApiInstances"][0]["InstalledNodes"];
             // This is a substring search on the array's text, so the Remove below may find no
             // exact entry. In that case the list is written back unchanged.
-            var apiInstances = installedNodes.ToString();
-            if (apiInstances.Contains(hostName)) {
+            var installedNodesText = installedNodes.ToString();
+            if (installedNodesText.Contains(hostName)) {
                 List<string> apiNodes = installedNodes.ToObject<List<string>>();
                 // List.Remove drops only the first exact match, so duplicate entries of the same
                 // host stay.

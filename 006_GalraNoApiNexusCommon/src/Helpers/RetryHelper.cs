@@ -9,7 +9,7 @@ namespace GalraNo.Api.Nexus.Common.Helpers
   {
     #region Fields
 
-    private static readonly Random m_Jitterer = new Random();
+    private static readonly Random _jitterer = new Random();
 
     private static string _previousException = string.Empty;
 
@@ -41,7 +41,7 @@ namespace GalraNo.Api.Nexus.Common.Helpers
     /// </summary>
     private static TimeSpan GetDefaultRetryInterval(int attempted)
     {
-      return TimeSpan.FromSeconds(Math.Pow(2, attempted)) + TimeSpan.FromMilliseconds(m_Jitterer.Next(0, 100));
+      return TimeSpan.FromSeconds(Math.Pow(2, attempted)) + TimeSpan.FromMilliseconds(_jitterer.Next(0, 100));
     }
 
     /// <summary>
