@@ -69,12 +69,10 @@ namespace GalraNo.Api.Nexus.Common.DataAccess
         {
             using (var repo = _container.GetInstance<IInstallRepository>())
             {
-                var existingOption = repo.GetConfigurationOptions().FirstOrDefault(option => option.AppName.Equals(appName) 
+                // Null when no option matches.
+                return repo.GetConfigurationOptions().FirstOrDefault(option => option.AppName.Equals(appName) 
                                                                                      && option.InstanceName.Equals(instanceName) 
                                                                                      && option.KeyName.Equals(keyName));
-
-                // Null when no option matches.
-                return existingOption;
             }
         }
 
@@ -88,13 +86,13 @@ namespace GalraNo.Api.Nexus.Common.DataAccess
             // "CloudGateway", key "AuthKey".
             using (var repo = _container.GetInstance<IInstallRepository>())
             {
-                var authKey = repo.GetConfigurationOptions()
+                var authKeyOption = repo.GetConfigurationOptions()
                     .WithAppName("API")
                     .WithInstanceName("CloudGateway")
                     .WithKeyName("AuthKey")
                     .FirstOrDefault();
 
-                return authKey?.OptionValue;
+                return authKeyOption?.OptionValue;
             }
         }
 
@@ -108,11 +106,11 @@ namespace GalraNo.Api.Nexus.Common.DataAccess
             {
                 // The site id lives under instance "NexusPLSR", the same row
                 // ConfigurationUtilsDataAccess.GetSiteId reads with raw SQL.
-                var siteId = repo.GetConfigurationOptions().FirstOrDefault(option => option.AppName.Equals("API")
+                var siteIdOption = repo.GetConfigurationOptions().FirstOrDefault(option => option.AppName.Equals("API")
                                                                                      && option.InstanceName.Equals("NexusPLSR")
                                                                                      && option.KeyName.Equals("SiteId"));
 
-                return siteId?.OptionValue;
+                return siteIdOption?.OptionValue;
             }
         }
 

@@ -215,8 +215,8 @@ namespace GalraNo.Api.Nexus.Common.Engine
         /// </summary>
         public async Task UpdateIsServiceAccountCredentialValidFlag(string baseUri, string authKey, string productName, Guid siteId, bool? isServiceAccountCredentialValid)
         {
-            var flag = isServiceAccountCredentialValid.HasValue ? isServiceAccountCredentialValid.Value.ToString().ToLowerInvariant() : string.Empty;
-            var url = UrlUtility.Combine(baseUri, string.Format("/api/sites/{0}/serviceaccountcredentialvalid?isValid={1}", siteId, flag));
+            var isValid = isServiceAccountCredentialValid.HasValue ? isServiceAccountCredentialValid.Value.ToString().ToLowerInvariant() : string.Empty;
+            var url = UrlUtility.Combine(baseUri, string.Format("/api/sites/{0}/serviceaccountcredentialvalid?isValid={1}", siteId, isValid));
 
             using (var result = await SendSignedRequest(HttpMethod.Put, url, siteId, authKey, productName))
             {
@@ -231,14 +231,14 @@ namespace GalraNo.Api.Nexus.Common.Engine
         {
             using( var repo = _container.GetInstance<IInstallRepository>())
             {
-                var authKey = repo.GetConfigurationOptions()
+                var authKeyOption = repo.GetConfigurationOptions()
                     .WithAppName("API")
                     .WithInstanceName("CloudGateway")
                     .WithKeyName("AuthKey")
                     .FirstOrDefault();
 
                 // Null when no option row exists, as before the first successful activation.
-                return authKey?.OptionValue;
+                return authKeyOption?.OptionValue;
             }
         }
 
@@ -255,16 +255,16 @@ namespace GalraNo.Api.Nexus.Common.Engine
         {
             using (var repo = _container.GetInstance<IInstallRepository>())
             {
-                var authKey = repo.GetConfigurationOptions()
+                var authKeyOption = repo.GetConfigurationOptions()
                     .WithAppName("API")
                     .WithInstanceName("CloudGateway")
                     .WithKeyName("AuthKey")
                     .FirstOrDefault();
 
                 // Nothing to remove before the first activation.
-                if (authKey != null)
+                if (authKeyOption != null)
                 {
-                    repo.RemoveConfigurationOption(authKey);
+                    repo.RemoveConfigurationOption(authKeyOption);
                 }
             }
         }

@@ -38,13 +38,13 @@ namespace GalraNo.Api.Nexus.Common.Engine
             // Null when the row is missing.
             using (var repo = _container.GetInstance<IInstallRepository>())
             {
-                var authKey = repo.GetConfigurationOptions()
+                var smartStyleUrlOption = repo.GetConfigurationOptions()
                     .WithAppName(ConfigurationOptionAppName)
                     .WithInstanceName(ConfigurationOptionInstanceName)
                     .WithKeyName(ConfigurationOptionKeyName)
                     .FirstOrDefault();
 
-                return authKey?.OptionValue;
+                return smartStyleUrlOption?.OptionValue;
             }
         }
 
@@ -59,7 +59,7 @@ namespace GalraNo.Api.Nexus.Common.Engine
                 // Timestamps follow the database server clock rather than the relay machine's, so
                 // they match whatever the server reports as now.
                 var now = repo.GetServerTime();
-                var authKeyConfigurationOption = new ConfigurationOption
+                var smartStyleUrlConfigurationOption = new ConfigurationOption
                 {
                     AppName = ConfigurationOptionAppName,
                     CreatedBy = 0,
@@ -71,7 +71,7 @@ namespace GalraNo.Api.Nexus.Common.Engine
                     ModifyTimestamp = now
                 };
 
-                repo.AddOrUpdateDatabaseConfigurationOption(authKeyConfigurationOption);
+                repo.AddOrUpdateDatabaseConfigurationOption(smartStyleUrlConfigurationOption);
             }
         }
     }

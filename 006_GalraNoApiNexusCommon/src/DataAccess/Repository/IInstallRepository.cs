@@ -11,7 +11,7 @@ namespace GalraNo.Api.Nexus.Common.DataAccess.Repository
         IQueryable<Practice> GetPractices();
         IQueryable<LicenseMasterEntry> GetLicenseMasterEntry();
         void AddOrUpdateDatabaseConfigurationOption(ConfigurationOption configurationOption);
-        void RemoveConfigurationOption(ConfigurationOption configurationOptions);
+        void RemoveConfigurationOption(ConfigurationOption configurationOption);
         IQueryable<Models.Version> GetVersions();
         DateTime GetServerTime();
     }

@@ -42,9 +42,9 @@ namespace GalraNo.Api.Nexus.Common.DataAccess.Repository
             _installContext.SaveChanges();
         }
 
-        public void RemoveConfigurationOption(ConfigurationOption configurationOptions)
+        public void RemoveConfigurationOption(ConfigurationOption configurationOption)
         {
-            _installContext.ConfigurationOptions.Remove(configurationOptions);
+            _installContext.ConfigurationOptions.Remove(configurationOption);
             _installContext.SaveChanges();
         }
 
