@@ -17,16 +17,16 @@ namespace GalraNo.Api.Nexus.Common.Providers
 
         public bool IsCounterCreated => _processorPerformanceCounter != null;
 
-        private static readonly TimeSpan m_MinimumTimeBetweenChecks = new TimeSpan(0, 0, 0, 1);
+        private static readonly TimeSpan _minimumTimeBetweenChecks = new TimeSpan(0, 0, 0, 1);
 
         public async Task<float> NextValueAsync()
         {
             // The first read after creating a counter also waits. Example: two reads 0.3 s apart
             // make the second one wait a full second, not 0.7 s.
-            if (_lastCheckTime == DateTime.MinValue || DateTime.UtcNow - _lastCheckTime < m_MinimumTimeBetweenChecks)
+            if (_lastCheckTime == DateTime.MinValue || DateTime.UtcNow - _lastCheckTime < _minimumTimeBetweenChecks)
             {
                 // To use the PerformanceCounter Object in .Net you must wait at least 1000 milliseconds between calls to NextValue to get valid data
-                await Task.Delay(m_MinimumTimeBetweenChecks);
+                await Task.Delay(_minimumTimeBetweenChecks);
             }
 
             try

@@ -8,9 +8,9 @@ namespace GalraNo.Api.Nexus.Common.Providers.FileSystem
     {
         private readonly FileInfo _fileInfo;
 
-        public FileInfoProvider(FileInfo directoryInfo)
+        public FileInfoProvider(FileInfo fileInfo)
         {
-            _fileInfo = directoryInfo;
+            _fileInfo = fileInfo;
         }
 
         public AuthorizationRuleCollection GetAccessRules()

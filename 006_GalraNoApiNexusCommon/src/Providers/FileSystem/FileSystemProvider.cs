@@ -16,9 +16,9 @@ namespace GalraNo.Api.Nexus.Common.Providers.FileSystem
             return File.ReadAllText(path);
         }
 
-        public string GetEnvironmentVariable(string path)
+        public string GetEnvironmentVariable(string variable)
         {
-            return Environment.GetEnvironmentVariable(path);
+            return Environment.GetEnvironmentVariable(variable);
         }
 
         public string[] GetDirectories(string path)

@@ -7,7 +7,7 @@ namespace GalraNo.Api.Nexus.Common.Providers.FileSystem
     public interface IFileSystemProvider
     {
         string ReadAllText(string path);
-        string GetEnvironmentVariable(string path);
+        string GetEnvironmentVariable(string variable);
         string[] GetDirectories(string path);
         bool DirectoryExists(string directoryPath);
         string GetProgramFilesFolder();

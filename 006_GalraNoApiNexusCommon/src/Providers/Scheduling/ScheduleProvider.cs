@@ -32,13 +32,13 @@ namespace GalraNo.Api.Nexus.Common.Providers.Scheduling
         public void CreateScheduledJob<TJob, TData>(TData data, TimeSpan repeatInterval, Guid id) where TJob : IJob
         {
             // The job reads its payload back from the "data" key.
-            var jdm = new JobDataMap(new Dictionary<string, object> { {"data", data} });
+            var jobDataMap = new JobDataMap(new Dictionary<string, object> { {"data", data} });
 
             // The key is the Guid's text, so EndScheduledJob must be given the same id to remove
             // this job.
             var job = JobBuilder.Create<TJob>()
                 .WithIdentity(new JobKey(id.ToString()))
-                .SetJobData(jdm)
+                .SetJobData(jobDataMap)
                 .Build();
 
             // Fires at once and then every repeatInterval without end. Ignoring misfires runs
