@@ -34,17 +34,17 @@ namespace GalraNo.Api.Nexus.Common.ServiceChecks
             int checkIntervalSeconds,
             params Type[] checkTypes)
         {
-            var model = checkTypes.Select(GetParameterlessServiceCheck).Where(check => check != null).ToList();
+            var checks = checkTypes.Select(GetParameterlessServiceCheck).Where(check => check != null).ToList();
             // A check that does not start immediately and has never run is triggered once, so
             // callers don't wait until its first scheduled fire.
-            model.Where(c => !c.StartImmediately
+            checks.Where(c => !c.StartImmediately
                                              && c.CheckState == State.Uninitialized)
                                  .ForEach(c => TriggerJob(c.Id));
             while (!cancellationToken.IsCancellationRequested)
             {
                 // Disabled checks never block. With no checks found this returns true at once,
                 // unless cancellation was already requested.
-                if (model.Any(c => c.Enabled && c.CheckState != State.Success))
+                if (checks.Any(c => c.Enabled && c.CheckState != State.Success))
                 {
                     // Sleeps in one-second steps, so cancellation is noticed within about a second
                     // instead of after the whole interval. Zero or negative intervals loop without
@@ -66,12 +66,12 @@ namespace GalraNo.Api.Nexus.Common.ServiceChecks
         public IEnumerable<IServiceCheck> AllEnabledChecksWhere(Func<IServiceCheck, bool> predicate, params Type[] checkTypes)
         {
             // Unlike the wait above, disabled checks are removed before the predicate sees them.
-            var model = checkTypes.Select(GetParameterlessServiceCheck).Where(check => check != null && check.Enabled).ToList();
-            model.Where(c => !c.StartImmediately
+            var checks = checkTypes.Select(GetParameterlessServiceCheck).Where(check => check != null && check.Enabled).ToList();
+            checks.Where(c => !c.StartImmediately
                                              && c.CheckState == State.Uninitialized)
                                  .ForEach(c => TriggerJob(c.Id));
             // The predicate runs lazily, each time the result is enumerated.
-            return model.Where(predicate);
+            return checks.Where(predicate);
         }
 
         public void TriggerJob(Guid id)

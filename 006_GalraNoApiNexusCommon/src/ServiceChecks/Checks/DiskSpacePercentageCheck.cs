@@ -44,8 +44,8 @@ namespace GalraNo.Api.Nexus.Common.ServiceChecks.Checks
                     // The free fraction of the drive, rounded to two places, then scaled to a
                     // whole percent. Example: 12.4 GB free of 100 GB gives 0.124,
                     // rounded to 0.12, so 12, which is a warning with the defaults.
-                    double usedPercent = (double)FreeSpace / (double)TotalSize;
-                    int freeSpacePercent = (int)Math.Round(Math.Round(usedPercent, 2) * 100);
+                    double freeSpaceFraction = (double)FreeSpace / TotalSize;
+                    int freeSpacePercent = (int)Math.Round(Math.Round(freeSpaceFraction, 2) * 100);
                     // A threshold of 0 turns that level off. The error level is tested first
                     // because it is the lower one.
                     if (ErrorPercent > 0 && freeSpacePercent < ErrorPercent)

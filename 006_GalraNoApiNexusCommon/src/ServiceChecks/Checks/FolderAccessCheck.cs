@@ -89,9 +89,9 @@ namespace GalraNo.Api.Nexus.Common.ServiceChecks.Checks
         private static FileSystemRights ConvertToFilesystemRights(IEnumerable<string> rights)
         {
             var folderRights = (FileSystemRights)0;
-            rights.ForEach(rs =>
+            rights.ForEach(rightName =>
             {
-                Enum.TryParse(rs, true, out FileSystemRights right);
+                Enum.TryParse(rightName, true, out FileSystemRights right);
                 folderRights |= right;
             });
             return folderRights;

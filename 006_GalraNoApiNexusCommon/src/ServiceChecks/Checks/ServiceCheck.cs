@@ -70,14 +70,14 @@ namespace GalraNo.Api.Nexus.Common.ServiceChecks.Checks
             // A null Dependencies collection counts as having no dependencies.
             Dependencies?.ForEach(d =>
             {
-                var s = _serviceCheckManager[d];
+                var dependencyCheck = _serviceCheckManager[d];
                 // A dependency the manager cannot resolve counts as unsuccessful. It is listed
                 // with an empty state, for example "InternetCheck:Error, UNKNOWN:".
-                if (s == null || s.CheckState != State.Success)
+                if (dependencyCheck == null || dependencyCheck.CheckState != State.Success)
                 {
                     waitList.Append(waitList.Length > 0 ? ", " : "");
-                    waitList.Append(s?.GetType().Name ?? "UNKNOWN");
-                    waitList.Append($":{s?.CheckState}");
+                    waitList.Append(dependencyCheck?.GetType().Name ?? "UNKNOWN");
+                    waitList.Append($":{dependencyCheck?.CheckState}");
                 }
             });
             if (waitList.Length > 0)

@@ -36,12 +36,12 @@ namespace GalraNo.Api.Nexus.Common.ServiceChecks.Infrastructure
             // Every concrete StructureMap registration type that implements IServiceCheck counts
             // as a check.
             var checks =
-                container.Model.AllInstances.Select(ir => new {ir, rt = ir.ReturnedType})
+                container.Model.AllInstances.Select(instance => new {instance, checkType = instance.ReturnedType})
                     .Where(
                         a =>
-                            interfaceType.IsAssignableFrom(a.rt) &&
-                            !a.rt.IsInterface)
-                    .Select(a => a.rt)
+                            interfaceType.IsAssignableFrom(a.checkType) &&
+                            !a.checkType.IsInterface)
+                    .Select(a => a.checkType)
                     .ToList();
 
             return new ServiceCheckConfiguration(a =>
@@ -70,11 +70,11 @@ namespace GalraNo.Api.Nexus.Common.ServiceChecks.Infrastructure
 
             // Distinct keeps a type mapped by several registrations to a single definition.
             List<Type> checks =
-                container.Registrations.Select(ir => new { ir, rt = ir.MappedToType })
+                container.Registrations.Select(registration => new { registration, checkType = registration.MappedToType })
                     .Where(a =>
-                            interfaceType.IsAssignableFrom(a.rt) &&
-                            !a.rt.IsInterface)
-                    .Select(a => a.rt).Distinct().ToList();
+                            interfaceType.IsAssignableFrom(a.checkType) &&
+                            !a.checkType.IsInterface)
+                    .Select(a => a.checkType).Distinct().ToList();
 
             return new ServiceCheckConfiguration(a =>
             {

@@ -349,16 +349,16 @@ namespace GalraNo.Api.Nexus.Common.ServiceChecks.Infrastructure
 
             // Matches the exact runtime type, so a subclass of a listed type is not picked up.
             // Disabled checks are never reported.
-            List<Type> deps = ServiceChecks
+            List<Type> failingCheckTypes = ServiceChecks
                 .Where(x => types.Contains(x.GetType()) && x.Enabled && x.CheckState == State.Error)
                 .ToList()
                 .Select(x => x.GetType())
                 .ToList();
             string message = null;
 
-            if (deps.Any())
+            if (failingCheckTypes.Any())
             {
-                message = $"{callingService} is unavailable because the following service checks are in an error state: {string.Join(", ", deps.Select(x => x.Name))}.";
+                message = $"{callingService} is unavailable because the following service checks are in an error state: {string.Join(", ", failingCheckTypes.Select(x => x.Name))}.";
                 _logger.Error(message);
             }
 

@@ -21,7 +21,7 @@ namespace GalraNo.Api.Nexus.Common.ServiceChecks.Infrastructure
         /// <summary>
         /// Populating from an empty object leaves every property at its DefaultValue.
         /// </summary>
-        private static readonly JObject m_DefaultConfig = JObject.Parse("{}");
+        private static readonly JObject _defaultConfig = JObject.Parse("{}");
 
         private readonly ILogger _logger;
 
@@ -68,7 +68,7 @@ namespace GalraNo.Api.Nexus.Common.ServiceChecks.Infrastructure
                         // A null value is filled with the defaults.
                         if (jsonProperty.Value.Type == JTokenType.Null)
                         {
-                            serializer.Populate(m_DefaultConfig.CreateReader(), setting);
+                            serializer.Populate(_defaultConfig.CreateReader(), setting);
                         }
                         else
                         {
@@ -96,8 +96,8 @@ namespace GalraNo.Api.Nexus.Common.ServiceChecks.Infrastructure
             // Values other than a setting list are written as plain JSON.
             if (!(value is ServiceCheckSettingList))
             {
-                var jo = JToken.FromObject(value);
-                jo.WriteTo(writer);
+                var valueToken = JToken.FromObject(value);
+                valueToken.WriteTo(writer);
                 return;
             }
 
@@ -112,8 +112,8 @@ namespace GalraNo.Api.Nexus.Common.ServiceChecks.Infrastructure
             // Values equal to their DefaultValue are omitted. This also changes the serializer
             // passed in for any later use.
             serializer.DefaultValueHandling = DefaultValueHandling.Ignore;
-            var jO = JToken.FromObject(mapNameToSettings, serializer);
-            jO.WriteTo(writer);
+            var settingsToken = JToken.FromObject(mapNameToSettings, serializer);
+            settingsToken.WriteTo(writer);
         }
     }
 }
