@@ -41,9 +41,9 @@ namespace GalraNo.Api.Nexus.Common.Cryptography
             var byteCharArray = decryptWithUserKey ? _encryptionProvider.DecryptWithUserKeyToByteArray(encryptedData) : _encryptionProvider.DecryptWithPasswordKeyToByteArray(encryptedData);
             var charArray = Encoding.Unicode.GetChars(byteCharArray);
             var password = new SecureString();
-            foreach (char t in charArray)
+            foreach (char character in charArray)
             {
-                password.AppendChar(t);
+                password.AppendChar(character);
             }
             return password;
         }

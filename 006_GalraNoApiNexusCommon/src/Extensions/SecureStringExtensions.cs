@@ -34,21 +34,21 @@ namespace GalraNo.Api.Nexus.Common.Extensions
     /// </summary>
     public static string ToUnsecureString(this SecureString value)
     {
-      var str = string.Empty;
+      var unsecureString = string.Empty;
 
-      IntPtr p = IntPtr.Zero;
+      IntPtr unmanagedString = IntPtr.Zero;
 
       try
       {
-        p = Marshal.SecureStringToGlobalAllocUnicode(value);
-        str = Marshal.PtrToStringUni(p);
+        unmanagedString = Marshal.SecureStringToGlobalAllocUnicode(value);
+        unsecureString = Marshal.PtrToStringUni(unmanagedString);
       }
       finally
       {
-        Marshal.ZeroFreeGlobalAllocUnicode(p);
+        Marshal.ZeroFreeGlobalAllocUnicode(unmanagedString);
       }
 
-      return str;
+      return unsecureString;
     }
   }
 }

@@ -47,8 +47,7 @@ namespace GalraNo.Api.Nexus.Common.Logging
             var httpProvider = new HttpProvider();
             var dateTimeSource = new ManagementApiCalibratedDateTimeSource(envConfigManager, httpProvider);
 
-            var logger = new Logger(logProviders, new RequestContext(), dateTimeSource);
-            return logger;
+            return new Logger(logProviders, new RequestContext(), dateTimeSource);
         }
     }
 }

@@ -42,12 +42,11 @@ namespace GalraNo.Api.Nexus.Common.Factories.ConnectionFactories.Sql
       }
       else
       {
-        var s = new SecureString();
+        password = new SecureString();
         foreach (char c in pass)
         {
-          s.AppendChar(c);
+          password.AppendChar(c);
         }
-        password = s;
       }
       uid = _configManager.DecryptConnectionStringValue(uid);
 
