@@ -83,7 +83,7 @@ namespace GalraNo.Api.Nexus.Installer.SecurityHelper.Core.Security
                     var fqdn = string.IsNullOrWhiteSpace(domain) || domain == "." || domain == "localhost" || domain == Environment.MachineName
                         ? username
                         : $"{domain}\\{username}";
-                    var user = new NTAccount(fqdn) as IdentityReference;
+                    var user = new NTAccount(fqdn);
                     
                     IntPtr secIdPtr = Marshal.AllocHGlobal(user.Value.Length);
                     if (!LookupAccountName(fqdn, out var secIdentifier, out var s, out var type))
@@ -185,13 +185,11 @@ namespace GalraNo.Api.Nexus.Installer.SecurityHelper.Core.Security
                 {
                     using (var context = new ImpersonationContext(domain, username, password))
                     {
-                        var value = context.RunImpersonated(() => 
+                        return context.RunImpersonated(() => 
                         {
                             var identifiers = this.GetSecurityIdentifiers();
                             return GetEffectiveRights(path, identifiers);
                         });
-
-                        return value;
                     }
                 }
                 catch (Win32Exception ex)
@@ -224,14 +222,12 @@ namespace GalraNo.Api.Nexus.Installer.SecurityHelper.Core.Security
             {
                 using (var context = new ImpersonationContext(domain, username, password))
                 {
-                    var value = context.RunImpersonated(() =>
+                    return context.RunImpersonated(() =>
                     {
                         var identity = WindowsIdentity.GetCurrent();
                         var principal = new WindowsPrincipal(identity);
                         return principal.IsInRole(role);
                     });
-
-                    return value;
                 }
             }
             catch (Win32Exception ex)
@@ -347,7 +343,6 @@ namespace GalraNo.Api.Nexus.Installer.SecurityHelper.Core.Security
         [System.Diagnostics.CodeAnalysis.SuppressMessage("MicrosoftCodeAnalysisCorrectness", "CA1416:Validate platform compatibility", Justification = "<Pending>")]
         public Task<bool> ValidateUserCredentialsSecurely(string username, SecureString password, string domain)
         {
-            var result = false;
             var passwordPointer = IntPtr.Zero;
             SafeAccessTokenHandle tokenHandle = null;
 
@@ -357,8 +352,7 @@ namespace GalraNo.Api.Nexus.Installer.SecurityHelper.Core.Security
                 domain = domain?.Trim();
                 
                 passwordPointer = Marshal.SecureStringToGlobalAllocUnicode(password);
-                result = Native.Methods.LogonUser(username, domain, passwordPointer, 5, 0, out tokenHandle);
-                return Task.FromResult(result);
+                return Task.FromResult(Native.Methods.LogonUser(username, domain, passwordPointer, 5, 0, out tokenHandle));
             }
             catch (Exception ex)
             {
