@@ -352,7 +352,7 @@ namespace GalraNo.Api.Nexus.Installer.SecurityHelper.Core.Security
                 domain = domain?.Trim();
                 
                 passwordPointer = Marshal.SecureStringToGlobalAllocUnicode(password);
-                return Task.FromResult(Native.Methods.LogonUser(username, domain, passwordPointer, 5, 0, out tokenHandle));
+                return Task.FromResult(Native.Methods.LogonUser(username, domain, passwordPointer, ImpersonationContext.LOGON32_LOGON_SERVICE, ImpersonationContext.LOGON32_PROVIDER_DEFAULT, out tokenHandle));
             }
             catch (Exception ex)
             {

@@ -11,8 +11,8 @@ namespace GalraNo.Api.Nexus.Installer.SecurityHelper.Core.Security
     /// </summary>
     public sealed class ImpersonationContext : IDisposable
     {
-        private const int LOGON32_LOGON_SERVICE = 5;
-        private const int LOGON32_PROVIDER_DEFAULT = 0;
+        internal const int LOGON32_LOGON_SERVICE = 5;
+        internal const int LOGON32_PROVIDER_DEFAULT = 0;
 
         private readonly SafeAccessTokenHandle m_Token;
 
