@@ -80,13 +80,13 @@ namespace GalraNo.Api.Nexus.Installer.SecurityHelper.Core.Security
                 m_Logger.Info($"Granting 'Log On As A Service' rights for effected account '{username}'.");
                 try
                 {
-                    var fqdn = string.IsNullOrWhiteSpace(domain) || domain == "." || domain == "localhost" || domain == Environment.MachineName
+                    var accountName = string.IsNullOrWhiteSpace(domain) || domain == "." || domain == "localhost" || domain == Environment.MachineName
                         ? username
                         : $"{domain}\\{username}";
-                    var user = new NTAccount(fqdn);
+                    var user = new NTAccount(accountName);
                     
                     IntPtr secIdPtr = Marshal.AllocHGlobal(user.Value.Length);
-                    if (!LookupAccountName(fqdn, out var secIdentifier, out var s, out var type))
+                    if (!LookupAccountName(accountName, out var secIdentifier, out var accountDomain, out var type))
                     {
                         Cleanup(secIdPtr, secIdentifier);
                         return false;
@@ -130,7 +130,7 @@ namespace GalraNo.Api.Nexus.Installer.SecurityHelper.Core.Security
                 {
                     m_Logger.Info($"Getting builtin effective rights for '{path}'.");
 
-                    IEnumerable<string> groups;
+                    IEnumerable<string> sids;
                     if (user == BuiltInUser.NetworkService)
                     {
                         var sid = new SecurityIdentifier(WellKnownSidType.NetworkServiceSid, null);
@@ -151,8 +151,8 @@ namespace GalraNo.Api.Nexus.Installer.SecurityHelper.Core.Security
                     }
                     else
                     {
-                        groups = m_LocalSystem ? s_LocalSystemIdentifiers : GetSecurityIdentifiers();
-                        return GetEffectiveRights(path, groups);
+                        sids = m_LocalSystem ? s_LocalSystemIdentifiers : GetSecurityIdentifiers();
+                        return GetEffectiveRights(path, sids);
                     }
                 }
                 catch (Win32Exception ex)
@@ -317,8 +317,8 @@ namespace GalraNo.Api.Nexus.Installer.SecurityHelper.Core.Security
                         {
                             return context.RunImpersonated(() => 
                             {
-                                var groups = this.GetSecurityIdentifiers();
-                                return GetEffectiveRights(location, groups);
+                                var identifiers = this.GetSecurityIdentifiers();
+                                return GetEffectiveRights(location, identifiers);
                             });
                         }
                     }
