@@ -58,7 +58,7 @@ public class SiteWritableRepository : ISiteWritableRepository
     /// </summary>
     public void Update()
     {
-        this._context.SaveChanges();
+        _context.SaveChanges();
     }
 
     #endregion
