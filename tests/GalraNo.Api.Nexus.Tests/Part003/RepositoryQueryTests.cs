@@ -21,7 +21,7 @@ namespace GalraNo.Api.Nexus.Tests.Part003
         [Fact]
         public void TheRepositoriesQueryTheGatewayTablesThroughTheirFilters()
         {
-            var site = Guid.NewGuid();
+            var siteId = Guid.NewGuid();
 
             using (var clients = new ClientReadOnlyRepository(ReadOnly()))
             {
@@ -32,7 +32,7 @@ namespace GalraNo.Api.Nexus.Tests.Part003
             }
             using (var sites = new SiteWritableRepository(Writable(), new NullLogger()))
             {
-                var sql = sites.GetSites().WithSiteId(site).WithServerName("SQL01").WithDatabaseName("EHR").ToQueryString();
+                var sql = sites.GetSites().WithSiteId(siteId).WithServerName("SQL01").WithDatabaseName("EHR").ToQueryString();
                 Assert.Contains("FROM [site]", sql);
                 Assert.Contains("[s].[site_id] = @", sql);
                 Assert.Contains("[s].[server_name] = @", sql);
@@ -40,7 +40,7 @@ namespace GalraNo.Api.Nexus.Tests.Part003
             }
             using (var licences = new MobileLicenseReadOnlyRepository(ReadOnly()))
             {
-                var sql = licences.GetMobileLicenses().WithSiteId(site).WithLicenseKey("KEY").WithActiveLicensesOnly().WithProductId("ApiSuite").ToQueryString();
+                var sql = licences.GetMobileLicenses().WithSiteId(siteId).WithLicenseKey("KEY").WithActiveLicensesOnly().WithProductId("ApiSuite").ToQueryString();
                 Assert.Contains("FROM [mobile_license]", sql);
                 Assert.Contains("[m].[license_key] = @", sql);
                 Assert.Contains("[m].[activation_datetime] <= GETDATE()", sql);
@@ -50,7 +50,7 @@ namespace GalraNo.Api.Nexus.Tests.Part003
             }
             using (var users = new UserReadOnlyRepository(ReadOnly()))
             {
-                var sql = users.GetMobileUsers().WithSiteId(site).WithEmailAddress("a@b.c").WithActiveLicense().ToQueryString();
+                var sql = users.GetMobileUsers().WithSiteId(siteId).WithEmailAddress("a@b.c").WithActiveLicense().ToQueryString();
                 Assert.Contains("FROM [mobile_user]", sql);
                 Assert.Contains("[m].[ng_email] = @", sql);
                 Assert.Contains("[m].[ng_licensed] = CAST(1 AS bit)", sql);
