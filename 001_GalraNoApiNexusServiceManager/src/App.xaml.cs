@@ -55,13 +55,13 @@ public partial class App
         _logger = _container.GetInstance<ILogger>();
         var settingsFactory = _container.GetInstance<ISettingsFactory>();
 
-        var installer = settingsFactory.GetOrCreateSetting<IInstalledSettings>();
+        var installedSettings = settingsFactory.GetOrCreateSetting<IInstalledSettings>();
 
         var installHelper = new InstallInfoProvider(settingsFactory);
 
-        if (!installer.IsInstalled)
+        if (!installedSettings.IsInstalled)
         {
-            var tempDirectory = new DirectoryInfo(@"C:\ProgramData\GalraNo\ServiceManager");
+            var programDataDirectory = new DirectoryInfo(@"C:\ProgramData\GalraNo\ServiceManager");
             try
             {
                 if (!Directory.Exists(@"C:\ProgramData\GalraNo\ServiceManager"))
@@ -71,7 +71,7 @@ public partial class App
 
                 // Listing the files forces a read, so missing access rights surface here as
                 // UnauthorizedAccessException rather than later.
-                tempDirectory.GetFiles();
+                programDataDirectory.GetFiles();
             }
             catch (UnauthorizedAccessException ex)
             {
@@ -103,17 +103,17 @@ public partial class App
                     // D:\Tools installs into D:\Tools\<ApplicationName>.
                     folderPicker.SelectedPath = Path.Combine(folderPicker.SelectedPath, installHelper.ApplicationName());
 
-                    installer.IsInstalled = true;
-                    installer.InstallationDirectory = folderPicker.SelectedPath;
+                    installedSettings.IsInstalled = true;
+                    installedSettings.InstallationDirectory = folderPicker.SelectedPath;
 
-                    settingsFactory.StoreSettingInstance(installer);
+                    settingsFactory.StoreSettingInstance(installedSettings);
                     installHelper.ApplicationPath = folderPicker.SelectedPath;
                 }
             }
         }
         else
         {
-            installHelper.ApplicationPath = installer.InstallationDirectory;
+            installHelper.ApplicationPath = installedSettings.InstallationDirectory;
         }
 
         var currentDirectory = new DirectoryInfo(Assembly.GetEntryAssembly().Location).Parent;
@@ -237,12 +237,12 @@ public partial class App
 
         // Single-instance check, made only after relocation and cleanup. If another process with
         // this name is running, its window is brought forward and this copy exits.
-        _mutex = new Mutex(true, AppId, out var createdNew1);
-        if (createdNew1)
+        _mutex = new Mutex(true, AppId, out var mutexCreatedNew);
+        if (mutexCreatedNew)
         {
             _mutex.ReleaseMutex();
         }
-        if (!createdNew1)
+        if (!mutexCreatedNew)
         {
             var thisProcess = Process.GetCurrentProcess();
             var thisProcessName = thisProcess.ProcessName;
@@ -362,9 +362,9 @@ public partial class App
     /// UI Unhandled exceptions
     /// </summary>
     private void App_DispatcherUnhandledException(object sender,
-        System.Windows.Threading.DispatcherUnhandledExceptionEventArgs ex)
+        System.Windows.Threading.DispatcherUnhandledExceptionEventArgs e)
     {
-        CatchUnhandledException(ex.Exception);
+        CatchUnhandledException(e.Exception);
     }
 
     /// <summary>
@@ -389,8 +389,8 @@ public partial class App
         {
             EventLog.CreateEventSource(@"GalraNo.Api.Nexus.ServiceManager", "Application");
         }
-        string logName = @"GalraNo.Api.Nexus.ServiceManager";
-        EventLog.WriteEntry(logName,
+        string source = @"GalraNo.Api.Nexus.ServiceManager";
+        EventLog.WriteEntry(source,
             $"GalraNo.Api.Nexus.ServiceManager is shutting down due to a fatal exception." + Environment.NewLine +
             Environment.NewLine + $"Message: {e?.Message}" + Environment.NewLine + Environment.NewLine +
             $"Stack Trace: {e?.StackTrace}",
