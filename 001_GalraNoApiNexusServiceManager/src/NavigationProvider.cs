@@ -45,12 +45,12 @@ namespace GalraNo.Api.Nexus.ServiceManager
             if (_pages[pageName].DataContext != null)
             {
                 var model = _pages[pageName].DataContext;
-                var handler = model.GetType().GetInterfaces().Where(it => it.IsGenericType && it.GetGenericTypeDefinition() == typeof(Views.Model.IViewModelInitializer<>)).FirstOrDefault(it => true);
-                if (handler != default)
+                var initializer = model.GetType().GetInterfaces().Where(it => it.IsGenericType && it.GetGenericTypeDefinition() == typeof(Views.Model.IViewModelInitializer<>)).FirstOrDefault();
+                if (initializer != default)
                 {
                     // The page being returned to is reinitialized with an empty array of its
                     // initializer's type argument. Only the first matching interface is used.
-                    handler.GetMethod("Initialize")?.Invoke(model, new object[] { Array.CreateInstance(handler.GetGenericArguments().First(), 0) });
+                    initializer.GetMethod("Initialize")?.Invoke(model, new object[] { Array.CreateInstance(initializer.GetGenericArguments().First(), 0) });
                 }
             }
 
@@ -96,8 +96,8 @@ namespace GalraNo.Api.Nexus.ServiceManager
             var model = _pages[pageName].DataContext;
             if (model != null)
             {
-                var handler = model.GetType().GetInterfaces().FirstOrDefault(it => it.IsGenericType && (it.GetGenericTypeDefinition() == typeof(Views.Model.IViewModelInitializer<>)));
-                var initMethod = handler?.GetMethod("Initialize");
+                var initializer = model.GetType().GetInterfaces().FirstOrDefault(it => it.IsGenericType && (it.GetGenericTypeDefinition() == typeof(Views.Model.IViewModelInitializer<>)));
+                var initMethod = initializer?.GetMethod("Initialize");
                 // input goes unchecked to the first initializer found; when called through
                 // Back<T>() it is null.
                 initMethod?.Invoke(model, new object[] { input });
@@ -139,16 +139,16 @@ namespace GalraNo.Api.Nexus.ServiceManager
             var model = Application.Current.Dispatcher.Invoke(() => _pages[pageName].DataContext);
             if (model != null)
             {
-                var handler = model.GetType().GetInterfaces().Where(it => it.IsGenericType && it.GetGenericTypeDefinition() == typeof(Views.Model.IViewModelInitializer<>));
+                var initializers = model.GetType().GetInterfaces().Where(it => it.IsGenericType && it.GetGenericTypeDefinition() == typeof(Views.Model.IViewModelInitializer<>));
                 if (input != null)
                 {
                     // Picks the initializer whose type argument equals the array's element type,
                     // e.g. Load<P, Foo>(foo) matches IViewModelInitializer<Foo>. If none matches,
                     // this throws.
-                    var testType = handler.FirstOrDefault(it => it.GetGenericArguments().FirstOrDefault() == input.GetType().GetElementType());
-                    if (testType != default)
+                    var initializer = initializers.FirstOrDefault(it => it.GetGenericArguments().FirstOrDefault() == input.GetType().GetElementType());
+                    if (initializer != default)
                     {
-                        var initMethod = testType.GetMethod("Initialize");
+                        var initMethod = initializer.GetMethod("Initialize");
                         initMethod?.Invoke(model, new object[] { input });
                     }
                     else
@@ -158,11 +158,11 @@ namespace GalraNo.Api.Nexus.ServiceManager
                 }
                 else
                 {
-                    var type = handler.FirstOrDefault();
-                    if (type != default)
+                    var initializer = initializers.FirstOrDefault();
+                    if (initializer != default)
                     {
                         // Without input, the first initializer receives an empty array.
-                        type.GetMethod("Initialize")?.Invoke(model, new object[] { Array.CreateInstance(type.GetGenericArguments().First(), 0) });
+                        initializer.GetMethod("Initialize")?.Invoke(model, new object[] { Array.CreateInstance(initializer.GetGenericArguments().First(), 0) });
                     }
                 }
             }
