@@ -69,11 +69,11 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views
                 await SecurityServiceProvider.RemoveService().ContinueWith(task => { Dispatcher.Invoke(Close); task.GetAwaiter().GetResult(); });
                 _logger?.Info("Successfully uninstalled security helper service");
             }
-            catch (Exception e1)
+            catch (Exception ex)
             {
                 // A failed removal is logged here after Close; the window stays hidden and
                 // cancelled only if an exception escapes before the continuation runs.
-                _logger?.Error("Unable to remove security helper service", e1);
+                _logger?.Error("Unable to remove security helper service", ex);
             }
 
         }
