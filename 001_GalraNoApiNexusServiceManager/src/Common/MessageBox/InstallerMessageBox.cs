@@ -21,17 +21,17 @@ namespace GalraNo.Api.Nexus.ServiceManager.Common.MessageBox
         /// <param name="caption">The caption</param>
         /// <param name="buttons">The buttons to show</param>
         /// <param name="autoClose">When true, the message box will auto close 15 seconds after showing</param>
-        /// <param name="list">Hyperlink(s) shown under the message; clicking one opens it in the shell</param>
+        /// <param name="hyperLinks">Hyperlink(s) shown under the message; clicking one opens it in the shell</param>
         public static DialogResult ShowMessage(string text, string caption = "",
             MessageBoxButtons buttons = MessageBoxButtons.OK,
-            bool autoClose = false, List<string> list = null)
+            bool autoClose = false, List<string> hyperLinks = null)
         {
-            if (!autoClose && (list == null || list.Count == 0))
+            if (!autoClose && (hyperLinks == null || hyperLinks.Count == 0))
             {
                 return System.Windows.Forms.MessageBox.Show(text, caption, buttons);
             }
 
-            return DisplayMessageBoxWithLink(text, caption, buttons, autoClose, list ?? new List<string>());
+            return DisplayMessageBoxWithLink(text, caption, buttons, autoClose, hyperLinks ?? new List<string>());
         }
 
         /// <summary>

@@ -679,7 +679,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
                 return InstallerMessageBox.ShowMessage($"The '{accountName}' account does not have Read and Write access to the following locations:{Environment.NewLine}{Environment.NewLine}Would you like to continue anyway?",
                     "Limited Access",
                     MessageBoxButtons.YesNo,
-                    list: restrictedLocations) == DialogResult.Yes;
+                    hyperLinks: restrictedLocations) == DialogResult.Yes;
             }
             return true;
         }
