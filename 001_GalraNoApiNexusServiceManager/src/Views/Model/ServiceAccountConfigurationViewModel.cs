@@ -100,7 +100,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
         private const string RELOAD_KEYWORD = "reload";
         private const string UPGRADE_KEYWORD = "ChevronDoubleUp";
 
-        private string _hasRestricted = LOADING_KEY_WORD;
+        private string _hasRestrictedLocations = LOADING_KEY_WORD;
         private string _isAdministrator = LOADING_KEY_WORD;
         private string _isConnectedToDatabase = LOADING_KEY_WORD;
 
@@ -118,10 +118,10 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
 
         public string HasRestrictedLocations
         {
-            get => _hasRestricted;
+            get => _hasRestrictedLocations;
             set
             {
-                _hasRestricted = value;
+                _hasRestrictedLocations = value;
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("HasRestrictedLocations"));
             }
         }
@@ -337,9 +337,9 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
                 // box instead.
                 LoadPasswordCommand = new DelegateCommand(parameter =>
                 {
-                    var test = SvcAcctInfo.ServiceAccountPassword;
-                    if (test != null && test.Length > 0)
-                        PasswordBoxHelper.SetSecurePassword((PasswordBox)parameter, test);
+                    var password = SvcAcctInfo.ServiceAccountPassword;
+                    if (password != null && password.Length > 0)
+                        PasswordBoxHelper.SetSecurePassword((PasswordBox)parameter, password);
                     else
                         ((PasswordBox)parameter).Clear();
                 });
