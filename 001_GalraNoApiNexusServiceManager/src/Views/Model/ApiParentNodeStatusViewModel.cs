@@ -240,8 +240,8 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
             {
                 // UseShellExecute must be true on .NET 6 for a folder path to open in the shell.
                 // With the default of false, Process.Start fails.
-                var process = new System.Diagnostics.ProcessStartInfo() { UseShellExecute = true, FileName = logPath };
-                System.Diagnostics.Process.Start(process);
+                var startInfo = new System.Diagnostics.ProcessStartInfo() { UseShellExecute = true, FileName = logPath };
+                System.Diagnostics.Process.Start(startInfo);
             }
             else
 			{
@@ -463,11 +463,11 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
                 // itself rather than from the event message, and the progress bar hides.
                 if (e.Progress == 100)
                 {
-                    var st = GetServiceStatus(e.ServiceType);
-                    status.Version = st.Version;
-                    status.Status = st.Status;
-                    status.IsInstalled = st.IsInstalled;
-                    status.LogFileLocation = st.LogFileLocation;
+                    var installedStatus = GetServiceStatus(e.ServiceType);
+                    status.Version = installedStatus.Version;
+                    status.Status = installedStatus.Status;
+                    status.IsInstalled = installedStatus.IsInstalled;
+                    status.LogFileLocation = installedStatus.LogFileLocation;
                     status.IsInstalling = false;
                 }
             }
@@ -479,27 +479,27 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
         /// </summary>
         private ApiServiceStatus GetServiceStatus(Nexus.Common.Enums.ServiceType serviceType)
         {
-            // tt is null when serviceType is not in _parentServices. A null GatewayProductName is
-            // then passed to the lookup.
-            var tt = _parentServices.FirstOrDefault(x => x.ServiceType == serviceType);
+            // parentService is null when serviceType is not in _parentServices. A null
+            // GatewayProductName is then passed to the lookup.
+            var parentService = _parentServices.FirstOrDefault(x => x.ServiceType == serviceType);
              
-            var ss = new ApiServiceStatus(_logger){ServiceType = serviceType, ServiceDescription = tt?.ProductName, Status = "N/A"};
-            var service = _serviceInformationEngine.GetServiceInformation(tt?.GatewayProductName);
+            var serviceStatus = new ApiServiceStatus(_logger){ServiceType = serviceType, ServiceDescription = parentService?.ProductName, Status = "N/A"};
+            var service = _serviceInformationEngine.GetServiceInformation(parentService?.GatewayProductName);
             if (!string.IsNullOrWhiteSpace(service?.Name))
             {
                 _logger.Debug($"Service - {service.Name} is found.");
                 var workingDirectory = _serviceInformationEngine.GetServiceDirectory(service);
-                ss.IsInstalled = true;
-                ss.LogFileLocation = Path.Combine(workingDirectory, tt.LogFolderName);
-                ss.Version = _serviceInformationEngine.GetServiceVersion(workingDirectory);
-                ss.Status = service.Status;
-                ss.ServiceName = service.Name;
+                serviceStatus.IsInstalled = true;
+                serviceStatus.LogFileLocation = Path.Combine(workingDirectory, parentService.LogFolderName);
+                serviceStatus.Version = _serviceInformationEngine.GetServiceVersion(workingDirectory);
+                serviceStatus.Status = service.Status;
+                serviceStatus.ServiceName = service.Name;
 
-                var portNumber = tt.GetPortNumber(workingDirectory);
-                ss.ServiceUri = portNumber==null ? null : $"http://localhost:{portNumber}";
+                var portNumber = parentService.GetPortNumber(workingDirectory);
+                serviceStatus.ServiceUri = portNumber==null ? null : $"http://localhost:{portNumber}";
             }
 
-            return ss;
+            return serviceStatus;
         }
          
         /// <summary>

@@ -173,8 +173,8 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
             if (Directory.Exists(_logFileLocation))
             {
                 _logger.Debug($"Opening {_serviceName} Logs Folder ({_logFileLocation})");
-                var process = new ProcessStartInfo { UseShellExecute = true, FileName = _logFileLocation };
-                Process.Start(process);
+                var startInfo = new ProcessStartInfo { UseShellExecute = true, FileName = _logFileLocation };
+                Process.Start(startInfo);
             }
             else
 			{
@@ -187,8 +187,8 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
             {
                 // UseShellExecute lets the shell open the URL in the default browser. Without it,
                 // Process.Start fails on .NET 6.
-                var process = new ProcessStartInfo { UseShellExecute = true, FileName = ServiceUri };
-                Process.Start(process);
+                var startInfo = new ProcessStartInfo { UseShellExecute = true, FileName = ServiceUri };
+                Process.Start(startInfo);
             }
             else
             {
