@@ -50,7 +50,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
         private SecureString _password;
         private Visibility _capsLockVisibility = Visibility.Hidden;
         private bool _processing;
-        private ObservableCollection<string> _databaseComboxBox;
+        private ObservableCollection<string> _databaseComboBox;
         private string _message;
         private readonly IServiceInformationEngine _serviceInformationEngine;
         private string _previousServerName;
@@ -137,10 +137,10 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
 
         public ObservableCollection<string> DatabaseComboBox
         {
-            get => _databaseComboxBox;
+            get => _databaseComboBox;
             set
             {
-                _databaseComboxBox = value;
+                _databaseComboBox = value;
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(DatabaseComboBox)));
             }
         }
@@ -477,12 +477,12 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
             }
 
             // Builds the same lowercased "server.database" key that becomes InstanceName below.
-            var testServerForCache = (escapedLicensedServerName + "." + database).ToLower();
+            var selectedInstanceName = (escapedLicensedServerName + "." + database).ToLower();
 
             // Rejects the selection when services for it are already installed and either no
             // instance is being edited or the edited instance differs. Example: while editing
             // "srv.ehr1", choosing "srv.ehr2", whose services are installed, is refused.
-            if ((isServiceInstalled && (_cache.InstanceName == null || (isServiceInstalled && _cache.InstanceName != testServerForCache))))
+            if ((isServiceInstalled && (_cache.InstanceName == null || (isServiceInstalled && _cache.InstanceName != selectedInstanceName))))
             {
                 Errors =
                     "A service of this instance is already installed. Please return back to the installed environments screen to configure it.";
@@ -502,9 +502,9 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
             var instance = (DbInfo.LicensedServerNameEscaped + "." + database).ToLower();
             _cache.InstanceName = instance;
 
-            var dbInfo = _settings.StoreSettingInstance(DbInfo, instance);
+            var storedDbInfo = _settings.StoreSettingInstance(DbInfo, instance);
             _cache.Set(DbInfo, _password);
-            _cache.Set(dbInfo, _password);
+            _cache.Set(storedDbInfo, _password);
             
             var environment = _mainWindowViewModel.SetUpEnvironment();
 

@@ -32,7 +32,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
         private string _errors;
         private SecureString _password;
         private bool _processing;
-        private ObservableCollection<string> _databaseComboxBox;
+        private ObservableCollection<string> _databaseComboBox;
         private string _message;
         private string _previousServerName;
         private string _previousUserName;
@@ -101,10 +101,10 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
 
         public ObservableCollection<string> DatabaseComboBox
         {
-            get => _databaseComboxBox;
+            get => _databaseComboBox;
             set
             {
-                _databaseComboxBox = value;
+                _databaseComboBox = value;
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("DatabaseComboBox"));
             }
         }
