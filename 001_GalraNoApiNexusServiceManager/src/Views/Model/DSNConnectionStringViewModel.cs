@@ -355,11 +355,11 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
             else
             {
                 var serverData = dsnDetail.ConnectionString.Split(';');
-                var ServerIP = serverData[0].Substring(7);
-                var Username = serverData[2].Substring(8);
+                var serverName = serverData[0].Substring(7);
+                var userName = serverData[2].Substring(8);
                 var databaseName = serverData[1].Substring(9);
 
-                dsnDetail.PasswordMaskedConnectionString = string.Format(passwordMaskedConnectionStringFormat, ServerIP, databaseName, Username);
+                dsnDetail.PasswordMaskedConnectionString = string.Format(passwordMaskedConnectionStringFormat, serverName, databaseName, userName);
 
                 dsnDetail.AddButtonVisibility = Visibility.Hidden;
             }
@@ -376,10 +376,10 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
             var newConnectionString = string.Empty;
             if (result != null)
             {
-                Settings.ApiDatabase dialog = (Settings.ApiDatabase)result;
+                Settings.ApiDatabase dbInfo = (Settings.ApiDatabase)result;
 
                 //Save the password encrypted, marked with a leading "#"
-                newConnectionString = string.Format(connectionStringFormat, dialog.ServerName, dialog.Database, dialog.UserName, "#" + _secureStringEncryptionProvider.GetEncryptedData(dialog.Password));
+                newConnectionString = string.Format(connectionStringFormat, dbInfo.ServerName, dbInfo.Database, dbInfo.UserName, "#" + _secureStringEncryptionProvider.GetEncryptedData(dbInfo.Password));
             }
 
             Application.Current.Dispatcher.Invoke(() =>
