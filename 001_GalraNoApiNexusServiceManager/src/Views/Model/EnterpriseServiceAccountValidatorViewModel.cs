@@ -213,14 +213,14 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
         /// </summary>
         public void BrowseLogs()
         {
-            var installPath = _installHelper.GetFullPath("Logs");
-            if (_fileSystemProvider.DirectoryExists(installPath))
+            var logPath = _installHelper.GetFullPath("Logs");
+            if (_fileSystemProvider.DirectoryExists(logPath))
             {
-                _processProvider.StartProcess(installPath);
+                _processProvider.StartProcess(logPath);
             }
             else
             {
-                _logger.Error($"Installer log path ({installPath}) does not exist.");
+                _logger.Error($"Installer log path ({logPath}) does not exist.");
             }
         }
 
