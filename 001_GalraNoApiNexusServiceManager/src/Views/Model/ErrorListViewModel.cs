@@ -148,7 +148,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
                 // Nothing is appended when Exception is null.
                 installerError.Details += installerError.Exception?.StackTrace;
 
-                LogIntallerError(installerError);
+                LogInstallerError(installerError);
                 _errorList.Add(installerError);
             }
         }
@@ -182,7 +182,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
 
                 _errorList.Add(installerError);
 
-                LogIntallerError(installerError);
+                LogInstallerError(installerError);
             }
         }
 
@@ -190,7 +190,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
         /// Logs any informaton about the error
         /// </summary>
         /// <param name="installerError">InstallerError information to log</param>
-        private void LogIntallerError(InstallerError installerError)
+        private void LogInstallerError(InstallerError installerError)
         {
             _logger.Debug($"Error ID: {installerError.ErrorId}");
             _logger.Debug(installerError.Message);
