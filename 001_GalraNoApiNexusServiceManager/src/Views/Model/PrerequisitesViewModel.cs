@@ -155,9 +155,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
 		{
 			var services = _serviceInformationEngine.LoadServices();
 
-			var any = services.Any(a => a.Name == "WcfSysExeSvc");
-
-			if (any)
+			if (services.Any(a => a.Name == "WcfSysExeSvc"))
 			{
 				try
 				{
@@ -199,12 +197,12 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
 				foreach (var prerequisiteItem in prerequisitesResults)
 				{
 
-					string isPrerequisitePassed;
+					string status;
 					Brush fontColor;
 
 					if (prerequisiteItem.Passed)
 					{
-						isPrerequisitePassed = "Passed";
+						status = "Passed";
 						fontColor = Brushes.DarkGreen;
 					}
 					else
@@ -214,22 +212,22 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
 							case PrerequisiteSeverity.ShowStopper:
 								fontColor = Brushes.DarkRed;
 								showStopper = true;
-								isPrerequisitePassed = "Failed";
+								status = "Failed";
 								break;
 							case PrerequisiteSeverity.Warning:
 								fontColor = Brushes.DarkOrange;
-								isPrerequisitePassed = "Warning";
+								status = "Warning";
 								break;
 							// Unknown severities display as failed but do not block installation.
 							default:
-								isPrerequisitePassed = "Failed";
+								status = "Failed";
 								fontColor = Brushes.DarkRed;
 								break;
 						}
 					}
 
 					// Marshalled to the dispatcher because the collection is bound to the view.
-					Application.Current.Dispatcher.Invoke(() => { PrerequisitesList.Add(new PrerequisitesModel { Details = prerequisiteItem.Information, Prerequisite = prerequisiteItem.Name, Status = isPrerequisitePassed, StatusColor = fontColor }); });
+					Application.Current.Dispatcher.Invoke(() => { PrerequisitesList.Add(new PrerequisitesModel { Details = prerequisiteItem.Information, Prerequisite = prerequisiteItem.Name, Status = status, StatusColor = fontColor }); });
 				}
 
 				var allowInstallWithShowStopper = ConfigurationManager.AppSettings["AllowInstallationWithShowStoppers"];
