@@ -37,15 +37,15 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
         private readonly ISettingsFactory _settingsFactory;
         private readonly INavigationProvider _navigation;
         private readonly IInstallInfoProvider _installHelper;
-        private IEnvironmentSettings _dbinfo;
-        private ObservableCollection<EnvironmentInfo> _instance;
+        private IEnvironmentSettings _environmentInfo;
+        private ObservableCollection<EnvironmentInfo> _installed;
         private string _instanceName;
         private string _noInstalledEnvironments;
         private Visibility _noInstalledEnvironmentsVisibility;
         private bool _processing;
         private Brush _statusColor;
         private Visibility _visibility;
-        private readonly IMainWindowViewModel _model;
+        private readonly IMainWindowViewModel _mainWindowViewModel;
         private readonly IServiceInformationEngine _serviceInformationEngine;
         private string _siteId;
         private SnackbarMessageQueue _snackbarMessageQueue;
@@ -58,7 +58,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
 
         public EnvironmentViewModel(IInstallInfoProvider installHelper, INewEnvironment newEnvironment,
             ISettingsFactory settingsFactory, INavigationProvider navigation, IServiceInformationEngine engine,
-            IVolatileCache cache, ILogger logger, IMainWindowViewModel model, IServiceInformationEngine serviceInformationEngine,
+            IVolatileCache cache, ILogger logger, IMainWindowViewModel mainWindowViewModel, IServiceInformationEngine serviceInformationEngine,
             IInstanceFreeEngine instanceFreeEngine, IEnumerable<IGalraNoService> galraNoServices,
             IInstallInfoProvider installInfoProvider, IFileSystemProvider fileSystemProvider)
         {
@@ -68,7 +68,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
             _engine = engine;
             _cache = cache;
             _logger = logger;
-            _model = model;
+            _mainWindowViewModel = mainWindowViewModel;
             _serviceInformationEngine = serviceInformationEngine;
             _instanceFreeEngine = instanceFreeEngine;
             _galraNoServices = galraNoServices;
@@ -115,10 +115,10 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
         #region Add New Environment Step 1
         public IEnvironmentSettings EnvironmentInfo
         {
-            get => _dbinfo;
+            get => _environmentInfo;
             set
             {
-                _dbinfo = value;
+                _environmentInfo = value;
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(EnvironmentInfo)));
             }
         }
@@ -183,10 +183,10 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
 
         public ObservableCollection<EnvironmentInfo> Installed
         {
-            get => _instance;
+            get => _installed;
             set
             {
-                _instance = value;
+                _installed = value;
                 if (PropertyChanged != null)
                 {
                     var args = new PropertyChangedEventArgs("Installed");
@@ -280,12 +280,12 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
             if (string.IsNullOrWhiteSpace(currentEnvironment) || currentEnvironment.ToLower() == "production")
             {
                 SaveEnvironmentPicker(false);
-                _model.SelectedEnvironment = "Production";
+                _mainWindowViewModel.SelectedEnvironment = "Production";
             }
             else
             {
                 SaveEnvironmentPicker(true);
-                _model.SelectedEnvironment = currentEnvironment;
+                _mainWindowViewModel.SelectedEnvironment = currentEnvironment;
             }
 
             _navigation.Load<ApiDatabase>();
@@ -302,7 +302,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
             // still return the cached old value.
             System.Configuration.ConfigurationManager.RefreshSection("appSettings");
            
-            _model.ProfessionalModeVisibility = enabled ? Visibility.Visible : Visibility.Collapsed;
+            _mainWindowViewModel.ProfessionalModeVisibility = enabled ? Visibility.Visible : Visibility.Collapsed;
         }
         #endregion
 
@@ -326,31 +326,30 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
                 // EdgeNext services match the pattern but are excluded from the list.
                 servicesInfo.RemoveAll(x=>x.DisplayName.Contains("GalraNo.Api.Core.EdgeNext"));
 
-                foreach (var add in servicesInfo)
+                foreach (var service in servicesInfo)
                 {
                     // Adds the space after "GalraNo" so Split(' ')[1] is always "[instance" and
                     // Remove(0,1) leaves the instance name. For example, "GalraNo[prod ..."
                     // becomes "GalraNo [prod ...", which gives "prod".
-                    add.DisplayName=add.DisplayName.Replace("GalraNo[","GalraNo [");
+                    service.DisplayName=service.DisplayName.Replace("GalraNo[","GalraNo [");
                 }
 
                 // Instance names are de-duplicated ignoring case, so "Prod" and "prod" become one
                 // row.
-                var installedInstance = servicesInfo.Select(x => x.DisplayName.Split(' ')[1].Remove(0,1)).Distinct(StringComparer.CurrentCultureIgnoreCase).ToList();
+                var installedInstances = servicesInfo.Select(x => x.DisplayName.Split(' ')[1].Remove(0,1)).Distinct(StringComparer.CurrentCultureIgnoreCase).ToList();
 
-                if (installedInstance.Any())
+                if (installedInstances.Any())
                 {
                     Visibility = Visibility.Visible;
                     NoInstalledEnvironmentsVisibility = Visibility.Collapsed;
                     InstallationDriveVisibility = Visibility.Collapsed;
 
-                    foreach (var instance in installedInstance)
+                    foreach (var instance in installedInstances)
                     {
                         var version = string.Empty;
-                        // Despite its name, this stays true only when the instance is healthy, and
-                        // true is shown as the green check. Any missing or stopped service sets it
-                        // to false.
-                        bool error = true;
+                        // This stays true only when the instance is healthy, and true is shown as
+                        // the green check. Any missing or stopped service sets it to false.
+                        bool healthy = true;
                         var services = servicesInfo.Where(x => string.Compare(x.DisplayName.Split(' ')[1].Remove(0, 1), instance, StringComparison.CurrentCultureIgnoreCase) == 0).ToList();
 
                         // An instance counts as complete only when it has exactly as many services
@@ -362,7 +361,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
                             {
                                 if (service.Status != ServiceControllerStatus.Running.ToString())
                                 {
-                                    error = false;
+                                    healthy = false;
                                 }
                                 if (service.DisplayName.ToLower().Contains("galrano.api.edge"))
                                 {
@@ -373,7 +372,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
                         }
                         else
                         {
-                            error = false;
+                            healthy = false;
                         }
 
                         var siteId = string.Empty;
@@ -426,7 +425,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
                             }
                         }
                        
-                        if (error)
+                        if (healthy)
                         {
                             // Installed is bound to the view, so rows are added through the UI
                             // dispatcher and this method can run off the UI thread.
