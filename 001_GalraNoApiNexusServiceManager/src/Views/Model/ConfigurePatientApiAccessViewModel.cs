@@ -181,7 +181,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
 			ProgressStatus = string.Empty;
 			ConfigurePatientApiAccessListChildren = new ObservableCollection<StackPanel>();
 			_selectedServiceUsers = new List<ServiceUser>();
-			DisplayPracticesAsync();
+			DisplayPractices();
 			DisplayPatientPortalEnvironments();
 			CheckIfAdvancedAuditIsEnabled();
 		}
@@ -192,7 +192,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
 		/// SelectEnterprisePractice, the select-all handler and UpdateTask all find controls
 		/// through this shape and by matching label and TextBlock text.
 		/// </summary>
-		private void DisplayPracticesAsync()
+		private void DisplayPractices()
 		{
 			// Select-all starts checked and is cleared by any inactive practice.
 			IsSelectAllChecked = true;
@@ -301,17 +301,17 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
 		private void DisplayPatientPortalEnvironments()
 		{
 			PatientPortalEnvironments = new ObservableCollection<PatientPortalEnvironment>();
-			ConfigurationSectionGroup cs = null;
-			Configuration x = ConfigurationManager.OpenExeConfiguration(Assembly.GetEntryAssembly().Location);
+			ConfigurationSectionGroup sectionGroup = null;
+			Configuration configuration = ConfigurationManager.OpenExeConfiguration(Assembly.GetEntryAssembly().Location);
 			// The Production group is used only for an environment named production, compared
 			// case-insensitively. Any other name uses Testing.
 			if (_currentEnvironment.GetCurrentEnvironment().Environment.ToLower() == "production")
-				cs = x.SectionGroups["Production"];
+				sectionGroup = configuration.SectionGroups["Production"];
 			else
-				cs = x.SectionGroups["Testing"];
+				sectionGroup = configuration.SectionGroups["Testing"];
 
 
-			if (cs != null)
+			if (sectionGroup != null)
 			{
 				var doc = new XmlDocument();
 
@@ -319,39 +319,39 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
 				// environment up in it.
 				_internalSelectedPatientPortalEnvironment = new List<PatientPortalEnvironment>();
 
-				foreach (ConfigurationSection item in cs.Sections)
+				foreach (ConfigurationSection item in sectionGroup.Sections)
 				{
-					string stuff = item.SectionInformation.GetRawXml();
+					string rawXml = item.SectionInformation.GetRawXml();
 
-					doc.LoadXml(stuff);
+					doc.LoadXml(rawXml);
 
 					// Takes the section's root element as the first node of its raw XML. Its
 					// element name becomes the environment Value.
-					var xList = doc.ChildNodes[0];
+					var sectionElement = doc.ChildNodes[0];
 
 					Application.Current.Dispatcher.Invoke((() =>
 					{
-						PatientPortalEnvironments.Add(new PatientPortalEnvironment("Patient API " + xList.Name, xList.Name));
+						PatientPortalEnvironments.Add(new PatientPortalEnvironment("Patient API " + sectionElement.Name, sectionElement.Name));
 					}));
 
-					foreach (XmlNode xNode in xList)
+					foreach (XmlNode urlNode in sectionElement)
 					{
-						var environment = new PatientPortalEnvironment("Patient API " + xNode.ParentNode.Name, xNode.ParentNode.Name);
+						var environment = new PatientPortalEnvironment("Patient API " + urlNode.ParentNode.Name, urlNode.ParentNode.Name);
 
-						if (xNode.Attributes != null)
+						if (urlNode.Attributes != null)
 						{
 							// Each child element needs at least two attributes: the first is the
 							// URL key and the second is its value. Comment and text nodes have
 							// null Attributes and are skipped.
-							environment.Urls.Add(xNode.Attributes[0].Value, xNode.Attributes[1].Value);
+							environment.Urls.Add(urlNode.Attributes[0].Value, urlNode.Attributes[1].Value);
 
 							// The first child of a section adds the environment, and later
 							// children add their URLs to that same entry.
-							var foundIndex = _internalSelectedPatientPortalEnvironment.FindIndex(c => c.Value == xNode.ParentNode.Name);
+							var foundIndex = _internalSelectedPatientPortalEnvironment.FindIndex(c => c.Value == urlNode.ParentNode.Name);
 
 							if (foundIndex >= 0)
 							{
-								_internalSelectedPatientPortalEnvironment[foundIndex].Urls.Add(xNode.Attributes[0].Value, xNode.Attributes[1].Value);
+								_internalSelectedPatientPortalEnvironment[foundIndex].Urls.Add(urlNode.Attributes[0].Value, urlNode.Attributes[1].Value);
 							}
 							else
 							{
@@ -366,12 +366,12 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
 				// True when no environment is stored or when the stored name equals no listed
 				// Value. The first listed environment is then used, which needs at least
 				// one section in the group.
-				var hasSelectedFhirEnvironment = string.IsNullOrWhiteSpace(settings.SelectedFhirEnvironment) ||
+				var useFirstEnvironment = string.IsNullOrWhiteSpace(settings.SelectedFhirEnvironment) ||
 				                                 !PatientPortalEnvironments.Any(x => x.Value == settings.SelectedFhirEnvironment);
 
 				// Otherwise a new instance is built from the stored name rather than taken from
 				// PatientPortalEnvironments.
-				SelectedPatientPortalEnvironment = hasSelectedFhirEnvironment ? PatientPortalEnvironments.First() :
+				SelectedPatientPortalEnvironment = useFirstEnvironment ? PatientPortalEnvironments.First() :
 					new PatientPortalEnvironment("Patient API " + settings.SelectedFhirEnvironment, settings.SelectedFhirEnvironment);
 			}
 		}
@@ -392,7 +392,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
 			}
 		}
 
-		private async Task UpdateAgain()
+		private async Task UpdateTask()
 		{
 			var progress = new Progress<string>();
 			progress.ProgressChanged += OnProgressChanged;
@@ -402,7 +402,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
 
 		public async Task Update()
 		{
-			await UpdateAgain();
+			await UpdateTask();
 		}
 
 		private async Task UpdateTask(IProgress<string> progress)
@@ -567,9 +567,9 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
 
 			// Validate is re-enabled if any practice is active. The environment picker is
 			// re-enabled only when none is, matching the rule applied when the list was built.
-			foreach (var serviceUser in _serviceUsers.GroupBy(x => x.EnterpriseName))
+			foreach (var enterpriseGroup in _serviceUsers.GroupBy(x => x.EnterpriseName))
 			{
-				foreach (var user in serviceUser)
+				foreach (var user in enterpriseGroup)
 				{
 					if (user.ActiveStatus)
 					{
@@ -716,11 +716,11 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
 		{
 			var value = false;
 
-			CheckBox uncheckedToggleButton = (CheckBox)sender;
+			CheckBox selectAllCheckBox = (CheckBox)sender;
 
-			if (uncheckedToggleButton.IsChecked.HasValue)
+			if (selectAllCheckBox.IsChecked.HasValue)
 			{
-				if ((bool)uncheckedToggleButton.IsChecked)
+				if ((bool)selectAllCheckBox.IsChecked)
 				{
 					value = true;
 				}
@@ -733,11 +733,11 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
 				foreach (var panel in stackPanel.Children)
 				{
 					// Every child of the root panel must be a StackPanel for this cast.
-					foreach (var check in ((StackPanel)panel).Children)
+					foreach (var child in ((StackPanel)panel).Children)
 					{
-						if (check is DockPanel)
+						if (child is DockPanel)
 						{
-							var childCheckbox = ((DockPanel)check).Children.OfType<CheckBox>().FirstOrDefault();
+							var childCheckbox = ((DockPanel)child).Children.OfType<CheckBox>().FirstOrDefault();
 
 							if (childCheckbox != null)
 							{
@@ -815,11 +815,11 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
 									_selectedServiceUsers.Add(user);
 								}
 
-								var practiceCheckBox = childStackPanelCheckBox?.IsChecked;
+								var isChecked = childStackPanelCheckBox?.IsChecked;
 
-								if (practiceCheckBox != null)
+								if (isChecked != null)
 								{
-									user.ActiveStatus = (bool)practiceCheckBox;
+									user.ActiveStatus = (bool)isChecked;
 								}
 							}
 						}
