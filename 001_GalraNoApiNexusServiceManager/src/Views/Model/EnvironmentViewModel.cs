@@ -429,7 +429,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
                         {
                             // Installed is bound to the view, so rows are added through the UI
                             // dispatcher and this method can run off the UI thread.
-                            Application.Current.Dispatcher.Invoke((Action)(() =>
+                            Application.Current.Dispatcher.Invoke(() =>
                             {
                                 Installed.Add(new EnvironmentInfo
                                 {
@@ -439,11 +439,11 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
                                     StatusColor = Brushes.DarkGreen,
                                     SiteId = siteId
                                 });
-                            }));
+                            });
                         }
                         else
                         {
-                            Application.Current.Dispatcher.Invoke((Action)(() =>
+                            Application.Current.Dispatcher.Invoke(() =>
                             {
                                 Installed.Add(new EnvironmentInfo
                                 {
@@ -453,7 +453,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
                                     StatusColor = Brushes.DarkRed,
                                     SiteId = siteId
                                 });
-                            }));
+                            });
                         }
 
                     }
@@ -462,7 +462,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
                     return;
                 }
 
-                Application.Current.Dispatcher.Invoke((Action)(() =>
+                Application.Current.Dispatcher.Invoke(() =>
                 {
                     Visibility = Visibility.Collapsed;
                     NoInstalledEnvironmentsVisibility = Visibility.Visible;
@@ -478,7 +478,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
                         ? Visibility.Visible
                         : Visibility.Hidden;
 
-                }));
+                });
 
             }
             catch (Exception ex)
