@@ -280,10 +280,10 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
 			}
 
 			// The root panel is added on the UI thread in one step, after all controls are built.
-			Application.Current.Dispatcher.Invoke((() =>
+			Application.Current.Dispatcher.Invoke(() =>
 			{
 				ConfigurePatientApiAccessListChildren.Add(firstStackPanel);
-			}));
+			});
 
 			// With no active practice there is nothing to validate. With at least one, the
 			// environment picker is locked, so the environment can only be changed while every
@@ -329,10 +329,10 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
 					// element name becomes the environment Value.
 					var sectionElement = doc.ChildNodes[0];
 
-					Application.Current.Dispatcher.Invoke((() =>
+					Application.Current.Dispatcher.Invoke(() =>
 					{
 						PatientPortalEnvironments.Add(new PatientPortalEnvironment("Patient API " + sectionElement.Name, sectionElement.Name));
-					}));
+					});
 
 					foreach (XmlNode urlNode in sectionElement)
 					{
@@ -691,7 +691,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
 
 		private void ClearStatus(StackPanel stackPanel)
 		{
-			Application.Current.Dispatcher.Invoke((() =>
+			Application.Current.Dispatcher.Invoke(() =>
 			{
 				var checkBoxes = stackPanel.Children.OfType<StackPanel>().SelectMany(x => x.Children.OfType<DockPanel>().SelectMany(y => y.Children.OfType<CheckBox>()));
 
@@ -704,7 +704,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
 				}
 
 				ProgressStatusColor = Brushes.Black;
-			}));
+			});
 		}
 
 		/// <summary>
@@ -842,15 +842,13 @@ namespace GalraNo.Api.Nexus.ServiceManager.Views.Model
 
 		private Rectangle CreateDivider()
 		{
-			var divider = new Rectangle
+			return new Rectangle
 			{
 				HorizontalAlignment = HorizontalAlignment.Stretch,
 				Height = 2,
 				Stroke = Brushes.LightGray,
 				Margin = new Thickness(0, 8, 0, 8)
 			};
-
-			return divider;
 		}
 
 		/// <summary>
