@@ -28,19 +28,19 @@ public class CloudAuthorizationSigGeneratorEngine : ICloudAuthorizationSigGenera
             _logger.Error("Invalid site id.");
             return null;
         }
-        string aKey;
+        string authKey;
         // The repository is taken from the container and disposed once the key has been read.
         using (var installerRepository = _container.GetInstance<IInstallerRepository>())
         {
             // Reads the key from the configuration option named API, CloudGateway, AuthKey; the
             // first match wins.
-            aKey = installerRepository.GetConfigurationOptions()
+            authKey = installerRepository.GetConfigurationOptions()
                 .WithAppName("API")
                 .WithInstanceName("CloudGateway")
                 .WithKeyName("AuthKey").FirstOrDefault()?.OptionValue;
             _logger.Debug("Got the Auth Key for the site id " + siteId);
         }
-        if(string.IsNullOrWhiteSpace(aKey))
+        if(string.IsNullOrWhiteSpace(authKey))
         {
             _logger.Error("Unable to get the Aauth Key from client Db");
             return null;
@@ -51,7 +51,7 @@ public class CloudAuthorizationSigGeneratorEngine : ICloudAuthorizationSigGenera
         {
             Body = null,
             Email = siteId,
-            Password = aKey,
+            Password = authKey,
             Method = method,
             ProductId = "API Installer",
             RequestDate = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ss"),

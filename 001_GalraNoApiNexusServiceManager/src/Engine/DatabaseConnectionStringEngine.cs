@@ -42,9 +42,9 @@ public class DatabaseConnectionStringEngine : IDatabaseConnectionStringEngine
 
         // The cached password is copied so the cached instance is never made read-only or disposed
         // here.
-        using var encryptedPassword = _cache.Get<System.Security.SecureString>(dbSettings).Copy();
-        encryptedPassword.MakeReadOnly();
-        var encryptedConnectionString = "#" + _secureStringEncryptionProvider.GetEncryptedData(encryptedPassword);
+        using var password = _cache.Get<System.Security.SecureString>(dbSettings).Copy();
+        password.MakeReadOnly();
+        var encryptedPassword = "#" + _secureStringEncryptionProvider.GetEncryptedData(password);
         var connectionString = new SqlConnectionStringBuilder
         {
             DataSource = dbSettings.ServerName,
@@ -52,7 +52,7 @@ public class DatabaseConnectionStringEngine : IDatabaseConnectionStringEngine
             ApplicationName = applicationName + " - " + instanceName,
             ConnectTimeout = 6,
             UserID = dbSettings.UserName,
-            Password = encryptedConnectionString,
+            Password = encryptedPassword,
             Encrypt = (SqlConnectionEncryptOption) encryptDatabaseCommunication,
             TrustServerCertificate = trustDatabaseServerCertificate
 

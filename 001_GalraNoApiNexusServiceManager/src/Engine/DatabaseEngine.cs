@@ -705,11 +705,11 @@ namespace GalraNo.Api.Nexus.ServiceManager.Engine
         {
             using (var triggerRepo = _container.GetInstance<IInstallerRepository>())
             {
-                var guids = triggerRepo.GetNxmdPractices().WithEnterpriseId(enterprise).WithPracticeId(practice)
+                var nxmdPractice = triggerRepo.GetNxmdPractices().WithEnterpriseId(enterprise).WithPracticeId(practice)
                     .Select(x => new { x.nx_practice_id }).FirstOrDefault();
                 // Guid.Empty means no matching practice row. Callers must treat it as absent, not
                 // as a real id.
-                return guids?.nx_practice_id ?? Guid.Empty;
+                return nxmdPractice?.nx_practice_id ?? Guid.Empty;
             }
         }
 
@@ -772,11 +772,11 @@ namespace GalraNo.Api.Nexus.ServiceManager.Engine
         {
             using (var triggerRepo = _container.GetInstance<IInstallerRepository>())
             {
-                var guids = triggerRepo.GetNxmdEnterprises().WithEnterpriseId(enterpriseId)
+                var nxmdEnterprise = triggerRepo.GetNxmdEnterprises().WithEnterpriseId(enterpriseId)
                     .Select(x => new { x.nx_enterprise_id })
                     .FirstOrDefault();
                 // Guid.Empty means no enterprise row was found.
-                return guids?.nx_enterprise_id ?? Guid.Empty;
+                return nxmdEnterprise?.nx_enterprise_id ?? Guid.Empty;
             }
         }
 

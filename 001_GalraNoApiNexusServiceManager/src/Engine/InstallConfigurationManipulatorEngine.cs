@@ -44,7 +44,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Engine
         {
             var apiDatabaseSettings = _settingsFactory.GetOrCreateSetting<IApiDatabase>();
             string lb1Uri = string.Empty;
-            string lb2Uri = string.Empty;
+            string edgePlsrUri = string.Empty;
             string apiEdgeInstance = string.Empty;
             string nggoPlsrUri = string.Empty;
             string apiMobilePlsrUri = string.Empty;
@@ -60,7 +60,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Engine
             if (productVersionResponse.ProductName == "GalraNo.Api.Edge")
             {
                 lb1Uri = $"http://{Environment.MachineName}:888/{apiDatabaseSettings.LicensedServerNameEscaped}.{apiDatabaseSettings.Database}.ApiEdge/{productVersionResponse.ProductVersion}/NexusGateway/_lbinternal/api-instances";
-                lb2Uri = $"http://{Environment.MachineName}:888/{apiDatabaseSettings.LicensedServerNameEscaped}.{apiDatabaseSettings.Database}.ApiEdge/GalraNo.Api.Nexus.PLSR/{productVersionResponse.ProductVersion}/UserRegistrationService";
+                edgePlsrUri = $"http://{Environment.MachineName}:888/{apiDatabaseSettings.LicensedServerNameEscaped}.{apiDatabaseSettings.Database}.ApiEdge/GalraNo.Api.Nexus.PLSR/{productVersionResponse.ProductVersion}/UserRegistrationService";
                 apiEdgeInstance = Environment.MachineName;
             }
 
@@ -93,7 +93,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Engine
             // URI built above goes into PlsrUri instead.
             JProperty lb2UriProperty = new JProperty("LbLocalModeUri", "listening url for local mode api");
             JProperty lb3UriProperty = new JProperty("ApiEdgeUri", "same as local mode uri");
-            JProperty edgePlsrUriProperty = new JProperty("PlsrUri", lb2Uri);
+            JProperty edgePlsrUriProperty = new JProperty("PlsrUri", edgePlsrUri);
             JProperty nggoPlsrUriProperty = new JProperty("PlsrUri", nggoPlsrUri);
             JProperty apiMobilePlsrUriProperty = new JProperty("PlsrUri", apiMobilePlsrUri);
             JProperty registrationUriProperty = new JProperty("UoRegistrationUri", "Has Not Been Implemented");
@@ -126,16 +126,16 @@ namespace GalraNo.Api.Nexus.ServiceManager.Engine
         {
             var machineName = Environment.MachineName;
             dynamic jsonObject = JsonConvert.DeserializeObject(installConfiguration);
-            var value = jsonObject["InstallConfiguration"]["Nexus"]["ApiInstances"][0]["InstalledNodes"];
-            var str = value.ToString();
+            var edgeNodes = jsonObject["InstallConfiguration"]["Nexus"]["ApiInstances"][0]["InstalledNodes"];
+            var edgeNodesText = edgeNodes.ToString();
             // The check runs on the array's JSON text, so it also matches when the name is only
             // part of another entry. List.Remove then removes the first exact match only and does
             // nothing when there is none.
-            if (str.Contains(machineName))
+            if (edgeNodesText.Contains(machineName))
             {
-                System.Collections.Generic.List<string> list = value.ToObject<System.Collections.Generic.List<string>>();
-                list.Remove(machineName);
-                jsonObject["InstallConfiguration"]["Nexus"]["ApiInstances"][0]["InstalledNodes"] = JArray.FromObject(list);
+                System.Collections.Generic.List<string> edgeNodeNames = edgeNodes.ToObject<System.Collections.Generic.List<string>>();
+                edgeNodeNames.Remove(machineName);
+                jsonObject["InstallConfiguration"]["Nexus"]["ApiInstances"][0]["InstalledNodes"] = JArray.FromObject(edgeNodeNames);
             }
             return jsonObject.ToString();
         }

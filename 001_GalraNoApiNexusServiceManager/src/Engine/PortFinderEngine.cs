@@ -13,36 +13,36 @@ namespace GalraNo.Api.Nexus.ServiceManager.Engine
         /// </summary>
         public int GetAvailablePort(int startingPort)
         {
-            List<int> portArray = new List<int>();
+            List<int> usedPorts = new List<int>();
 
             IPGlobalProperties properties = IPGlobalProperties.GetIPGlobalProperties();
 
             //getActive TCP Connections
             TcpConnectionInformation[] connections = properties.GetActiveTcpConnections();
             // Ports below startingPort are filtered out because the search never looks at them.
-            portArray.AddRange(from n in connections
+            usedPorts.AddRange(from n in connections
                                where n.LocalEndPoint.Port >= startingPort
                                select n.LocalEndPoint.Port);
 
             //getActive tcp Listen
             IPEndPoint[] endPoints = properties.GetActiveTcpListeners();
-            portArray.AddRange(from n in endPoints
+            usedPorts.AddRange(from n in endPoints
                                where n.Port >= startingPort
                                select n.Port);
 
             //getActive udp listen
 
             endPoints = properties.GetActiveUdpListeners();
-            portArray.AddRange(from n in endPoints
+            usedPorts.AddRange(from n in endPoints
                                where n.Port >= startingPort
                                select n.Port);
 
-            portArray.Sort();
+            usedPorts.Sort();
 
             // The loop stops before 65534, so ports 65534 and 65535 are never returned; a
             // startingPort at or above 65534 always gives 0.
             for (int i = startingPort; i < ushort.MaxValue - 1; i++)
-                if (!portArray.Contains(i))
+                if (!usedPorts.Contains(i))
                     return i;
 
             return 0;

@@ -128,16 +128,16 @@ namespace GalraNo.Api.Nexus.ServiceManager.Engine
 
             public bool WaitForAllChecksToPass(CancellationToken cancellationToken, int checkIntervalSeconds, params Type[] checkTypes)
             {
-                var model = checkTypes.Select(GetParameterlessServiceCheck).Where(c => c != null).ToList();
-                model.Where(c => c.CheckState == State.Uninitialized).ToList().ForEach(c => TriggerJob(c.Id));
-                return !cancellationToken.IsCancellationRequested && model.All(c => !c.Enabled || c.CheckState == State.Success);
+                var requestedChecks = checkTypes.Select(GetParameterlessServiceCheck).Where(c => c != null).ToList();
+                requestedChecks.Where(c => c.CheckState == State.Uninitialized).ToList().ForEach(c => TriggerJob(c.Id));
+                return !cancellationToken.IsCancellationRequested && requestedChecks.All(c => !c.Enabled || c.CheckState == State.Success);
             }
 
             public IEnumerable<IServiceCheck> AllEnabledChecksWhere(Func<IServiceCheck, bool> predicate, params Type[] checkTypes)
             {
-                var model = checkTypes.Select(GetParameterlessServiceCheck).Where(c => c != null && c.Enabled).ToList();
-                model.Where(c => c.CheckState == State.Uninitialized).ToList().ForEach(c => TriggerJob(c.Id));
-                return model.Where(predicate);
+                var requestedChecks = checkTypes.Select(GetParameterlessServiceCheck).Where(c => c != null && c.Enabled).ToList();
+                requestedChecks.Where(c => c.CheckState == State.Uninitialized).ToList().ForEach(c => TriggerJob(c.Id));
+                return requestedChecks.Where(predicate);
             }
 
             public void TriggerJob(Guid id)

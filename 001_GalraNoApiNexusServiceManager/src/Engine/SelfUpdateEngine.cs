@@ -149,12 +149,12 @@ namespace GalraNo.Api.Nexus.ServiceManager.Engine
             if (prevDirInfo != null)
             {
                 //get the full name of the parent so our executable knows where it came from
-                var tokenFile = prevDirInfo.FullName;
+                var parentDirectory = prevDirInfo.FullName;
                 //setup start info
                 var startInfo = new ProcessStartInfo()
                 {
                     //setup the arguments for our self update so the updater knows where it came from
-                    Arguments = "\"" + tokenFile + "\"",
+                    Arguments = "\"" + parentDirectory + "\"",
                     //get the file path of our new executable which should be random and in the temp directory still
                     FileName = "\"" + Path.Combine(tempInstallDir, AppDomain.CurrentDomain.FriendlyName) + "\"",
                     //set working directory to the temp directory
@@ -216,8 +216,8 @@ namespace GalraNo.Api.Nexus.ServiceManager.Engine
 
                         if (tag != null)
                         {
-                            var serviceConversion = Version.TryParse(FileVersionInfo.GetVersionInfo(AppDomain.CurrentDomain.FriendlyName).FileVersion, out var currentVersion);
-                            if (Version.TryParse(tag.Value, out var latestVersionFromS3) && serviceConversion)
+                            var currentVersionParsed = Version.TryParse(FileVersionInfo.GetVersionInfo(AppDomain.CurrentDomain.FriendlyName).FileVersion, out var currentVersion);
+                            if (Version.TryParse(tag.Value, out var latestVersionFromS3) && currentVersionParsed)
                             {
                                 if (latestVersionFromS3 > currentVersion)
                                 {

@@ -159,14 +159,14 @@ namespace GalraNo.Api.Nexus.ServiceManager.Engine
         public string GetServiceDirectory(ServiceInfo serviceInfo)
         {
             Check.Argument.IsNotNull(serviceInfo, nameof(serviceInfo));
-            var programFiles = string.Empty;
+            var serviceDirectory = string.Empty;
             var executableLocation = DetermineExecutableLocationOfService(serviceInfo.Name);
             if (!string.IsNullOrWhiteSpace(executableLocation))
             {
-                programFiles = System.IO.Directory.GetParent(executableLocation).ToString();
+                serviceDirectory = System.IO.Directory.GetParent(executableLocation).ToString();
             }
 
-            return programFiles;
+            return serviceDirectory;
         }
 
         /// <summary>

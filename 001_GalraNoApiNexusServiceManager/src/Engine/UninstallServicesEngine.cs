@@ -74,8 +74,8 @@ namespace GalraNo.Api.Nexus.ServiceManager.Engine
                 // Quotes are stripped so the name cannot close the quoted argument early.
                 var safeServiceName = serviceName?.Replace("\"", string.Empty);
                 var topShelfArguments = " uninstall -servicename \"" + safeServiceName + "\"";
-                var batchDeletArguments = "delete \"" + safeServiceName + "\"";
-                var argumentsPrefix = isTopShelf ? topShelfArguments : batchDeletArguments;
+                var scDeleteArguments = "delete \"" + safeServiceName + "\"";
+                var argumentsPrefix = isTopShelf ? topShelfArguments : scDeleteArguments;
                 var arguments = argumentsPrefix + (string.IsNullOrWhiteSpace(additionalArguments) ? "" : " " + additionalArguments);
                 process.StartInfo.Arguments = arguments;
                 process.StartInfo.CreateNoWindow = true;
@@ -128,10 +128,10 @@ namespace GalraNo.Api.Nexus.ServiceManager.Engine
                 subDirectory.Delete(true);
             }
 
-            var fileNames = directory.GetFiles();
-            foreach (var fileName in fileNames)
+            var files = directory.GetFiles();
+            foreach (var file in files)
             {
-                fileName.Delete();
+                file.Delete();
             }
         }
 
