@@ -62,7 +62,6 @@ public class CloudAuthorizationSigGeneratorEngine : ICloudAuthorizationSigGenera
 
         var authProvider = new AuthorizationProvider(new SignatureProvider());
 
-        var token = authProvider.GenerateAuthHeaders(authRequest);
-        return token;
+        return authProvider.GenerateAuthHeaders(authRequest);
     }
 }

@@ -613,7 +613,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Engine
                 {
                     // A null database is sent as an empty string, which matches no listener and so
                     // gives @@SERVERNAME.
-                    cmd.Parameters.AddWithValue("@database", (object)database ?? string.Empty);
+                    cmd.Parameters.AddWithValue("@database", database ?? string.Empty);
                     var value = cmd.ExecuteScalar();
 
                     if (value != null && value != DBNull.Value && !string.IsNullOrWhiteSpace(value.ToString()))
@@ -1040,8 +1040,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Engine
         public string GetNewSiteId(int gcn)
         {
             var apiDatabase = _settings.GetOrCreateSetting<IApiDatabase>(_volatileCache.InstanceName);
-            var siteId = _siteIdProvider.GenerateSiteId(apiDatabase.LicensedServerName, apiDatabase.Database, gcn).ToString();
-            return siteId;
+            return _siteIdProvider.GenerateSiteId(apiDatabase.LicensedServerName, apiDatabase.Database, gcn).ToString();
         }
 
         public string GetInstallId()

@@ -114,8 +114,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Engine
             JProperty nggoProperty = new JProperty("NGGO", installConfigurationNgGoJObject);
             JProperty mobileProperty = new JProperty("Mobile", new JObject( installDateMobileProperty, apiMobilePlsrUriProperty));
             JObject installConfigurationJson = new JObject(nexusProperty, nggoProperty, mobileProperty);
-            JObject returnObject = new JObject (new JProperty("InstallConfiguration", installConfigurationJson));
-            return returnObject;
+            return new JObject (new JProperty("InstallConfiguration", installConfigurationJson));
         }
          
         /// <summary>

@@ -22,8 +22,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Helpers
             if (value == null)
                 return default(T);
 
-            var convertTo = Convert.ChangeType(value, typeof(T));
-            return (T)convertTo;
+            return (T)Convert.ChangeType(value, typeof(T));
         }
 
         public void Set<T>(object key, T value)
