@@ -12,7 +12,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Manager
     /// </summary>
     public class OidBuilderManager : IOidBuilderManager
     {
-        private const int PatientApiExternalSystemId = 80310;
+        internal const int PatientApiExternalSystemId = 80310;
 
         private readonly IOidBuilderEngine _oidBuilderEngine;
         private readonly ICurrentEnvironment _currentEnvironment;

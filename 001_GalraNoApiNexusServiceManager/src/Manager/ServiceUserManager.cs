@@ -161,12 +161,12 @@ namespace GalraNo.Api.Nexus.ServiceManager.Manager
         {
             if (user.EnterpriseId != string.Empty || user.PracticeId != string.Empty)
             {
-                if (!_databaseEngine.DoesOidExist(user.EnterpriseId, user.PracticeId, 80310))
+                if (!_databaseEngine.DoesOidExist(user.EnterpriseId, user.PracticeId, OidBuilderManager.PatientApiExternalSystemId))
                 {
                     progress.Report($"Oid doesn't exist for {user.EnterpriseId} and {user.PracticeId}. Generating now...");
                     var enterpriseOid = _oidBuilderManager.GenerateOid(siteId, gcn, user.EnterpriseId, null);
                     var practiceOid = _oidBuilderManager.GenerateOid(siteId, gcn, user.EnterpriseId, user.PracticeId);
-                    _databaseEngine.AddOid(enterpriseOid, practiceOid, user.EnterpriseId, user.PracticeId, 80310);
+                    _databaseEngine.AddOid(enterpriseOid, practiceOid, user.EnterpriseId, user.PracticeId, OidBuilderManager.PatientApiExternalSystemId);
                 }
 
                 if (user.ActiveStatus && !user.PreviousActiveStatus)

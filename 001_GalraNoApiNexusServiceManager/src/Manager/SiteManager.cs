@@ -31,7 +31,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Manager
             _siteActivationManager = siteActivationManager;
             _progress = progress;
             _licenseEngine = licenseEngine;
-            this._smartStyleUrlManager = smartStyleUrlManager;
+            _smartStyleUrlManager = smartStyleUrlManager;
             _cache = cache;
         }
 
