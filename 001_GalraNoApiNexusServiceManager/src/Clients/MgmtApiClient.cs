@@ -73,25 +73,25 @@ namespace GalraNo.Api.Nexus.ServiceManager.Clients
                         client.DefaultRequestHeaders.Add(pair.Key, pair.Value);
                     }
                     _logger.Info($"Calling mgmt api product upgrade route {mgmtUrl}");
-                    using (var result = await client.GetAsync(mgmtUrl).ConfigureAwait(false))
+                    using (var response = await client.GetAsync(mgmtUrl).ConfigureAwait(false))
                     {
-                        if (result.IsSuccessStatusCode)
+                        if (response.IsSuccessStatusCode)
                         {
                             // A success body that deserializes to null makes the next line throw,
                             // and the generic catch then returns an Exception response.
-                            var taskResult =
-                                JsonConvert.DeserializeObject<ProductVersionResponse>(await result.Content
+                            var productVersionResponse =
+                                JsonConvert.DeserializeObject<ProductVersionResponse>(await response.Content
                                     .ReadAsStringAsync().ConfigureAwait(false));
-                            _logger.Info($"Latest Version for {taskResult.ProductName} is {taskResult.ProductVersion}");
-                            return taskResult;
+                            _logger.Info($"Latest Version for {productVersionResponse.ProductName} is {productVersionResponse.ProductVersion}");
+                            return productVersionResponse;
                         }
 
                         // Callers tell a non-success response apart by StatusCode and ReasonPhrase
                         // being set while the version fields stay empty.
                         return new ProductVersionResponse
                         {
-                            StatusCode = result.StatusCode,
-                            ReasonPhrase = result.ReasonPhrase
+                            StatusCode = response.StatusCode,
+                            ReasonPhrase = response.ReasonPhrase
                         };
                     }
                 }
@@ -285,12 +285,12 @@ namespace GalraNo.Api.Nexus.ServiceManager.Clients
                         _logger.Error($"Response from Management API for Send OTP request is StatusCode: {response.StatusCode} and ReasonPhrase : {response.ReasonPhrase}");
                         return false;
                     }
-                    var taskResult = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
-                    _logger.Info("Response from Send OTP request : " + taskResult);
+                    var content = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
+                    _logger.Info("Response from Send OTP request : " + content);
                     // A success status is not enough; the body's "emailStatus" must be the string
                     // "200". A missing key or a non-object body throws here instead of returning
                     // false.
-                    if (((JObject)(JsonConvert.DeserializeObject(taskResult)))["emailStatus"]
+                    if (((JObject)JsonConvert.DeserializeObject(content))["emailStatus"]
                         .Value<string>() != "200")
                         return false;
                 }
@@ -335,11 +335,11 @@ namespace GalraNo.Api.Nexus.ServiceManager.Clients
                         _logger.Error($"Response from Management API for verfiy OTP request is StatusCode: {response.StatusCode} and ReasonPhrase : {response.ReasonPhrase}");
                         return false;
                     }
-                    var taskResult = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
-                    _logger.Info("Response from verfiy OTP request : " + taskResult);
+                    var content = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
+                    _logger.Info("Response from verfiy OTP request : " + content);
                     // This is the "status" key, not the "emailStatus" key that SendOTP reads. A
                     // missing key throws instead of returning false.
-                    if (((JObject)(JsonConvert.DeserializeObject(taskResult)))["status"]
+                    if (((JObject)JsonConvert.DeserializeObject(content))["status"]
                         .Value<string>() != "200")
                         return false;
                 }

@@ -14,9 +14,9 @@ namespace GalraNo.Api.Nexus.ServiceManager.Common
                 var stringProperties = value.GetType().GetProperties().Where(p => p.PropertyType == typeof(string) && p.CanWrite);
                 foreach (PropertyInfo stringProperty in stringProperties)
                 {
-                    string trimmedString = (string?)stringProperty.GetValue(value, null);
+                    string stringValue = (string?)stringProperty.GetValue(value, null);
                     // Null values stay null; the object is changed in place and returned.
-                    stringProperty.SetValue(value, trimmedString?.Trim(), null);
+                    stringProperty.SetValue(value, stringValue?.Trim(), null);
                 }
             }
             return value;

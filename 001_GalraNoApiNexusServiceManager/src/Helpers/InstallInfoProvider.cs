@@ -100,9 +100,9 @@ namespace GalraNo.Api.Nexus.ServiceManager.Helpers
             // GetPathRoot returns null and the Substring call throws.
             var installedApplicationDirectory = installedSettings.InstallationDirectory ?? ApplicationPath;
 
-            var installPath = Path.GetPathRoot(installedApplicationDirectory);
+            var oldRoot = Path.GetPathRoot(installedApplicationDirectory);
             // Keeps everything after the old root and puts it under the new drive.
-            var newPath = Path.Combine(installationDrive, installedApplicationDirectory.Substring(installPath.Length));
+            var newPath = Path.Combine(installationDrive, installedApplicationDirectory.Substring(oldRoot.Length));
 
             installedSettings.InstallationDirectory = newPath;
             _settingsFactory.StoreSettingInstance<IInstalledSettings>(installedSettings, null);

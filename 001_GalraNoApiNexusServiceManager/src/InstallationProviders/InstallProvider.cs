@@ -381,27 +381,27 @@ namespace GalraNo.Api.Nexus.ServiceManager.InstallationProviders
                 }
             }
 
-            var urlKey = "";
+            var ehrFhirUrl = "";
             if (environment == "Production")
             {
                 // First throws if no entry has the wanted key. "staging2" picks "Staging", and any
                 // other non-production environment picks "QA".
-                urlKey = ehrServicesUrl.First(x => x.Key == environment).Value;
+                ehrFhirUrl = ehrServicesUrl.First(x => x.Key == environment).Value;
             }
             else
             {
                 if (environmentType == "staging2")
                 {
-                    urlKey = ehrServicesUrl.First(x => x.Key == "Staging").Value;
+                    ehrFhirUrl = ehrServicesUrl.First(x => x.Key == "Staging").Value;
                 }
                 else
                 {
-                    urlKey = ehrServicesUrl.First(x => x.Key == "QA").Value;
+                    ehrFhirUrl = ehrServicesUrl.First(x => x.Key == "QA").Value;
                 }
                 
             }
 
-            _databaseEngine.AddEhrFhirUrl(urlKey);
+            _databaseEngine.AddEhrFhirUrl(ehrFhirUrl);
         }
     }
 }

@@ -32,7 +32,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.InstallationProviders
     /// </summary>
     public class UninstallProvider : IUninstallProvider
     {
-        private readonly List<IGalraNoService> _galranoServices;
+        private readonly List<IGalraNoService> _galraNoServices;
         private readonly ILogger _logger;
         private readonly IServiceUserManager _serviceUserManager;
         private readonly IEnterpriseApiServiceAccountEngine _enterpriseApiServiceAccountEngine;
@@ -44,7 +44,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.InstallationProviders
 
         public UninstallProvider(List<IGalraNoService> galraNoServices, ILogger logger, IServiceUserManager serviceUserManager, IEnterpriseApiServiceAccountEngine enterpriseApiServiceAccountEngine, IInstallStepsOrder installStepsOrder, IProgress<ProgressReporting> progress, ISiteActivationManager siteActivationManager, IDatabaseEngine databaseEngine, IMgmtApiClient mgmtApiClient)
         {
-            _galranoServices = galraNoServices;
+            _galraNoServices = galraNoServices;
             _logger = logger;
             _serviceUserManager = serviceUserManager;
             _enterpriseApiServiceAccountEngine = enterpriseApiServiceAccountEngine;
@@ -87,7 +87,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.InstallationProviders
         {
             var tasks = new List<Task>();
 
-            foreach (var service in _galranoServices)
+            foreach (var service in _galraNoServices)
             {
                 tasks.Add(Task.Run(async () =>
                 {
@@ -150,8 +150,8 @@ namespace GalraNo.Api.Nexus.ServiceManager.InstallationProviders
                         // counts as an error.
                         user.ActiveStatus = false;
                         _logger.Debug($@"Calling IServiceUserManager.AddServiceUser to deactivate service user from enterprise {user.EnterpriseId}/practice {user.PracticeId}.");
-                        var progress1 = new Progress<string>();
-                        var updatedUser = _serviceUserManager.UpdateServiceUserStatus(user, siteId, gcn, progress1);
+                        var userProgress = new Progress<string>();
+                        var updatedUser = _serviceUserManager.UpdateServiceUserStatus(user, siteId, gcn, userProgress);
                         _logger.Debug(updatedUser == null
                             ? $@"Failed to deactivate service user from enterprise {user.EnterpriseId}/practice {user.PracticeId}."
                             : $@"Successfully deactivated service user from enterprise {user.EnterpriseId}/practice {user.PracticeId}.");

@@ -78,15 +78,15 @@ namespace GalraNo.Api.Nexus.ServiceManager.IoC
 
             SettingsTypeGenerator.GenerateSettingTypes();
 
-            var ctx = container.GetInstance<IApiParentNodeStatusViewModel>();
+            var statusViewModel = container.GetInstance<IApiParentNodeStatusViewModel>();
             // Both calls return the same singleton, so the handler is attached to it once. The
             // casts below fail if IProgress is ever registered to another type.
             var logStatus = container.GetInstance<IProgress<ProgressReporting>>();
             var errorStatus = container.GetInstance<IProgress<ProgressReporting>>();
 
-            ((Progress<ProgressReporting>)logStatus).ProgressChanged += ctx.OnProgressChanged;
+            ((Progress<ProgressReporting>)logStatus).ProgressChanged += statusViewModel.OnProgressChanged;
             if (!ReferenceEquals(errorStatus, logStatus))
-                ((Progress<ProgressReporting>)errorStatus).ProgressChanged += ctx.OnProgressChanged;
+                ((Progress<ProgressReporting>)errorStatus).ProgressChanged += statusViewModel.OnProgressChanged;
 
             // .NET has no configuration-file provider table, so this name is registered in code
             // for DbProviderFactories lookups and maps to the Microsoft.Data.SqlClient factory. An

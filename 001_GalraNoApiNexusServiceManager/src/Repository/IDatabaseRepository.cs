@@ -33,6 +33,6 @@ namespace GalraNo.Api.Nexus.ServiceManager.Repository
         /// Writes the selected EHR FHIR URL into the given database; connectTimeout is passed
         /// through per call.
         /// </summary>
-        void AddEhrFhirUrl(string selectedEhrFhirUrl, string serverName, string userName, SecureString secureString, string database, string applicationName, int connectTimeout);
+        void AddEhrFhirUrl(string selectedEhrFhirUrl, string serverName, string userName, SecureString password, string database, string applicationName, int connectTimeout);
     }
 }

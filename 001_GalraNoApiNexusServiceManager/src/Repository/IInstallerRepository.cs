@@ -26,7 +26,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Repository
 
         IQueryable<Data.Model.Version> GetVersions();
 
-        void RemoveConfigurationOptions(ConfigurationOption configurationOptions);
+        void RemoveConfigurationOptions(ConfigurationOption configurationOption);
         IQueryable<Enterprise> GetEnterprises();
         IQueryable<Practice> GetPractices();
          IQueryable<UserDto> GetUsers();

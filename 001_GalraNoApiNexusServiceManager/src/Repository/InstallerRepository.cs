@@ -64,9 +64,9 @@ namespace GalraNo.Api.Nexus.ServiceManager.Repository
 
         public IQueryable<Data.Model.Version> GetVersions() => _context.Versions;
 
-        public void RemoveConfigurationOptions(ConfigurationOption configurationOptions)
+        public void RemoveConfigurationOptions(ConfigurationOption configurationOption)
         {
-            _context.ConfigurationOptions.Remove(configurationOptions);
+            _context.ConfigurationOptions.Remove(configurationOption);
             _context.SaveChanges();
         }
 

@@ -33,9 +33,9 @@ namespace GalraNo.Api.Nexus.ServiceManager.Common.Providers
             File.AppendAllLines(filePath, contents);
         }
 
-        public bool DirectoryExists(string filePath)
+        public bool DirectoryExists(string directoryPath)
         {
-            return Directory.Exists(filePath);
+            return Directory.Exists(directoryPath);
         }
 
         public string NormalizeDirectoryPath(string directoryPath)

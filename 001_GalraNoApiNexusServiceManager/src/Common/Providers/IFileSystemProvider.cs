@@ -53,8 +53,8 @@ namespace GalraNo.Api.Nexus.ServiceManager.Common.Providers
         /// <summary>
         /// Checks whether specified directory path exists on the filesystem
         /// </summary>
-        /// <param name="filePath">Path of the directory to check for existence</param>
+        /// <param name="directoryPath">Path of the directory to check for existence</param>
         /// <returns>True if the directory exists, otherwise false</returns>
-        bool DirectoryExists(string filePath);
+        bool DirectoryExists(string directoryPath);
     }
 }

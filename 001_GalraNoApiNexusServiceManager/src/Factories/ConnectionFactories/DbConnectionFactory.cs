@@ -36,18 +36,18 @@ public class DbConnectionFactory : IDbConnectionFactory
         {
             // CreateConnection returns null when the encrypted password cannot be decrypted; a
             // connection that fails to open is disposed.
-            DbConnection res = new OdbcConnectionBuilder(connectionString, _logger, _secureStringEncryptionProvider, _databaseConnectionConfigManager).CreateConnection()
+            DbConnection connection = new OdbcConnectionBuilder(connectionString, _logger, _secureStringEncryptionProvider, _databaseConnectionConfigManager).CreateConnection()
                 ?? throw new InvalidOperationException("The encrypted password in the ODBC connection string could not be decrypted.");
             try
             {
-                res.Open();
+                connection.Open();
             }
             catch
             {
-                res.Dispose();
+                connection.Dispose();
                 throw;
             }
-            return res;
+            return connection;
         }
 
         // Everything else is opened through the database abstraction using the parsed server,
