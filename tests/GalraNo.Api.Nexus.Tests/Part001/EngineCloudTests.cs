@@ -16,7 +16,7 @@ using Xunit;
 namespace GalraNo.Api.Nexus.Tests.Part001
 {
     /// <summary>
-    /// P14 and P15: the patient-access login check and the enterprise service-account check, signed
+    /// The patient-access login check and the enterprise service-account check, signed
     /// with the site's auth key, against the management API stand-in. The EHR database that holds
     /// the site id and auth key is replaced by its answers.
     /// </summary>

@@ -27,9 +27,9 @@ using Xunit;
 namespace GalraNo.Api.Nexus.Tests.Part001
 {
     /// <summary>
-    /// P5, P6 and the EHR database work of the engines. SQL Server can't run here: the repository's
-    /// queries are checked by the SQL the real SqlServer provider makes for them over a connection
-    /// that is built, never opened.
+    /// The connection string, the licence check and the EHR database work of the engines. SQL Server
+    /// can't run here: the repository's queries are checked by the SQL the real SqlServer provider
+    /// makes for them over a connection that is built, never opened.
     /// </summary>
     public class EngineDatabaseTests
     {

@@ -14,7 +14,7 @@ using Xunit;
 namespace GalraNo.Api.Nexus.Tests.Part001
 {
     /// <summary>
-    /// P3: the prerequisites engine runs 006's machine checks once each. The real file-system
+    /// The prerequisites engine runs 006's machine checks once each. The real file-system
     /// provider answers for the folders; the drive sizes, NTFS rights, memory reading and the
     /// .NET Core scans are Windows facilities and are set here.
     /// </summary>

@@ -13,7 +13,7 @@ namespace GalraNo.Api.Nexus.Tests.Part001
 {
     public class InfraSettingsTests : IDisposable
     {
-        private readonly string _folder = Directory.CreateTempSubdirectory("h5-settings").FullName;
+        private readonly string _folder = Directory.CreateTempSubdirectory("settings").FullName;
         private string File => Path.Combine(_folder, "ServiceManager", "Settings.xml");
 
         public InfraSettingsTests() => SettingsTypeGenerator.GenerateSettingTypes();
