@@ -43,7 +43,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Engine
         public JObject CreateInstallConfigurationJson(ProductVersionRequest productVersionRequest, ProductVersionResponse productVersionResponse)
         {
             var apiDatabaseSettings = _settingsFactory.GetOrCreateSetting<IApiDatabase>();
-            string lb1Uri = string.Empty;
+            string lbRegistrationUri = string.Empty;
             string edgePlsrUri = string.Empty;
             string apiEdgeInstance = string.Empty;
             string nggoPlsrUri = string.Empty;
@@ -59,7 +59,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Engine
 
             if (productVersionResponse.ProductName == "GalraNo.Api.Edge")
             {
-                lb1Uri = $"http://{Environment.MachineName}:888/{apiDatabaseSettings.LicensedServerNameEscaped}.{apiDatabaseSettings.Database}.ApiEdge/{productVersionResponse.ProductVersion}/NexusGateway/_lbinternal/api-instances";
+                lbRegistrationUri = $"http://{Environment.MachineName}:888/{apiDatabaseSettings.LicensedServerNameEscaped}.{apiDatabaseSettings.Database}.ApiEdge/{productVersionResponse.ProductVersion}/NexusGateway/_lbinternal/api-instances";
                 edgePlsrUri = $"http://{Environment.MachineName}:888/{apiDatabaseSettings.LicensedServerNameEscaped}.{apiDatabaseSettings.Database}.ApiEdge/GalraNo.Api.Nexus.PLSR/{productVersionResponse.ProductVersion}/UserRegistrationService";
                 apiEdgeInstance = Environment.MachineName;
             }
@@ -88,11 +88,11 @@ namespace GalraNo.Api.Nexus.ServiceManager.Engine
             JProperty siteIdProperty = new JProperty("SiteId", siteId);
             JProperty isInstalledProperty = new JProperty("IsInstalled", false);
             JProperty instanceNameProperty = new JProperty("InstanceName", instanceName);
-            JProperty lb1UriProperty = new JProperty("LbRegistrationUri", lb1Uri);
+            JProperty lbRegistrationUriProperty = new JProperty("LbRegistrationUri", lbRegistrationUri);
             // LbLocalModeUri and ApiEdgeUri are written as fixed text. The Edge user registration
             // URI built above goes into PlsrUri instead.
-            JProperty lb2UriProperty = new JProperty("LbLocalModeUri", "listening url for local mode api");
-            JProperty lb3UriProperty = new JProperty("ApiEdgeUri", "same as local mode uri");
+            JProperty lbLocalModeUriProperty = new JProperty("LbLocalModeUri", "listening url for local mode api");
+            JProperty apiEdgeUriProperty = new JProperty("ApiEdgeUri", "same as local mode uri");
             JProperty edgePlsrUriProperty = new JProperty("PlsrUri", edgePlsrUri);
             JProperty nggoPlsrUriProperty = new JProperty("PlsrUri", nggoPlsrUri);
             JProperty apiMobilePlsrUriProperty = new JProperty("PlsrUri", apiMobilePlsrUri);
@@ -108,7 +108,7 @@ namespace GalraNo.Api.Nexus.ServiceManager.Engine
             JProperty apiInstanceProperty = new JProperty("ApiInstances", new JArray(edgeProperty, rosettaProperty));
             // IsInstalled starts false here. Only the relay client branch of
             // UpdateInstallConfigurationJson sets it to true.
-            JObject installConfigurationNexusJObject = new JObject(nexusHostProperty, installDateProperty, apiCloudEnvironmentProperty, siteIdProperty, isInstalledProperty, instanceNameProperty, lb1UriProperty, lb2UriProperty, lb3UriProperty, edgePlsrUriProperty, registrationUriProperty, apiInstanceProperty);
+            JObject installConfigurationNexusJObject = new JObject(nexusHostProperty, installDateProperty, apiCloudEnvironmentProperty, siteIdProperty, isInstalledProperty, instanceNameProperty, lbRegistrationUriProperty, lbLocalModeUriProperty, apiEdgeUriProperty, edgePlsrUriProperty, registrationUriProperty, apiInstanceProperty);
             JObject installConfigurationNgGoJObject = new JObject(installDateNgGoProperty, nggoPlsrUriProperty);
             JProperty nexusProperty = new JProperty("Nexus", installConfigurationNexusJObject);
             JProperty nggoProperty = new JProperty("NGGO", installConfigurationNgGoJObject);
