@@ -20,17 +20,17 @@ namespace GalraNo.Api.Nexus.Tests.Part001
     /// with the site's auth key, against the management API stand-in. The EHR database that holds
     /// the site id and auth key is replaced by its answers.
     /// </summary>
-    public sealed class EngineCloudTests : IDisposable
+    public sealed class CloudTests : IDisposable
     {
         private readonly RunningManagementApi _api = ManagementApiServer.Start(0);
         // The site id DatabaseEngine generates for the chosen database (SQL01, EHR) and its GCN.
         private readonly string _siteId = new SiteIdProvider().GenerateSiteId("SQL01", "EHR", 5).ToString();
         private readonly ICurrentEnvironment _environment;
 
-        public EngineCloudTests()
+        public CloudTests()
         {
-            var environment = EngineFake<IEnvironment>.Of(("AdminServiceUrl", _ => _api.BaseUrl + "/"), ("StagingTypeEnvironment", _ => "http://localhost:5051"));
-            _environment = EngineFake<ICurrentEnvironment>.Of(("GetCurrentEnvironment", _ => environment));
+            var environment = Fake<IEnvironment>.Of(("AdminServiceUrl", _ => _api.BaseUrl + "/"), ("StagingTypeEnvironment", _ => "http://localhost:5051"));
+            _environment = Fake<ICurrentEnvironment>.Of(("GetCurrentEnvironment", _ => environment));
         }
 
         public void Dispose() => _api.Dispose();
@@ -45,20 +45,20 @@ namespace GalraNo.Api.Nexus.Tests.Part001
             Assert.Equal(HttpStatusCode.OK, response.StatusCode);
         }
 
-        private ServiceUserManager ServiceUserManager(int gcn) => new ServiceUserManager(null, null, EngineFake<ILogger>.Of(),
-            EngineEhr.Over(("GetSysInfo", _ => new[] { new SysInfo { Gcn = gcn } }.AsQueryable()), ("GetConfigurationOptions", _ => new ConfigurationOption[0].AsQueryable())),
+        private ServiceUserManager ServiceUserManager(int gcn) => new ServiceUserManager(null, null, Fake<ILogger>.Of(),
+            FakeEhr.Over(("GetSysInfo", _ => new[] { new SysInfo { Gcn = gcn } }.AsQueryable()), ("GetConfigurationOptions", _ => new ConfigurationOption[0].AsQueryable())),
             _environment,
             new InternalAuthorization(new AuthorizationProvider(new SignatureProvider())),
-            EngineFake<IInstallDataAccess>.Of(("GetAuthKey", _ => "auth-key")));
+            Fake<IInstallDataAccess>.Of(("GetAuthKey", _ => "auth-key")));
 
         private static CloudAuthorizationSigGeneratorEngine SignatureEngine(params ConfigurationOption[] options)
         {
-            var repository = EngineFake<IInstallerRepository>.Of(("GetConfigurationOptions", _ => options.AsQueryable()));
-            return new CloudAuthorizationSigGeneratorEngine(new Container(c => c.For<IInstallerRepository>().Use(() => repository)), EngineFake<ILogger>.Of());
+            var repository = Fake<IInstallerRepository>.Of(("GetConfigurationOptions", _ => options.AsQueryable()));
+            return new CloudAuthorizationSigGeneratorEngine(new Container(c => c.For<IInstallerRepository>().Use(() => repository)), Fake<ILogger>.Of());
         }
 
         private static CloudRequestManager CloudRequestManager(params ConfigurationOption[] options) =>
-            new CloudRequestManager(SignatureEngine(options), EngineFake<ILogger>.Of());
+            new CloudRequestManager(SignatureEngine(options), Fake<ILogger>.Of());
 
         private static ConfigurationOption AuthKey(string value) => new ConfigurationOption { AppName = "API", InstanceName = "CloudGateway", KeyName = "AuthKey", OptionValue = value };
 

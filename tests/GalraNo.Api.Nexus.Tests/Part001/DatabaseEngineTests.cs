@@ -31,15 +31,15 @@ namespace GalraNo.Api.Nexus.Tests.Part001
     /// can't run here: the repository's queries are checked by the SQL the real SqlServer provider
     /// makes for them over a connection that is built, never opened.
     /// </summary>
-    public class EngineDatabaseTests
+    public class DatabaseEngineTests
     {
         private static InstallerRepository Repository()
         {
-            var config = EngineFake<IConfigManager>.Of(("CreateConnection", _ => new SqlConnection("Data Source=SQL01;Initial Catalog=EHR")));
-            return new InstallerRepository(new InstallerContext(EngineFake<ILogger>.Of(), null, new VolatileCache(), config));
+            var config = Fake<IConfigManager>.Of(("CreateConnection", _ => new SqlConnection("Data Source=SQL01;Initial Catalog=EHR")));
+            return new InstallerRepository(new InstallerContext(Fake<ILogger>.Of(), null, new VolatileCache(), config));
         }
 
-        private static DatabaseEngine Engine(params UserDto[] users) => EngineEhr.Over(("GetUsers", _ => users.AsQueryable()));
+        private static DatabaseEngine Engine(params UserDto[] users) => FakeEhr.Over(("GetUsers", _ => users.AsQueryable()));
 
         [Fact]
         public void TheConnectionStringWrittenIntoAServicesConfigReadsBackWithItsPassword()
@@ -47,7 +47,7 @@ namespace GalraNo.Api.Nexus.Tests.Part001
             var setting = new ApiDatabase { ServerName = "SQL01", Database = "EHR", UserName = "apiuser" };
             var cache = new VolatileCache { InstanceName = "sql01.ehr" };
             cache.Set(setting, "S3cret!".ToSecureString());
-            var engine = new DatabaseConnectionStringEngine(cache, EngineFake<ISettingsFactory>.Of(("GetOrCreateSetting", _ => setting)),
+            var engine = new DatabaseConnectionStringEngine(cache, Fake<ISettingsFactory>.Of(("GetOrCreateSetting", _ => setting)),
                 new SecureStringEncryptionProvider(new EncryptionProvider()));
             var service = new UpdateService(null, null, null, null, null, null);
             var folder = Directory.CreateTempSubdirectory().FullName;
@@ -61,7 +61,7 @@ namespace GalraNo.Api.Nexus.Tests.Part001
             Assert.Equal(connectionString, written);
             Assert.Contains("Application Name=\"GalraNo API Suite Manager - sql01.ehr\"", written);
             Assert.Contains("TrustServerCertificate=False", written);
-            var dataAccess = EngineFake<IConfigurationUtilsDataAccess>.Of(("DetermineServerName", a => a[0]));
+            var dataAccess = Fake<IConfigurationUtilsDataAccess>.Of(("DetermineServerName", a => a[0]));
             using var components = new ConfigurationUtils(new DatabaseConnectionConfigManager(new EncryptionProvider()), dataAccess).GetDatabaseConnectionComponents(written);
             Assert.Equal(("SQL01", "EHR", "apiuser", "S3cret!"), (components.ServerName, components.Database, components.UserId, components.Password));
             Directory.Delete(folder, true);
@@ -71,8 +71,8 @@ namespace GalraNo.Api.Nexus.Tests.Part001
         public async Task AnInvalidLicenceKeyIsRefusedBeforeTheSiteIsActivated()
         {
             var activations = 0;
-            var databaseEngine = EngineEhr.Over(("GetLicenseMasterEntry", _ => new[] { new ServiceManager.Data.Model.LicenseMasterEntry { product_id = "API", license_key = "not-a-licence" } }.AsQueryable()));
-            var siteActivation = EngineFake<ISiteActivationManager>.Of(("SiteActivation", _ => { activations++; return Task.FromResult(new ActivationResult()); }));
+            var databaseEngine = FakeEhr.Over(("GetLicenseMasterEntry", _ => new[] { new ServiceManager.Data.Model.LicenseMasterEntry { product_id = "API", license_key = "not-a-licence" } }.AsQueryable()));
+            var siteActivation = Fake<ISiteActivationManager>.Of(("SiteActivation", _ => { activations++; return Task.FromResult(new ActivationResult()); }));
             var siteManager = new SiteManager(databaseEngine, siteActivation, new Progress<ProgressReporting>(), new LicenseEngine(new EncryptionProvider()), null, new VolatileCache());
 
             await Assert.ThrowsAsync<ArgumentException>(() => siteManager.ActivateSite("EHR", "SQL01", "Prod", "Production", "5.9.1.100"));
@@ -83,7 +83,7 @@ namespace GalraNo.Api.Nexus.Tests.Part001
         public void TheInstallRecordListsThisNodeOnceUnderEdgeAndRosetta()
         {
             var setting = new ApiDatabase { ServerName = "SQL01", LicensedServerNameEscaped = "SQL01", Database = "EHR" };
-            var engine = new InstallConfigurationManipulatorEngine(EngineFake<ISettingsFactory>.Of(("GetOrCreateSetting", _ => setting)), null);
+            var engine = new InstallConfigurationManipulatorEngine(Fake<ISettingsFactory>.Of(("GetOrCreateSetting", _ => setting)), null);
             var request = new ProductVersionRequest { SiteId = "site-1" };
             var edge = new ProductVersionResponse { ProductName = "GalraNo.Api.Edge", ProductVersion = "1.0.0" };
             var rosetta = new ProductVersionResponse { ProductName = "GalraNo.Rosetta.Api", ProductVersion = "1.0.0" };
@@ -145,7 +145,7 @@ namespace GalraNo.Api.Nexus.Tests.Part001
         public void EachPracticeGetsOneNegativeServiceAccountsGroup()
         {
             var groups = new List<ServiceManager.Data.Model.SecurityGroup> { new() { enterprise_id = "00001", practice_id = "0001", group_id = 3, group_name = "Admins" } };
-            var engine = EngineEhr.Over(("GetSecurityGroups", _ => groups.AsQueryable()), ("CreateSecurityGroup", a =>
+            var engine = FakeEhr.Over(("GetSecurityGroups", _ => groups.AsQueryable()), ("CreateSecurityGroup", a =>
             {
                 groups.Add(new() { enterprise_id = (string)a[0], practice_id = (string)a[1], group_id = (int)a[2], group_name = "Service Accounts" });
                 return groups.Last();

@@ -8,15 +8,15 @@ namespace GalraNo.Api.Nexus.Tests.Part001
     /// Windows facility: members named in the setup answer with their function, the rest forward
     /// to an optional real object or return the type's default.
     /// </summary>
-    public class EngineFake<T> : DispatchProxy where T : class
+    public class Fake<T> : DispatchProxy where T : class
     {
         private Dictionary<string, Func<object[], object>> _members;
         private object _inner;
 
         public static T Of(object inner = null, params (string Name, Func<object[], object> Answer)[] members)
         {
-            var proxy = Create<T, EngineFake<T>>();
-            var fake = (EngineFake<T>)(object)proxy;
+            var proxy = Create<T, Fake<T>>();
+            var fake = (Fake<T>)(object)proxy;
             fake._inner = inner;
             fake._members = members.ToDictionary(m => m.Name, m => m.Answer);
             return proxy;
@@ -55,7 +55,7 @@ namespace GalraNo.Api.Nexus.Tests.Part001
     using GalraNo.Api.Nexus.ServiceManager.Settings;
     using StructureMap;
 
-    public static class EngineEhr
+    public static class FakeEhr
     {
         /// <summary>
         /// 001's DatabaseEngine as the program builds it, over an EHR database given by the
@@ -63,10 +63,10 @@ namespace GalraNo.Api.Nexus.Tests.Part001
         /// </summary>
         public static DatabaseEngine Over(params (string Name, Func<object[], object> Answer)[] repositoryMembers)
         {
-            var repository = EngineFake<IInstallerRepository>.Of(repositoryMembers);
+            var repository = Fake<IInstallerRepository>.Of(repositoryMembers);
             var setting = new ApiDatabase { ServerName = "SQL01", LicensedServerName = "SQL01", Database = "EHR", UserName = "apiuser" };
-            return new DatabaseEngine(null, new VolatileCache(), EngineFake<ISettingsFactory>.Of(("GetOrCreateSetting", _ => setting)),
-                new Container(c => c.For<IInstallerRepository>().Use(() => repository)), null, new SiteIdProvider(), null, EngineFake<ILogger>.Of());
+            return new DatabaseEngine(null, new VolatileCache(), Fake<ISettingsFactory>.Of(("GetOrCreateSetting", _ => setting)),
+                new Container(c => c.For<IInstallerRepository>().Use(() => repository)), null, new SiteIdProvider(), null, Fake<ILogger>.Of());
         }
     }
 }

@@ -8,14 +8,14 @@ using Xunit;
 
 namespace GalraNo.Api.Nexus.Tests.Part001
 {
-    public class InfraMgmtApiClientTests
+    public class MgmtApiClientTests
     {
         private static MgmtApiClient ClientFor(string adminServiceUrl)
         {
-            var environment = EngineFake<IEnvironment>.Of(("AdminServiceUrl", _ => adminServiceUrl));
-            return new MgmtApiClient(EngineFake<ILogger>.Of(), null,
+            var environment = Fake<IEnvironment>.Of(("AdminServiceUrl", _ => adminServiceUrl));
+            return new MgmtApiClient(Fake<ILogger>.Of(), null,
                 new InternalAuthorization(new AuthorizationProvider(new SignatureProvider())),
-                EngineFake<ICurrentEnvironment>.Of(("GetCurrentEnvironment", _ => environment)));
+                Fake<ICurrentEnvironment>.Of(("GetCurrentEnvironment", _ => environment)));
         }
 
         [Theory]

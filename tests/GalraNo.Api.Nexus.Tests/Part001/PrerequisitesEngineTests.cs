@@ -18,25 +18,25 @@ namespace GalraNo.Api.Nexus.Tests.Part001
     /// provider answers for the folders; the drive sizes, NTFS rights, memory reading and the
     /// .NET Core scans are Windows facilities and are set here.
     /// </summary>
-    public class EnginePrerequisitesTests
+    public class PrerequisitesEngineTests
     {
         private const long Mb = 1024 * 1024;
 
         private static List<PrerequisiteItem> Run(ulong availableMemoryMb = 8192, long freeMb = 50_000, FileSystemRights rights = FileSystemRights.FullControl, bool dotNetCore = true)
         {
-            var fileSystem = EngineFake<IFileSystemProvider>.Of(new FileSystemProvider(),
+            var fileSystem = Fake<IFileSystemProvider>.Of(new FileSystemProvider(),
                 ("GetSystemDirectory", _ => Path.Combine(Path.GetTempPath(), "System32")),
                 ("GetCommonApplicationDataFolder", _ => Path.GetTempPath()),
                 ("DriveInfoTotalSize", _ => 100_000 * Mb),
                 ("DriveInfoAvailableFreeSpace", _ => freeMb * Mb),
                 ("GetEffectiveRights", _ => rights));
-            var memory = EngineFake<IGlobalMemoryStatusExProvider>.Of(("GetMemoryStatusEx", _ => new MemoryStatusEx { ullAvailPhys = availableMemoryMb * (ulong)Mb }));
+            var memory = Fake<IGlobalMemoryStatusExProvider>.Of(("GetMemoryStatusEx", _ => new MemoryStatusEx { ullAvailPhys = availableMemoryMb * (ulong)Mb }));
             var scan = (Func<object[], object>)(_ => dotNetCore);
-            var dotNet = EngineFake<IDotNetCoreAvailabilityHelper>.Of(("ScanRegistryForDotNetCore", scan), ("ScanDirectoryForDotNetCore", scan),
+            var dotNet = Fake<IDotNetCoreAvailabilityHelper>.Of(("ScanRegistryForDotNetCore", scan), ("ScanDirectoryForDotNetCore", scan),
                 ("ScanCliOutputForDotNetCore", scan), ("MinimumDotNetCoreVersion", _ => new Version(3, 1, 3)), ("DotNetCoreUrl", _ => "https://dotnet.example/hosting.exe"));
 
-            var engine = new PrerequisitesEngine(new StubServiceCheckManager(), EngineFake<ILogger>.Of(), fileSystem,
-                new ConfigurationManagerProvider(), memory, dotNet, EngineFake<IInstallServicesEngine>.Of());
+            var engine = new PrerequisitesEngine(new StubServiceCheckManager(), Fake<ILogger>.Of(), fileSystem,
+                new ConfigurationManagerProvider(), memory, dotNet, Fake<IInstallServicesEngine>.Of());
             return engine.RunPrerequisitesCheck().GetAwaiter().GetResult();
         }
 
@@ -80,10 +80,10 @@ namespace GalraNo.Api.Nexus.Tests.Part001
         public void ThePreInstallStepTurnsOnNetTcpPortSharing()
         {
             var started = new List<string>();
-            var services = EngineFake<IInstallServicesEngine>.Of(("RunService", a => { started.Add((string)a[0]); return null; }));
-            var engine = new PrerequisitesEngine(new StubServiceCheckManager(), EngineFake<ILogger>.Of(), null, null, null, null, services);
+            var services = Fake<IInstallServicesEngine>.Of(("RunService", a => { started.Add((string)a[0]); return null; }));
+            var engine = new PrerequisitesEngine(new StubServiceCheckManager(), Fake<ILogger>.Of(), null, null, null, null, services);
 
-            new PrerequisitesManager(engine, EngineFake<ILogger>.Of()).PerformPrerequisitesOperations();
+            new PrerequisitesManager(engine, Fake<ILogger>.Of()).PerformPrerequisitesOperations();
 
             Assert.Equal(new[] { "NetTcpPortSharing" }, started);
         }

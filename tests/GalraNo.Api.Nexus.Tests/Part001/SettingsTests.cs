@@ -11,12 +11,12 @@ using Xunit;
 
 namespace GalraNo.Api.Nexus.Tests.Part001
 {
-    public class InfraSettingsTests : IDisposable
+    public class SettingsTests : IDisposable
     {
         private readonly string _folder = Directory.CreateTempSubdirectory("settings").FullName;
         private string File => Path.Combine(_folder, "ServiceManager", "Settings.xml");
 
-        public InfraSettingsTests() => SettingsTypeGenerator.GenerateSettingTypes();
+        public SettingsTests() => SettingsTypeGenerator.GenerateSettingTypes();
         public void Dispose() => Directory.Delete(_folder, true);
 
         [Fact]
@@ -112,9 +112,9 @@ namespace GalraNo.Api.Nexus.Tests.Part001
             (database.ServerName, database.Database, database.UserName) = ("SQL01", "EHR", "sa");
             var password = new SecureString();
             password.AppendChar('x');
-            var cache = EngineFake<IVolatileCache>.Of(("InstanceName", _ => "sql01.ehr"), ("Get", _ => password));
+            var cache = Fake<IVolatileCache>.Of(("InstanceName", _ => "sql01.ehr"), ("Get", _ => password));
 
-            using var connection = (SqlConnection)new ConfigManager().CreateConnection<IApiDatabase>(EngineFake<ILogger>.Of(), factory, cache);
+            using var connection = (SqlConnection)new ConfigManager().CreateConnection<IApiDatabase>(Fake<ILogger>.Of(), factory, cache);
 
             Assert.Equal(("SQL01", "EHR", "sa", 1), (connection.DataSource, connection.Database, connection.Credential.UserId, connection.Credential.Password.Length));
         }

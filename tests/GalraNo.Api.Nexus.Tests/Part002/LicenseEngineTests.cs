@@ -8,7 +8,7 @@ namespace GalraNo.Api.Nexus.Tests.Part002
     public class LicenseEngineTests
     {
         private static LicenseEngine EngineDecryptingTo(string text) =>
-            new LicenseEngine(EngineFake<IEncryptionProvider>.Of(("DecryptLicenseKey", _ => text)));
+            new LicenseEngine(Fake<IEncryptionProvider>.Of(("DecryptLicenseKey", _ => text)));
 
         [Theory]
         [InlineData("not-a-licence")]

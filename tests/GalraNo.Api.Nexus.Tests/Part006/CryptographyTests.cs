@@ -11,7 +11,7 @@ using Xunit;
 namespace GalraNo.Api.Nexus.Tests.Part006
 {
     /// <summary>SecureString encryption and the string and zip extensions.</summary>
-    public class FoundationCryptographyTests
+    public class CryptographyTests
     {
         private readonly SecureStringEncryptionProvider _provider = new SecureStringEncryptionProvider(new EncryptionProvider());
 

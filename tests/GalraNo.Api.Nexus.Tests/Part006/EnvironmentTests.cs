@@ -5,7 +5,7 @@ using Xunit;
 namespace GalraNo.Api.Nexus.Tests.Part006
 {
     /// <summary>The environment chosen by the Environment appSetting.</summary>
-    public class FoundationEnvironmentTests
+    public class EnvironmentTests
     {
         private static readonly IEnvironment[] All = { new Development(), new Production(), new Staging(), new Staging2(), new LocalEnvironment() };
 

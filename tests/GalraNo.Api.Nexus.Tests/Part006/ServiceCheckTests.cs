@@ -5,7 +5,7 @@ using Xunit;
 namespace GalraNo.Api.Nexus.Tests.Part006
 {
     /// <summary>The ServiceChecks.json settings list, read and written by its converter.</summary>
-    public class FoundationServiceCheckTests
+    public class ServiceCheckTests
     {
         [Fact]
         public void ASettingsListWithAnArrayIsWrittenBackAndReadAgain()

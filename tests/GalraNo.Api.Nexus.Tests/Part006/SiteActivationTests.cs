@@ -17,7 +17,7 @@ namespace GalraNo.Api.Nexus.Tests.Part006
     /// 006's site activation and SmartStyle URL, against the management API stand-in. SQL
     /// Server can't run here: the install database is an in-memory IInstallRepository.
     /// </summary>
-    public sealed class FoundationSiteActivationTests : IDisposable
+    public sealed class SiteActivationTests : IDisposable
     {
         private readonly RunningManagementApi _api = ManagementApiServer.Start(0);
         private readonly InMemoryInstallRepository.Store _db = new();
@@ -25,7 +25,7 @@ namespace GalraNo.Api.Nexus.Tests.Part006
         private readonly SmartStyleUrlManager _smartStyle;
         private static readonly Guid SiteId = Guid.NewGuid();
 
-        public FoundationSiteActivationTests()
+        public SiteActivationTests()
         {
             var container = new Container(c => c.For<IInstallRepository>().Use(() => new InstallRepositoryOver(_db)));
             var environment = new CurrentEnvironment(new Setting("Stub"), new IEnvironment[] { new Production(), new StubEnvironment(_api.BaseUrl + "/") });
